@@ -1,0 +1,7 @@
+namespace Agent.SendTechnicalData
+{
+    public interface IReportForceClose
+    {
+        void forceClose();
+    }
+}

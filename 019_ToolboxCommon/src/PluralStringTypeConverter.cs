@@ -1,0 +1,10 @@
+namespace ToolboxCommon
+{
+    public class PluralStringTypeConverter : OutlyingStringTypeConverter 
+    {
+        override protected OutlyingString createObject()
+        {
+            return new PluralString();
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System.Windows;
+
+
+namespace ToolboxCommon {
+    /// <summary>
+    /// Informs us about the tool for which there is an Agent
+    /// </summary>
+    public enum ToolStates {
+        /// <summary>
+        /// Tool is off.
+        /// </summary>
+        Off = 0,
+
+        /// <summary>
+        /// Tool is on. Icon is enabled.
+        /// </summary>
+        On = 1,
+
+        /// <summary>
+        /// Tool is turn on. Icon is permanent, as in always on.
+        /// </summary>
+        Permanent = 2,
+
+        /// <summary>
+        /// Unknown state, e.g. communication error.
+        /// </summary>
+        Unknown = 3
+    }
+}
