@@ -10,7 +10,7 @@ namespace ToolboxCommon
     public class ThemeUIKitHelper
     {
         private Theme Shade;
-        public ThemeUIKitHelper(Theme shade = Theme.Light)
+        public ThemeUIKitHelper(Theme.Kinds shade = Theme.Kinds.Light)
         {
             Shade = shade;
         }
