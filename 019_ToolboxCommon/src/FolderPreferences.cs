@@ -9,7 +9,6 @@ using System.Windows;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using ToolboxCommon.Controls;
-using ToolboxCommon.Preferences;
 using System.ComponentModel;
 
 namespace ToolboxCommon

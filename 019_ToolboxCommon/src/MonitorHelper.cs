@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ToolboxCommon.Preferences;
 using Microsoft.Win32;
 using System.Windows.Interop;
 using System.Windows;

@@ -4,8 +4,6 @@
 // [H4 communication]
 namespace ToolboxCommon.Communication { public class CreateOnAnswerAttribute : System.Attribute { public CreateOnAnswerAttribute(Commands c){} } }
 namespace ToolboxCommon.Communication { public class PacketBase { public PacketBase(Commands c){} public virtual void read(System.IO.Stream s){} public virtual void write(System.IO.Stream s){} } }
-namespace System.Extensions { public static class Dummy{} }
-namespace System.Internal { public static class Dummy{} }
 
 // [H1 utils]
 namespace UiWindow.UiClasses { public static class Utils{} }
@@ -17,13 +15,6 @@ namespace ToolboxCommon.Updater.Resources { public static class Dummy{} }
 // [H3 license]
 namespace ToolboxCommon.License { public class License {} }
 namespace ToolboxCommon.LicenseViews { public class GoogleAuthPanel : System.Windows.Controls.UserControl {} }
-namespace ToolboxMessageLib { public static class Dummy{} }
-namespace ToolboxCommon.Config { public static class Dummy{} }
-namespace ToolboxCommon.Analytics { public static class Dummy{} }
-namespace ToolboxCommon.Utility { public static class Dummy{} }
-namespace ToolboxCommon.Services { public static class Dummy{} }
-namespace ToolboxCommon.LicenseAPI { public static class Dummy{} }
-namespace ToolboxCommon.LogCollector { public static class Dummy{} }
 
 // [H5 ui and small types]
 namespace ToolboxCommon { public class ToolNameAttribute : System.Attribute { public ToolNameAttribute(string n){} public string Name; } }

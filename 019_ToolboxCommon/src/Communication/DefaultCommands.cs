@@ -1,6 +1,4 @@
 using System;
-using System.Extensions;
-using System.Internal;
 using System.IO;
 using System.Text;
 using System.Windows;

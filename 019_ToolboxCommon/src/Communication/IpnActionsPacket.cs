@@ -1,5 +1,4 @@
 using System;
-using System.Extensions;
 using System.Web.Script.Serialization;
 
 namespace ToolboxCommon.Communication {

@@ -1,7 +1,6 @@
 using System;
 using System.IO.Pipes;
 using System.Threading;
-using System.Extensions;
 
 namespace ToolboxCommon.Communication {
     public class Server {

@@ -1,6 +1,5 @@
 using System.Web.Script.Serialization;
 using System;
-using System.Extensions;
 
 namespace ToolboxCommon.Communication {
     [CreateOnAnswer(Commands.UpdateIpnInfo)]

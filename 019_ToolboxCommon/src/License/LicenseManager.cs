@@ -10,7 +10,6 @@ using System.IO;
 using ToolboxCommon.License;
 using System.Security;
 using System.Reflection;
-using ToolboxCommon.LogCollector;
 using ToolboxCommon.Properties;
 
 namespace ToolboxCommon.License

@@ -1,4 +1,3 @@
-using ToolboxMessageLib;
 
 namespace ToolboxCommon.License
 {

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using ToolboxCommon.License;
 using System.Threading;
-using ToolboxCommon.Config;
-using ToolboxCommon.Analytics;
 
 namespace ToolboxCommon.LicenseViews
 {

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ToolboxCommon.License;
-using ToolboxCommon.Config;
-using ToolboxCommon.Utility;
 
 namespace ToolboxCommon.LicenseViews
 {

@@ -10,7 +10,6 @@ using System.Net;
 using System.Collections.Specialized;
 using System.Web.Script.Serialization;
 using ToolboxCommon.License;
-using ToolboxCommon.Config;
 using System.Net.Security;
 
 namespace ToolboxCommon.LicenseViews

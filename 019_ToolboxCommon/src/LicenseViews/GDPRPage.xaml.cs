@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using System.Web;
 using ToolboxCommon.License;
-using ToolboxCommon.Services;
 using System.Windows.Threading;
 using ToolboxCommon;
 

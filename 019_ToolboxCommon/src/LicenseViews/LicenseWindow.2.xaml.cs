@@ -1,6 +1,5 @@
 using ToolboxCommon.Logging;
 using System.Windows;
-using ToolboxCommon.LicenseAPI;
 using System.Windows.Forms;
 
 namespace ToolboxCommon.LicenseViews
