@@ -145,7 +145,7 @@ namespace ToolboxCommon
             _watermark.Foreground = _textBox.Foreground = UseWhiteTheme ? Brushes.Black : Brushes.White;
             _watermark.CaretBrush = _textBox.CaretBrush = UseWhiteTheme ? Brushes.Black : Brushes.White;
 
-            var theTheme = UseWhiteTheme ? Theme.Light : Theme.Dark;
+            var theTheme = UseWhiteTheme ? Theme.Kinds.Light : Theme.Kinds.Dark;
             var themeUI = new ThemeUIKitHelper(theTheme);
             themeUI.SetTextBoxProperties(_watermark);
             themeUI.SetTextBoxProperties(_textBox);

@@ -17,12 +17,4 @@ namespace ToolboxCommon.License { public class License {} }
 namespace ToolboxCommon.LicenseViews { public class GoogleAuthPanel : System.Windows.Controls.UserControl {} }
 
 // [H5 ui and small types]
-namespace ToolboxCommon { public class ToolNameAttribute : System.Attribute { public ToolNameAttribute(string n){} public string Name; } }
-namespace ToolboxCommon { public class KeepRegKeyRefenceAttribute : System.Attribute { public bool KeepRegRefence; } }
-namespace ToolboxCommon { public class DoesNotStoringAttribute : System.Attribute { public bool NotStoring; } }
-namespace ToolboxCommon { public enum PreferencesOutputFolders { A } }
-namespace ToolboxCommon { public enum ApplicationType { Normal, About, Preference } }
-namespace ToolboxCommon { public class OutlyingStringTypeConverter : System.ComponentModel.TypeConverter {protected virtual OutlyingString createObject(){return null;}} }
-namespace ToolboxCommon { public class ToolMainWindow : System.Windows.Window {} }
-namespace ToolboxCommon { public class TrayIconBase { public TrayIconBase(params object[] o){} protected virtual void processMenuClick(int i){} } }
 namespace ToolboxCommon { public class PermissionsRequestor { } }

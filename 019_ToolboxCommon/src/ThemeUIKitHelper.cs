@@ -9,7 +9,7 @@ namespace ToolboxCommon
     /// </summary>
     public class ThemeUIKitHelper
     {
-        private Theme Shade;
+        private Theme.Kinds Shade;
         public ThemeUIKitHelper(Theme.Kinds shade = Theme.Kinds.Light)
         {
             Shade = shade;
@@ -31,7 +31,7 @@ namespace ToolboxCommon
             // Blue buttons take dark-theme treatment even in the light shade while enabled, which
             // fits their white label; a disabled blue button in the light shade does not, and an
             // enabled state read here is not updated if it changes later.
-            UIKit.SetIsDarkTheme(element, Shade == Theme.Dark || (colour == Colour.Blue && element.IsEnabled));
+            UIKit.SetIsDarkTheme(element, Shade == Theme.Kinds.Dark || (colour == Colour.Blue && element.IsEnabled));
         }
 
         private void SetDisabledForeground(UIElement element)
@@ -45,38 +45,38 @@ namespace ToolboxCommon
         /// </summary>
         public void SetCheckboxProperties(UIElement element)
         {
-            UIKit.SetNormalBorder(element, Shade == Theme.Dark ? Brushes.White : Brushes.Black);
-            UIKit.SetHoverBackground(element, Shade == Theme.Dark ? DarkThemeBlueButtonHovered : LightThemeBlueButtonHovered);
-            UIKit.SetHoverBorder(element, Shade == Theme.Dark ? DarkThemeBlueHoverBorder : LightThemeBlueHoverBorder);
-            UIKit.SetCheckedBackground(element, Shade == Theme.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
+            UIKit.SetNormalBorder(element, Shade == Theme.Kinds.Dark ? Brushes.White : Brushes.Black);
+            UIKit.SetHoverBackground(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueButtonHovered : LightThemeBlueButtonHovered);
+            UIKit.SetHoverBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueHoverBorder : LightThemeBlueHoverBorder);
+            UIKit.SetCheckedBackground(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
         }
 
         public void SetRadioButtonProperties(UIElement element)
         {
-            UIKit.SetRadioButtonBackgroundColor(element, Shade == Theme.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
+            UIKit.SetRadioButtonBackgroundColor(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
             // The radio button's generic hover border uses the same blue as its fill, not the
             // lighter hover-border brush.
-            UIKit.SetHoverBorder(element, Shade == Theme.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
+            UIKit.SetHoverBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
             // In the light shade the border is the lighter hover blue, in the dark shade plain
             // white.
-            UIKit.SetRadioButtonBorderColor(element, Shade == Theme.Dark ? Brushes.White : LightThemeBlueButtonHovered);
-            UIKit.SetRadioButtonHoverColor(element, Shade == Theme.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
-            UIKit.SetRadioButtonForegroundColor(element, Shade == Theme.Dark ? DarkThemeNormalForeground : LightThemeNormalForeground);
+            UIKit.SetRadioButtonBorderColor(element, Shade == Theme.Kinds.Dark ? Brushes.White : LightThemeBlueButtonHovered);
+            UIKit.SetRadioButtonHoverColor(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
+            UIKit.SetRadioButtonForegroundColor(element, Shade == Theme.Kinds.Dark ? DarkThemeNormalForeground : LightThemeNormalForeground);
         }
 
         public void SetTextBoxProperties(UIElement element)
         {
             // The text box's pressed border is the focused-border blue.
-            UIKit.SetPressedBorder(element, Shade == Theme.Dark ? DarkThemeFocusedBorder : LightThemeFocusedBorder);
-            UIKit.SetDisabledBorder(element, Shade == Theme.Dark ? DarkThemeDisabledBorder : LightThemeDisabledBorder);
-            UIKit.SetHoverBorder(element, Shade == Theme.Dark ? DarkThemeHoverBorder : LightThemeHoverBorder);
-            UIKit.SetNormalBorder(element, Shade == Theme.Dark ? DarkThemeNormalBorder : LightThemeNormalBorder);
-            UIKit.SetNormalForeground(element, Shade == Theme.Dark ? DarkThemeNormalForeground : LightThemeNormalForeground);
+            UIKit.SetPressedBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeFocusedBorder : LightThemeFocusedBorder);
+            UIKit.SetDisabledBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeDisabledBorder : LightThemeDisabledBorder);
+            UIKit.SetHoverBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeHoverBorder : LightThemeHoverBorder);
+            UIKit.SetNormalBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeNormalBorder : LightThemeNormalBorder);
+            UIKit.SetNormalForeground(element, Shade == Theme.Kinds.Dark ? DarkThemeNormalForeground : LightThemeNormalForeground);
         }
 
         public void SetDisabledBackground(UIElement element)
         {
-            UIKit.SetDisabledBackground(element, Shade == Theme.Dark ? DarkThemeGrayButtonDisabled : LightThemeGrayButtonDisabled);
+            UIKit.SetDisabledBackground(element, Shade == Theme.Kinds.Dark ? DarkThemeGrayButtonDisabled : LightThemeGrayButtonDisabled);
         }
 
         public void SetNormalForeground(UIElement element, Colour colour)
@@ -88,7 +88,7 @@ namespace ToolboxCommon
             }
             else
             {
-                UIKit.SetNormalForeground(element, Shade == Theme.Dark ? Brushes.White : Brushes.Black);
+                UIKit.SetNormalForeground(element, Shade == Theme.Kinds.Dark ? Brushes.White : Brushes.Black);
             }
         }
 
@@ -98,11 +98,11 @@ namespace ToolboxCommon
             // switches.
             if (colour == Colour.Gray)
             {
-                UIKit.SetPressedBackground(element, Shade == Theme.Dark ? DarkThemeGrayButtonPressed : LightThemeGrayButtonDressed);
+                UIKit.SetPressedBackground(element, Shade == Theme.Kinds.Dark ? DarkThemeGrayButtonPressed : LightThemeGrayButtonDressed);
             }
             else
             {
-                UIKit.SetPressedBackground(element, Shade == Theme.Dark ? DarkThemeBlueButtonPressed : LightThemeBlueButtonPressed);
+                UIKit.SetPressedBackground(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueButtonPressed : LightThemeBlueButtonPressed);
             }
         }
 
@@ -110,11 +110,11 @@ namespace ToolboxCommon
         {
             if (colour == Colour.Gray)
             {
-                UIKit.SetHoverBackground(element, Shade == Theme.Dark ? DarkThemeGrayButtonHovered : LightThemeGrayButtonHovered);
+                UIKit.SetHoverBackground(element, Shade == Theme.Kinds.Dark ? DarkThemeGrayButtonHovered : LightThemeGrayButtonHovered);
             }
             else
             {
-                UIKit.SetHoverBackground(element, Shade == Theme.Dark ? DarkThemeBlueButtonHovered : LightThemeBlueButtonHovered);
+                UIKit.SetHoverBackground(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueButtonHovered : LightThemeBlueButtonHovered);
             }
         }
 
@@ -122,11 +122,11 @@ namespace ToolboxCommon
         {
             if (colour == Colour.Gray)
             {
-                UIKit.SetHoverBorder(element, Shade == Theme.Dark ? DarkThemeGrayHoverBorder : LightThemeGrayHoverBorder);
+                UIKit.SetHoverBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeGrayHoverBorder : LightThemeGrayHoverBorder);
             }
             else
             {
-                UIKit.SetHoverBorder(element, Shade == Theme.Dark ? DarkThemeBlueHoverBorder : LightThemeBlueHoverBorder);
+                UIKit.SetHoverBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueHoverBorder : LightThemeBlueHoverBorder);
             }
         }
 
@@ -134,14 +134,14 @@ namespace ToolboxCommon
         {
             if (colour == Colour.Gray)
             {
-                UIKit.SetNormalBackground(element, Shade == Theme.Dark ? DarkThemeGrayButton : LightThemeGrayButton);
+                UIKit.SetNormalBackground(element, Shade == Theme.Kinds.Dark ? DarkThemeGrayButton : LightThemeGrayButton);
                 // The border matches the background, so the edge only shows on hover.
-                UIKit.SetNormalBorder(element, Shade == Theme.Dark ? DarkThemeGrayButton : LightThemeGrayButton);
+                UIKit.SetNormalBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeGrayButton : LightThemeGrayButton);
             }
             else
             {
-                UIKit.SetNormalBackground(element, Shade == Theme.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
-                UIKit.SetNormalBorder(element, Shade == Theme.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
+                UIKit.SetNormalBackground(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
+                UIKit.SetNormalBorder(element, Shade == Theme.Kinds.Dark ? DarkThemeBlueButton : LightThemeBlueButton);
             }
         }
 

@@ -24,6 +24,12 @@ namespace ToolboxCommon {
         /// <summary>
         /// Unknown state, e.g. communication error.
         /// </summary>
-        Unknown = 3
+        Unknown = 3,
+
+        /// <summary>
+        /// Tool is being downloaded or updated by the agent.
+        /// </summary>
+        Downloading = 4,
+        Updating = 5
     }
 }
