@@ -20,6 +20,13 @@ namespace CaptureCommon
         CopyAndSave
     }
 
+    public enum ApplicationType
+    {
+        Normal = 0,
+        About,
+        Preference
+    }
+
     /// <summary>
     /// Zero and one are the two success codes; every later value is a cancel or failure.
     /// </summary>
