@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Windows;
-using Utils = UiWindow.UiClasses.Utils;
 using System.Windows.Controls.Primitives;
 using System.Collections.Generic;
 using System.Windows.Media;

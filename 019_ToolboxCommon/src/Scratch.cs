@@ -6,8 +6,6 @@ namespace ToolboxCommon.Communication { public class CreateOnAnswerAttribute : S
 namespace ToolboxCommon.Communication { public class PacketBase { public PacketBase(Commands c){} public virtual void read(System.IO.Stream s){} public virtual void write(System.IO.Stream s){} } }
 
 // [H1 utils]
-namespace UiWindow.UiClasses { public static class Utils{} }
-namespace ToolboxCommon { public static class Win32Api { public struct RECT{} public struct POINT{} } }
 
 // [H2 resources]
 namespace ToolboxCommon.Updater.Resources { public static class Dummy{} }
