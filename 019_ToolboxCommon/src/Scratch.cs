@@ -2,8 +2,6 @@
 // classes are written. Each owner deletes its own lines when the real type exists. This file is deleted before landing.
 
 // [H4 communication]
-namespace ToolboxCommon.Communication { public class CreateOnAnswerAttribute : System.Attribute { public CreateOnAnswerAttribute(Commands c){} } }
-namespace ToolboxCommon.Communication { public class PacketBase { public PacketBase(Commands c){} public virtual void read(System.IO.Stream s){} public virtual void write(System.IO.Stream s){} } }
 
 // [H1 utils]
 namespace UiWindow.UiClasses { public static class Utils{} }
@@ -25,4 +23,3 @@ namespace ToolboxCommon { public enum ApplicationType { Normal, About, Preferenc
 namespace ToolboxCommon { public class OutlyingStringTypeConverter : System.ComponentModel.TypeConverter {protected virtual OutlyingString createObject(){return null;}} }
 namespace ToolboxCommon { public class ToolMainWindow : System.Windows.Window {} }
 namespace ToolboxCommon { public class TrayIconBase { public TrayIconBase(params object[] o){} protected virtual void processMenuClick(int i){} } }
-namespace ToolboxCommon { public class PermissionsRequestor { } }

@@ -24,6 +24,27 @@ namespace ToolboxCommon {
         /// <summary>
         /// Unknown state, e.g. communication error.
         /// </summary>
-        Unknown = 3
+        Unknown = 3,
+
+        /// <summary>
+        /// The tool is at work (e.g. recording). Icon shows the circle.
+        /// </summary>
+        InProgress = 4,
+
+        // Names the agent uses.
+        None = Off,
+        Active = On,
+        Opened = Permanent,
+        Ready = Off,
+        TS_DOWNLOAD = 5,
+        TS_UPDATE = 6,
+        NotReady = 7,
+
+        // Names the tools send.
+        Started = On,
+        Closed = Off,
+        Inactive = Off,
+        Idle = Off,
+        Running = InProgress
     }
 }

@@ -23,8 +23,11 @@ namespace ToolboxCommon.Communication {
         GetIpnInfo = 9,
         IpnInfoValues = 10,
         UpdateIpnInfo = 11,
-        IpnActions = 12
-        
+        IpnActions = 12,
+        // Names the agent uses for the same commands.
+        ImagePacket = ImageData,
+        SendUpdaterInfo = Updater,
+        IpnHandle = IpnActions
     }
 
 

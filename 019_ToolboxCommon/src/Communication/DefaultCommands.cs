@@ -232,7 +232,8 @@ namespace ToolboxCommon.Communication {
     public class GetAgentInfoPacket : PacketBase {
         public enum InfoKind : byte {
             None,
-            Windows
+            Windows,
+            AgentWindows = Windows
         }
 
         public GetAgentInfoPacket() : this(InfoKind.None) {
@@ -309,6 +310,10 @@ namespace ToolboxCommon.Communication {
             AppName     = 1 << 2,
             Icon        = 1 << 3,
             IsTrialState = 1 << 4,
+            // Names the agent uses for the same flags.
+            AppID       = AppId,
+            IconPath    = Icon,
+            IsTrial     = IsTrialState,
             /// <summary>
             /// ALL sets the low 20 bits, so it also covers flags added later within that range.
             /// </summary>

@@ -6,7 +6,10 @@ namespace ToolboxCommon.Communication {
     public class IpnActionsPacket : DctDataPacket {
         [Flags]
         public enum IpnActions {
-            OpenAgentWindow = 1
+            OpenAgentWindow = 1,
+            // The notification manager sends ShowWindow, the agent reacts to ShowTimed.
+            ShowWindow = OpenAgentWindow,
+            ShowTimed = OpenAgentWindow
         }
 
         public IpnActionsPacket() : base(Commands.IpnActions) {

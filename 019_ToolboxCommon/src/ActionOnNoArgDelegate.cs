@@ -1,0 +1,4 @@
+namespace ToolboxCommon
+{
+    public delegate void ActionOnNoArgDelegate();
+}
