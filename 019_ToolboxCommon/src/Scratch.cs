@@ -2,8 +2,6 @@
 // classes are written. Each owner deletes its own lines when the real type exists. This file is deleted before landing.
 
 // [H4 communication]
-namespace ToolboxCommon.Communication { public class CreateOnAnswerAttribute : System.Attribute { public CreateOnAnswerAttribute(Commands c){} } }
-namespace ToolboxCommon.Communication { public class PacketBase { public PacketBase(Commands c){} public virtual void read(System.IO.Stream s){} public virtual void write(System.IO.Stream s){} } }
 
 // [H1 utils]
 
@@ -15,4 +13,4 @@ namespace ToolboxCommon.License { public class License {} }
 namespace ToolboxCommon.LicenseViews { public class GoogleAuthPanel : System.Windows.Controls.UserControl {} }
 
 // [H5 ui and small types]
-namespace ToolboxCommon { public class PermissionsRequestor { } }
+
