@@ -105,7 +105,7 @@ namespace ToolboxCommon
     public static class Defines
     {
         public static readonly string FacebookAppId = "YOUR_FACEBOOK_APP_ID";
-        public static readonly string ParallelsToolboxUpdateXmlProductName = "Parallels Toolbox";
+        public static readonly string ElratixToolboxUpdateXmlProductName = "Parallels Toolbox";
 
         public static readonly string AgentExeName = "ObvitorToolbox.exe";
         public static readonly string AgentSearchForToolsPrm = "--search-for-tools";
