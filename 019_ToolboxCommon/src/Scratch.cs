@@ -10,7 +10,6 @@ namespace UiWindow.UiClasses { public static class Utils{} }
 namespace ToolboxCommon { public static class Win32Api { public struct RECT{} public struct POINT{} } }
 
 // [H2 resources]
-namespace ToolboxCommon.Updater.Resources { public static class Dummy{} }
 
 // [H3 license]
 namespace ToolboxCommon.License { public class License {} }

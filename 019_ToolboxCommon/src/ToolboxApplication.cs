@@ -49,6 +49,7 @@ namespace ToolboxCommon
             // Initialised before anything else so failures during startup are covered; CEP.done
             // runs on exit and on unhandled exceptions.
             CEP.init();
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/ToolboxCommon;component/Themes/UIKit.xaml") });
 
             string[] args = Environment.GetCommandLineArgs();
             CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
