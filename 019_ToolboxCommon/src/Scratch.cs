@@ -6,7 +6,6 @@
 // [H1 utils]
 
 // [H2 resources]
-namespace ToolboxCommon.Updater.Resources { public static class Dummy{} }
 
 // [H3 license]
 namespace ToolboxCommon.License { public class License {} }
