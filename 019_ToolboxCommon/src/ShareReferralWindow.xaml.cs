@@ -61,7 +61,7 @@ namespace ToolboxCommon
             _shownFrom = source;
 
             // The do-not-remind checkbox is shown only when the window was opened from the banner.
-            chkDoNotRemindMeAgain.Visibility = _shownFrom == ReferralShownFrom.Banner
+            chkDoNotRemindMeAgain.Visibility = _shownFrom == ReferralShownFrom.TrialBanner
                 ? Visibility.Visible
                 : Visibility.Hidden;
         }
