@@ -552,7 +552,7 @@ namespace ToolboxCommon.License
             // very large count.
             var days = DateTime.Today - License.GetExpirationDate().GetValueOrDefault().Date;
             CEP.log("BuyClicked", new CEPDictionary() { { "Location", location }, { "DaysLeft", DaysLeft() }, { "ToolName", toolName}, { "TrialExpiredDays", days.TotalDays.ToString() } }, null);
-            Process.Start(ToolboxCommon.License.Links.getBuyLink());
+            Process.Start(Links.getBuyLink());
         }
         public static Result launchRenewUrl()
         {

@@ -24,7 +24,7 @@ namespace ToolboxCommon.License
         /// </summary>
         public static PDLicenseResult getLicense()
         {
-            using (var parallelsKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey (CommonDefines.ParallelsRegPath))
+            using (var parallelsKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey (CommonDefines.ElratixRegPath))
             {
                 if (parallelsKey != null)
                 {
