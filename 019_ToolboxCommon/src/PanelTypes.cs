@@ -9,7 +9,8 @@ namespace ToolboxCommon {
         Menu,
         Notification,
         TrialBanner,
-        UriSchema
+        UriSchema,
+        Banner
     }
 
     /// <summary>

@@ -13,7 +13,6 @@ namespace ToolboxCommon { public static class Win32Api { public struct RECT{} pu
 namespace ToolboxCommon.Updater.Resources { public static class Dummy{} }
 
 // [H3 license]
-namespace ToolboxCommon.LicenseViews { public class GoogleAuthPanel : System.Windows.Controls.UserControl {} }
 
 // [H5 ui and small types]
 namespace ToolboxCommon { public class ToolNameAttribute : System.Attribute { public ToolNameAttribute(string n){} public string Name; } }

@@ -64,9 +64,6 @@ namespace ToolboxCommon.License
             int status = Pbx_CreateLicense(account._handle, ref _handle);
             if (Result.IsFailed(status))
                 throw new PbxException("Create license error: {0}", status);
-            // The debug web domain from prefs replaces the library default when set.
-            if (!string.IsNullOrEmpty(LicenseManager.Prefs.WebDomain))
-                SetWebDomain(LicenseManager.Prefs.WebDomain, account, this);
         }
 
         public bool IsValid()

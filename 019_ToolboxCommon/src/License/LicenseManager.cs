@@ -231,6 +231,8 @@ namespace ToolboxCommon.License
                 _account = new Account();
             if (_license == null)
                 _license = new License(_account);
+            if (!string.IsNullOrEmpty(Prefs.WebDomain))
+                _license.SetWebDomain(Prefs.WebDomain, _account, _license);
             if (!LazyInitialize)
                 Heartbeat.update();
             traceInfo("init");

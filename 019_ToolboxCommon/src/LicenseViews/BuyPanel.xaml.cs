@@ -32,7 +32,7 @@ namespace ToolboxCommon.LicenseViews
 
 		private void SetUIKitProperties()
 		{
-            ThemeUIKitHelper helper = new ThemeUIKitHelper(LicenseViewManager.UseForTools ? Theme.Light : Theme.Dark);
+            ThemeUIKitHelper helper = new ThemeUIKitHelper(LicenseViewManager.UseForTools ? Theme.Kinds.Light : Theme.Kinds.Dark);
 			helper.SetButtonProperties(_buyButton, Colour.Blue);
 		}
 

@@ -26,7 +26,7 @@ namespace ToolboxCommon.LicenseViews
 
         private void SetUIKitProperties()
         {
-            Theme theme = LicenseViewManager.UseForTools ? Theme.Light : Theme.Dark;
+            Theme.Kinds theme = LicenseViewManager.UseForTools ? Theme.Kinds.Light : Theme.Kinds.Dark;
 
             ThemeUIKitHelper themeUIKitHelper = new ThemeUIKitHelper(theme);
             themeUIKitHelper.SetButtonProperties(_continueButton, Colour.Blue);

@@ -24,7 +24,7 @@ namespace ToolboxCommon.LicenseViews
 
 		private void SetUIKitProperties()
 		{
-            ThemeUIKitHelper helper = new ThemeUIKitHelper(LicenseViewManager.UseForTools ? Theme.Light : Theme.Dark);
+            ThemeUIKitHelper helper = new ThemeUIKitHelper(LicenseViewManager.UseForTools ? Theme.Kinds.Light : Theme.Kinds.Dark);
 			helper.SetButtonProperties(_renewOrProductButton, Colour.Blue);
 		}
 
@@ -62,9 +62,8 @@ namespace ToolboxCommon.LicenseViews
             _throbber.Visibility = Visibility.Visible;
             _errorText.Visibility = Visibility.Hidden;
 
-            // launchRenewUrl returns null on success; a non-null result is an error to show, and
-            // the using block disposes it afterwards.
-            using (Result result = LicenseViewManager.launchRenewUrl())
+            // launchRenewUrl returns null on success; a non-null result is an error to show.
+            Result? result = LicenseViewManager.launchRenewUrl();
             {
                 if (result != null)
                 {
@@ -77,7 +76,7 @@ namespace ToolboxCommon.LicenseViews
             _throbber.Visibility = Visibility.Hidden;
         }
 
-        public void showError(Result result)
+        public void showError(Result? result)
         {
             if (result == null)
                 return;
@@ -86,7 +85,7 @@ namespace ToolboxCommon.LicenseViews
 
             // Message placeholders are substituted before display; a null result leaves the
             // current error text unchanged.
-            _errorText.Text = StringSubsitution.ReplaceParams(result.Message);
+            _errorText.Text = StringSubsitution.ReplaceParams(result.Value.Message);
         }
 
 
@@ -105,7 +104,7 @@ namespace ToolboxCommon.LicenseViews
             LicenseViewManager.licenseSwitchPanel(LicensePanels.NormalPanel);
         }
 
-        public void showHeartBeatError(Result result)
+        public void showHeartBeatError(Result? result)
         {
             showError(result);
 

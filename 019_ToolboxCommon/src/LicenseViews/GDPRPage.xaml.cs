@@ -202,6 +202,17 @@ namespace ToolboxCommon.LicenseViews {
             }
         }
 
+        /// <summary>
+        /// The first page shown ends the loading; every page is checked for the consent answer.
+        /// </summary>
+        private void browserNavigated(object sender, NavigationEventArgs e) {
+            if (State == States.LoadPage) {
+                State = States.WaitResult;
+                _throbber.Visibility = Visibility.Hidden;
+            }
+            checkUrl(e.Uri.AbsoluteUri);
+        }
+
         private void browserNavigating(object sender, NavigatingCancelEventArgs e) {
             var prefix = "res://ieframe.dll/";
             // Links under this prefix mean the browser is showing its own error page, so the

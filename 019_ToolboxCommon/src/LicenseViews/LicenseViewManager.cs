@@ -26,7 +26,6 @@ using ToolboxCommon;
 using ToolboxCommon.Properties;
 using System.Resources;
 using System.Windows.Media.Imaging;
-using ToolboxCommon.LicenseSupport;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 
@@ -47,7 +46,7 @@ namespace ToolboxCommon.LicenseViews
 
 		protected static DispatcherTimer _heartBeatTimer = new DispatcherTimer();
 
-		protected static Result _heartBeatResult = null;
+		protected static Result? _heartBeatResult = null;
 
 		protected LicensePanel _curPanel = null;
 		protected LicensePanel _normalFace = null;
@@ -305,7 +304,7 @@ namespace ToolboxCommon.LicenseViews
 					return LicensePanels.TryOrBuyPanel;
 				}
 			}
-			else if (LicenseManager.License.mainDateReached() || (null != _heartBeatResult && _heartBeatResult.IsFailed()))
+			else if (LicenseManager.License.mainDateReached() || (null != _heartBeatResult && _heartBeatResult.Value.IsFailed()))
 			{
 				licenseSwitchPanelInst(LicensePanels.ExpiredPanel, !forced);
 				((ExpiredPanel)_curPanel).showHeartBeatError(_heartBeatResult);
@@ -430,7 +429,7 @@ namespace ToolboxCommon.LicenseViews
 			else
 				finishAnimation(switchBack);
 
-			CEP.log(CEP.ACTION_CHANGE_SCREEN, null, new CEPDictionary() { { "PreviousScreen", PreviousPanel }, { "CurrentScreen", CurrentPanel } });
+			CEP.log("ChangeScreen", null, new CEPDictionary() { { "PreviousScreen", PreviousPanel }, { "CurrentScreen", CurrentPanel } });
 		}
 
 		private void OnPanelsSwitching(LicensePanels currentPanel, LicensePanels newPanel)
@@ -604,8 +603,8 @@ namespace ToolboxCommon.LicenseViews
 
 		internal static void licenseBuyAction(LicensePanels licensePanel)
 		{
-			CEP.log(CEP.ACTION_BUY_PRESSED, new CEPDictionary() { { "Location", licensePanel }, { "DaysLeft", LicenseManager.DaysLeft() } }, null);
-			Process.Start(Links.GetBuyLink());
+			CEP.log(CEP.Actions.BuyClicked, new CEPDictionary() { { "Location", licensePanel }, { "DaysLeft", LicenseManager.DaysLeft() } }, null);
+			Process.Start(Links.getBuyLink());
 
             if (BuyButtonAction != null)
             {
@@ -637,7 +636,7 @@ namespace ToolboxCommon.LicenseViews
 		/// <summary>
 		/// Returns null on success and a Result carrying the error code on failure.
 		/// </summary>
-		public static Result launchRenewUrl()
+		public static Result? launchRenewUrl()
 		{
 			try
 			{
@@ -1009,14 +1008,14 @@ namespace ToolboxCommon.LicenseViews
 		/// Starts the agent, either to check the license or to show the renew error code. Then the
 		/// application shuts down, unless a shutdown action is passed.
 		/// </summary>
-		public static void runAgent(Action shutdownActoin = null, Result renewError = null)
+		public static void runAgent(Action shutdownActoin = null, Result? renewError = null)
 		{
 			using (RegistryKey uuidKey = Registry.LocalMachine.OpenSubKey(CommonDefines.ToolsRegPath))
 			{
 				if (null == renewError)
 					Utils.runToolboxComponent(Defines.AgentExeName, Defines.AgentCheckLicenseParam);
 				else
-					Utils.runToolboxComponent(Defines.AgentExeName, Defines.AgentShowRenewErrorParam, renewError.Code.ToString());
+					Utils.runToolboxComponent(Defines.AgentExeName, Defines.AgentShowRenewErrorParam, renewError.Value.Code.ToString());
 			}
 
 			if (null != shutdownActoin)
@@ -1178,8 +1177,8 @@ namespace ToolboxCommon.LicenseViews
 						}
 						else
 						{
-							LicenseNotifications.Process(res.IsFailed(), _heartBeatInterval);
-							_nextHeartBeatDate = LicenseManager.Prefs.HeartBeatNextDate = (DateTime)LicenseNotifications.nextDateToShow;
+							LicenseNotifications.process(res.IsFailed(), _heartBeatInterval);
+							_nextHeartBeatDate = LicenseManager.Prefs.HeartBeatNextDate = (DateTime)LicenseNotifications.NextDateToShow;
 						}
 					}
 					Logging.PTLogExt("Next heartbeat date {0}", _nextHeartBeatDate);

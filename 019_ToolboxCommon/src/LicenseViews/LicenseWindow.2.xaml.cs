@@ -1,8 +1,7 @@
-using ToolboxCommon.Logging;
 using System.Windows;
 using System.Windows.Forms;
 
-namespace ToolboxCommon.LicenseViews
+namespace ToolboxCommon
 {
     /// <summary>
     /// Represents types of panels.
@@ -79,5 +78,44 @@ namespace ToolboxCommon.LicenseViews
         /// ForBidden tool message panel.
         /// </summary>
         ForbiddenTool = 13,
+
+        // Panels of the agent's views.
+        ACCOUNT_PANEL = 14,
+        AboutPanel = 15,
+        ConfirmAccount = 16,
+        DESKTOP_HOME_PANEL = 17,
+        Dashboard = 18,
+        EnterLicensePanel = 19,
+        Errors = 20,
+        Expired = 21,
+        General = 22,
+        InfoPanel = 23,
+        IsWasLicense = 24,
+        LicenseView = 25,
+        Main = 26,
+        MyObvitorPanel = 27,
+        NO_CONNECTION_PANEL = 28,
+        NormalState = 29,
+        OtherSettings = 30,
+        Preferences = 31,
+        ProductKeyPanel = 32,
+        RegisterFromReferral = 33,
+        SERVICE_UNAVAILABLE_PANEL = 34,
+        SignInFromExpiredTrial = 35,
+        SignInIntoAccount = 36,
+        SignInNeeded = 37,
+        SocialServiceAuth = 38,
+        SubscriptionsList = 39,
+        TOOLS = 40,
+        TimeToBuyPanel = 41,
+        ToolTrialOver = 42,
+        ToolboxErrors = 43,
+        ToolsManage = 44,
+        TrialExpiry = 45,
+        TrialIsOverCantBuy = 46,
+        TrialOverPanel = 47,
+        UpgradePanel = 48,
+        Welcome = 49,
+        WhatsNewView = 50,
     }
 }

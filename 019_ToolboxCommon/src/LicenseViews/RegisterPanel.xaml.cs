@@ -10,7 +10,7 @@ using System.ComponentModel;
 using System.Windows.Media.Animation;
 using System.Drawing;
 using ToolboxCommon.License;
-using ToolboxCommon.LicenseSupport;
+using LicenseManager = ToolboxCommon.License.LicenseManager;
 
 namespace ToolboxCommon.LicenseViews {
 	/// <summary>
@@ -49,7 +49,7 @@ namespace ToolboxCommon.LicenseViews {
 		}
 		
 		private void SetUIKitProperties() {
-			ThemeUIKitHelper uiKit = new ThemeUIKitHelper(LicenseViewManager.UseForTools ? Theme.dark : Theme.light);
+			ThemeUIKitHelper uiKit = new ThemeUIKitHelper(LicenseViewManager.UseForTools ? Theme.Kinds.Dark : Theme.Kinds.Light);
 			uiKit.SetButtonProperties(_createButton, Colour.Gray);
 		}
 
@@ -59,7 +59,7 @@ namespace ToolboxCommon.LicenseViews {
 		private void backButton_Click(object sender, System.Windows.RoutedEventArgs e) {
 			LicenseViewManager.licenseSwitchBack();
 		}
-		private void passwordEditPasswordChanged(object sender, RoutedEventArgs e) {
+		private void passwordEditPasswordChanged() {
 			this._passwordError.Visibility = Visibility.Hidden;
 			this.editsTextChanged();
 		}
