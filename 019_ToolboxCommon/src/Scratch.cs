@@ -8,8 +8,6 @@
 // [H2 resources]
 
 // [H3 license]
-namespace ToolboxCommon.License { public class License {} }
-namespace ToolboxCommon.LicenseViews { public class GoogleAuthPanel : System.Windows.Controls.UserControl {} }
 
 // [H5 ui and small types]
 
