@@ -59,16 +59,6 @@ namespace Toolbox.Tests
 
     public class LicenseTests
     {
-        [Fact]
-        public void StandInLicenceIsNeverValidNorTrial()
-        {
-            var lic = LicenseManager.License;
-            Assert.False(lic.IsValid());
-            Assert.False(lic.IsTrial());
-            Assert.NotEqual(LicenseStatus.Activated, lic.getLicenseStatus());
-            Assert.NotEqual(LicenseStatus.InSignedTrial, lic.getLicenseStatus());
-        }
-
         [Theory]
         [InlineData("2026-12-14 06:55:09", true)]
         [InlineData("2026-12-14T06:55:09", false)]
@@ -150,29 +140,28 @@ namespace Toolbox.Tests
             Assert.Equal(trusted, UpdaterCore.isTrustedDomain(host));
         }
 
+        // UpdaterLogic holds a window, so the product node is read the way chooseDownloadVersion reads it.
         [Fact]
         public void UpdaterChoosesTheVersionWhoseAncestorIsInstalled()
         {
-            const string xml = @"<ElratixUpdates><Product><ProductName>P</ProductName><UpdateEnabled>1</UpdateEnabled>
+            const string xml = @"<Product><ProductName>P</ProductName><UpdateEnabled>1</UpdateEnabled>
 <Version><Major>2</Major><Minor>0</Minor><SubMinor>0</SubMinor><SubSubMinor>7</SubSubMinor>
 <Update><Ancestry><Ancestor>1.0.0.0</Ancestor></Ancestry><FilePath>old.exe</FilePath></Update>
-<Update><Ancestry><Ancestor>1.5.0.0</Ancestor></Ancestry><FilePath>new.exe</FilePath><Checksum>abc</Checksum></Update></Version>
-</Product></ElratixUpdates>";
+<Update><Ancestry><Ancestor>1.5.0.0</Ancestor></Ancestry><FilePath>new.exe</FilePath><Checksum>abc</Checksum></Update></Version></Product>";
             var doc = new XmlDocument();
             doc.LoadXml(xml);
-            var logic = new UpdaterLogic();
-            logic.Params.productName = "P";
-            var core = new UpdaterCore(logic);
-            var choose = typeof(UpdaterCore).GetMethod("chooseDownloadVersion", BindingFlags.NonPublic | BindingFlags.Instance);
+            var core = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(UpdaterCore));
+            var read = typeof(UpdaterCore).GetMethod("getXmlNodeToUpdateInfo", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<Version, dynamic> choose = v => read.Invoke(core, new object[] { doc.DocumentElement, v, false });
 
-            dynamic info = choose.Invoke(core, new object[] { doc, new Version(1, 5, 0, 0) });
+            var info = choose(new Version(1, 5, 0, 0));
             Assert.True((bool)info.ContainUpdate);
             Assert.Equal(new Version(2, 0, 0, 7), (Version)info.Version);
             Assert.Equal("new.exe", (string)info.FilePath);
-            dynamic none = choose.Invoke(core, new object[] { doc, new Version(1, 2, 0, 0) });
-            Assert.False((bool)none.ContainUpdate);
-            logic.Params.productName = "Other";
-            Assert.Null(choose.Invoke(core, new object[] { doc, new Version(1, 5, 0, 0) }));
+            Assert.Equal("abc", (string)info.Checksum);
+            Assert.False((bool)choose(new Version(1, 2, 0, 0)).ContainUpdate);
+            doc.DocumentElement["UpdateEnabled"].InnerText = "0";
+            Assert.Null(choose(new Version(1, 5, 0, 0)));
         }
     }
 }

@@ -95,7 +95,7 @@ namespace ToolboxCommon.Communication {
                 do {
                     // A new instance is created per connection because waitCallback closes each
                     // instance after one request and answer.
-                    nps = new NamedPipeServerStream(_channelName, PipeDirection.InOut, _maxConcurentConnections, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+                    nps = new NamedPipeServerStream(_channelName, PipeDirection.InOut, _maxConcurentConnections, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     var ar = nps.BeginWaitForConnection(waitCallback, nps);
                     
                     // The agent-alive signal is raised only after the first pipe instance exists,
