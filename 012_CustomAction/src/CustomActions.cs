@@ -835,7 +835,6 @@ namespace CustomAction
         private static void performSendCepLogs(bool sendCepLogs)
         {
             string regPath = string.Format(@"HKEY_CURRENT_USER\{0}\PrlToolboxAgent", CommonDefines.ToolsRegPath);
-            Registry.SetValue(regPath, "SendCEPLogs", sendCepLogs ? 1 : 0, RegistryValueKind.DWord);
             if (!sendCepLogs)
             {
                 bool needSendLastCep = true;
@@ -847,6 +846,7 @@ namespace CustomAction
                 if (needSendLastCep)
                     Registry.SetValue(regPath, "SendLastCEP", 1, RegistryValueKind.DWord);
             }
+            Registry.SetValue(regPath, "SendCEPLogs", sendCepLogs ? 1 : 0, RegistryValueKind.DWord);
         }
     }
 }
