@@ -59,8 +59,8 @@ namespace BreakTime
             var doNotDisturbMode = SharedMemory.GetData<StateCommon.RunningMode>(StateCommon.StateDefines.DO_NOT_DISTURB_MAP_ID);
             var presentationMode = SharedMemory.GetData<StateCommon.RunningMode>(StateCommon.StateDefines.PRES_MODE_MAP_ID);
 
-            return !doNotDisturbMode.HasFlag(StateCommon.RunningMode.StandIsActive)
-                && !presentationMode.HasFlag(StateCommon.RunningMode.StandIsActive);
+            return !doNotDisturbMode.HasFlag(StateCommon.RunningMode.Background)
+                && !presentationMode.HasFlag(StateCommon.RunningMode.Background);
         }
 
         private static void playSound()

@@ -94,7 +94,7 @@ namespace Agent
 			{
 				//run the presentaion mode tool only when it isn't already running.
 				RunningMode mode = SharedMemory.GetData<RunningMode>(StateDefines.PRES_MODE_MAP_ID);
-				if (!mode.HasFlag(RunningMode.PresentationMode))
+				if (!mode.HasFlag(RunningMode.Background))
 				{
 					PresentatonModeDetectLogic.execPMTool();
 				}

@@ -93,7 +93,7 @@ namespace Agent
                 // Starts the presentation mode component only if the shared running-mode flags
                 // lack it.
                 var runningMode = SharedMemory.GetData<RunningMode>(StateDefines.PRES_MODE_MAP_ID);
-                if (!runningMode.HasFlag(RunningMode.PRESENTATION_MODE))
+                if (!runningMode.HasFlag(RunningMode.Background))
                     Utils.runToolboxComponent("PresentationMode", new string[0]);
             }
         }

@@ -178,7 +178,7 @@ namespace Agent
                     // is started only if it is enabled, remembered and not already active.
                     if (newMonitorAdded.edid == dev.edid)
                     {
-                        if (dev.enabled && dev.rememember && !PMRunningMode.HasFlag(RunningMode.PresentationModeActive))
+                        if (dev.enabled && dev.rememember && !PMRunningMode.HasFlag(RunningMode.Background))
                         {
                             Logging.LOGEXT("Presentation Mode is turning on...");
                             execPMTool();
@@ -199,7 +199,7 @@ namespace Agent
         {
             var PMRunningMode = SharedMemory.GetData<RunningMode>(StateDefines.PRES_MODE_MAP_ID);
             NewDisplayPmWindow newDisplayPmWindow = new NewDisplayPmWindow(newMonitorAdded, 
-              PMRunningMode.HasFlag(RunningMode.PresentationModeActive));
+              PMRunningMode.HasFlag(RunningMode.Background));
             // Centres the prompt on the new monitor, e.g. height 1080, window 200, yPos 0 gives
             // Top 440.
             newDisplayPmWindow.Top = ((newMonitorAdded.height - newDisplayPmWindow.Height) / 2) + newMonitorAdded.yPos;
@@ -256,7 +256,7 @@ namespace Agent
             var PMRunningMode = SharedMemory.GetData<RunningMode>(StateDefines.PRES_MODE_MAP_ID);
 
             // Check if PM is on
-            if (PMRunningMode.HasFlag(RunningMode.PresentationModeActive))
+            if (PMRunningMode.HasFlag(RunningMode.Background))
             {
                 return true;
             }

@@ -72,6 +72,8 @@ namespace ToolboxCommon
 
         public static readonly string UnitConverterCurrencyLink = "https://toolbox.{0}/eurofxref/eurofxref-daily.xml";
 
+        public static readonly string EulaUrl = "https://eula.example/toolbox-win/{0}/eula.rtf";
+
         public static string getBuyLink()
         {
             string buyLink = getUrlRef();

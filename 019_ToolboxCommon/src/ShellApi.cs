@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace ToolboxCommon
@@ -25,6 +26,31 @@ namespace ToolboxCommon
                 Marshal.FreeCoTaskMem(appPtr);
             }
             return ID;
+        }
+
+        /// <summary>
+        /// Writes the shortcut linkPath that starts target with args, through the shell's folder
+        /// items (Shell.Application), which need the .lnk file to exist first.
+        /// </summary>
+        public static bool CreateShortcut(string target, string linkPath, string args, string description)
+        {
+            try
+            {
+                File.Create(linkPath).Close();
+                Type shellType = Type.GetTypeFromProgID("Shell.Application");
+                dynamic shell = Activator.CreateInstance(shellType);
+                dynamic link = shell.NameSpace(Path.GetDirectoryName(linkPath)).Items().Item(Path.GetFileName(linkPath)).GetLink;
+                link.Path = target;
+                link.Arguments = args;
+                link.Description = description;
+                link.Save();
+                return true;
+            }
+            catch (Exception e)
+            {
+                Logging.PTLog("Can't create shortcut for {0} in {1}.\n{2}", target, linkPath, e);
+                return false;
+            }
         }
 
         [ComImport, Guid("660b90c8-73a9-4b58-8cae-355b7f55341b")]

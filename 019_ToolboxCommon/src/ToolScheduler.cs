@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Principal;
 using Microsoft.Win32.TaskScheduler;
 
@@ -29,7 +28,7 @@ namespace ToolboxCommon
             return Path.GetFileNameWithoutExtension(exeName) + "OnLogon";
         }
 
-        private static string currentToolExe => Path.GetFileName(Assembly.GetEntryAssembly().Location);
+        private static string currentToolExe => Utils.getCurrentToolName() + ".exe";
 
         /// <summary>
         /// Creates (on) or deletes (off) the current user's logon task that starts exeName from the install folder.

@@ -159,6 +159,12 @@ namespace ToolboxCommon
             REG_NOTIFY_CHANGE_LAST_SET = 0x4
         }
 
+        [Flags]
+        public enum MoveFile : uint
+        {
+            DelayUntilReboot = 0x4
+        }
+
         /// <summary>
         /// What the shell shows for a folder: its display name, its path and its small icon.
         /// </summary>
@@ -201,6 +207,14 @@ namespace ToolboxCommon
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszWindow);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool PostMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool MoveFileExW(string lpExistingFileName, string lpNewFileName, MoveFile dwFlags);
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr SendMessage(IntPtr hWnd, int Msg, int wParam, IntPtr lParam);

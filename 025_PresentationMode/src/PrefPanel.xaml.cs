@@ -78,7 +78,7 @@ namespace PresentationMode
         {
             // Outside TOOL running mode the checkboxes only edit preferences and do not change
             // live state.
-            if (!((App)Application.Current)._runningMode.HasFlag(RunningMode.TOOL))
+            if (!((App)Application.Current)._runningMode.HasFlag(RunningMode.Background))
             {
                 return;
             }

@@ -263,8 +263,8 @@ namespace Agent.ToolSupport {
             var runningMode = SharedMemory.GetData<RunningMode>(StateDefines.DO_NOT_DISTURB_MAP_ID);
             var presMode = SharedMemory.GetData<RunningMode>(StateDefines.PRES_MODE_MAP_ID);
             var isRecording = SharedMemory.GetData<bool>(ToolboxCommon.CommonDefines.RECORDING_TOOLS_ID);
-            Logging.LOGEXT($"Is recording: {isRecording} Is DND Mode: {runningMode.HasFlag(RunningMode.Running)} Is PM Mode: {presMode.HasFlag(RunningMode.Running)}");
-            if (isRecording || runningMode.HasFlag(RunningMode.Running) || presMode.HasFlag(RunningMode.Running)) {
+            Logging.LOGEXT($"Is recording: {isRecording} Is DND Mode: {runningMode.HasFlag(RunningMode.Background)} Is PM Mode: {presMode.HasFlag(RunningMode.Background)}");
+            if (isRecording || runningMode.HasFlag(RunningMode.Background) || presMode.HasFlag(RunningMode.Background)) {
                 Logging.LOGEXT("Suggestion dialog will be skipped...");
                 return false;
             }

@@ -124,8 +124,8 @@ namespace Agent.ToolSupport
             var presStatus = SharedMemory.GetData<RunningMode>(StateDefines.PRES_MODE_MAP_ID);
             RunningMode hdOperator = SharedMemory.GetData<RunningMode>(StateDefines.HIDE_DESKTOP_MAP_ID);
 
-            if (hdOperator.HasFlag(RunningMode.Suspended) ||
-                (presStatus.HasFlag(RunningMode.Suspended) && IsDesktopIconsHidden))
+            if (hdOperator.HasFlag(RunningMode.Background) ||
+                (presStatus.HasFlag(RunningMode.Background) && IsDesktopIconsHidden))
                 return true;
 
             return false;
