@@ -108,6 +108,8 @@ namespace VerifyChecksum
             {
                 // The algorithm passed in is disposed here, so each call needs its own instance,
                 // as start() creates through setHashAlgorithm.
+                try
+                {
                 using (var hashAlgorithm = algorithm)
                     using (var stream = File.OpenRead(path))
                     {
@@ -116,13 +118,16 @@ namespace VerifyChecksum
                         // whole stream.
                         foreach (var b in hashAlgorithm.ComputeHash(stream))
                         {
-                            try
-                            {
                                 cancellationToken.ThrowIfCancellationRequested();
                                 // "x2" gives two hex digits per byte: MD5's 16 bytes become 32
                                 // characters, CRC32's 4 become 8, SHA-512's 64 become 128.
                                 result += b.ToString("x2").ToLower();
-                            }
+                        }
+                        Result = result;
+                        CalculationCompleted?.Invoke(this);
+                        return result;
+                    }
+                }
                             catch (OperationCanceledException ex)
                             {
                                 Result = null;
@@ -137,11 +142,6 @@ namespace VerifyChecksum
                                 Logging.PTLog("Failed to calculate Hash: {0}", ex.Message);
                                 return Result;
                             }
-                        }
-                        CalculationCompleted?.Invoke(this);
-                        Result = result;
-                        return result;
-                    }
             });
             // Null when the calculation was canceled or failed.
             return Result;
