@@ -72,6 +72,8 @@ namespace ToolboxCommon
 
         public static readonly string UnitConverterCurrencyLink = "https://toolbox.{0}/eurofxref/eurofxref-daily.xml";
 
+        public static readonly string EulaUrl = "https://eula.example/toolbox-win/{0}/eula.rtf";
+
         public static string getBuyLink()
         {
             string buyLink = getUrlRef();
@@ -105,7 +107,7 @@ namespace ToolboxCommon
     public static class Defines
     {
         public static readonly string FacebookAppId = "YOUR_FACEBOOK_APP_ID";
-        public static readonly string ParallelsToolboxUpdateXmlProductName = "Parallels Toolbox";
+        public static readonly string ElratixToolboxUpdateXmlProductName = "Parallels Toolbox";
 
         public static readonly string AgentExeName = "ObvitorToolbox.exe";
         public static readonly string AgentSearchForToolsPrm = "--search-for-tools";
