@@ -13,12 +13,12 @@ namespace VerifyChecksum
     {
         private HashAlgorithms _hash;
 
-        public MainWindow() : base(PanelTypes.main)
+        public MainWindow() : base(PanelTypes.Drop)
         {
             InitializeComponent();
         }
 
-        private VerifyPanel verifyPanel => getPanel<VerifyPanel>(PanelTypes.main);
+        private VerifyPanel verifyPanel => getPanel<VerifyPanel>(PanelTypes.Drop);
 
         protected override void preparePanels(ToolPanelCollection panels)
         {
@@ -26,8 +26,8 @@ namespace VerifyChecksum
             vp.OpenButtonPressed = onOpenButtonPressed;
             // The panel reports an algorithm change; the file shown, if any, is calculated again.
             vp.RecalculateHash += p => { if (p.FullFileName != null) calculate(p.FullFileName); };
-            panels.add(PanelTypes.main, vp);
-            panels.add(PanelTypes.settings, new AboutPanel());
+            panels.add(PanelTypes.Drop, vp);
+            panels.add(PanelTypes.About, new AboutPanel());
         }
 
         private void onOpenButtonPressed()
@@ -62,7 +62,7 @@ namespace VerifyChecksum
             var files = e.Data.GetData(DataFormats.FileDrop) as string[];
             if (files == null || files.Length == 0 || !File.Exists(files[0]))
                 return;
-            showPanel(PanelTypes.main);
+            showPanel(PanelTypes.Drop);
             calculate(files[0]);
         }
 

@@ -35,7 +35,7 @@ namespace VerifyChecksum
             MainWnd = new MainWindow();
             // Cleared on close so later MainWnd?. calls become no-ops.
             MainWnd.Closed += (s, e) => { MainWnd = null; };
-            _toolChannel.SetToolState(ToolStates.Active);
+            _toolChannel.SetToolState(ToolStates.On);
             handleArgs(evn.Args);
         }
 
@@ -43,7 +43,7 @@ namespace VerifyChecksum
         {
             base.OnExit(e);
             // Reported after base.OnExit so the Closed state is the last state sent.
-            _toolChannel.SetToolState(ToolStates.Closed);
+            _toolChannel.SetToolState(ToolStates.Off);
         }
         public void OnFirstInstance(string[] args)
         {
@@ -80,14 +80,14 @@ namespace VerifyChecksum
 
         public void handleArgs(string[] args)
         {
-            if (GetStateToolTypeFromArgs(args) == ApplicationType.ExtensionStateTool)
+            if (GetStateToolTypeFromArgs(args) == ApplicationType.About)
             {
                 CEP.log(CEP.ACTION_OPEN_WINDOW, new CEPDictionary() { { "Window", "About" } });
-                MainWnd?.showPanel(PanelTypes.settings);
+                MainWnd?.showPanel(PanelTypes.About);
             }
             else
             {
-                MainWnd?.showPanel(PanelTypes.main);
+                MainWnd?.showPanel(PanelTypes.Drop);
             }
             MainWnd?.Show();
             // Show alone may leave a minimized or background window where it is; this brings it to

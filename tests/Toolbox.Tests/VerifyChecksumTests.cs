@@ -1,10 +1,14 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using VerifyChecksum;
+using VerifyChecksum.Properties;
 using Xunit;
 
 namespace Toolbox.Tests
@@ -28,35 +32,42 @@ namespace Toolbox.Tests
         [InlineData(ChecksumType.SHA256)]
         [InlineData(ChecksumType.SHA512)]
         [InlineData(ChecksumType.CRC32)]
-        public void ComputesHexOfFileAndSetsResultBeforeCompletion(ChecksumType type)
+        public async Task ComputesHexOfFileAndSetsResultBeforeCompletion(ChecksumType type)
         {
             string expected = type == ChecksumType.CRC32 ? "cbf43926" : hex((HashAlgorithm)CryptoConfig.CreateFromName(type.ToString()));
             var hash = newHash();
             string resultInHandler = null;
             hash.CalculationCompleted += h => resultInHandler = h.Result;
-            Assert.Equal(expected, hash.calculateHashAsync(_file, HashAlgorithms.setHashAlgorithm(type), CancellationToken.None).Result);
+            Assert.Equal(expected, await hash.calculateHashAsync(_file, HashAlgorithms.setHashAlgorithm(type), CancellationToken.None));
             Assert.Equal(expected, resultInHandler);
         }
 
         [Fact]
-        public void CancelRaisesCanceledAndGivesNoResult()
+        public void EachChecksumTypeHasItsTextUnderItsDescriptionKey()
+        {
+            foreach (ChecksumType type in Enum.GetValues(typeof(ChecksumType)))
+                Assert.NotNull(Strings.ResourceManager.GetString(typeof(ChecksumType).GetField(type.ToString()).GetCustomAttribute<DescriptionAttribute>().Description));
+        }
+
+        [Fact]
+        public async Task CancelRaisesCanceledAndGivesNoResult()
         {
             var hash = newHash();
             bool canceled = false, completed = false;
             hash.CalculationCanceled += () => canceled = true;
             hash.CalculationCompleted += h => completed = true;
-            Assert.Null(hash.calculateHashAsync(_file, HashAlgorithms.setHashAlgorithm(ChecksumType.MD5), new CancellationToken(true)).Result);
+            Assert.Null(await hash.calculateHashAsync(_file, HashAlgorithms.setHashAlgorithm(ChecksumType.MD5), new CancellationToken(true)));
             Assert.True(canceled);
             Assert.False(completed);
         }
 
         [Fact]
-        public void UnreadableFileRaisesFailed()
+        public async Task UnreadableFileRaisesFailed()
         {
             var hash = newHash();
             HashAlgorithms failed = null;
             hash.CalculationFailed += h => failed = h;
-            Assert.Null(hash.calculateHashAsync(_file + ".missing", HashAlgorithms.setHashAlgorithm(ChecksumType.SHA256), CancellationToken.None).Result);
+            Assert.Null(await hash.calculateHashAsync(_file + ".missing", HashAlgorithms.setHashAlgorithm(ChecksumType.SHA256), CancellationToken.None));
             Assert.Same(hash, failed);
         }
     }
