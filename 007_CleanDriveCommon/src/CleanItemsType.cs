@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using CleanerBase;
+using static CleanDriveCommon.CleanerBase;
 
 namespace CleanDriveCommon
 {

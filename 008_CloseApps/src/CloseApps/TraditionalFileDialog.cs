@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using Microsoft.Win32;
 using ToolboxCommon;
+using DialogResult = System.Windows.Forms.DialogResult;
 
 namespace CloseApps
 {
