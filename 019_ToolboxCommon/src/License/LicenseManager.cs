@@ -231,6 +231,8 @@ namespace ToolboxCommon.License
                 _account = new Account();
             if (_license == null)
                 _license = new License(_account);
+            if (!string.IsNullOrEmpty(Prefs.WebDomain))
+                _license.SetWebDomain(Prefs.WebDomain, _account, _license);
             if (!LazyInitialize)
                 Heartbeat.update();
             traceInfo("init");
@@ -552,7 +554,7 @@ namespace ToolboxCommon.License
             // very large count.
             var days = DateTime.Today - License.GetExpirationDate().GetValueOrDefault().Date;
             CEP.log("BuyClicked", new CEPDictionary() { { "Location", location }, { "DaysLeft", DaysLeft() }, { "ToolName", toolName}, { "TrialExpiredDays", days.TotalDays.ToString() } }, null);
-            Process.Start(ToolboxCommon.License.Links.getBuyLink());
+            Process.Start(Links.getBuyLink());
         }
         public static Result launchRenewUrl()
         {
