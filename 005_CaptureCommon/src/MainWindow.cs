@@ -36,7 +36,7 @@ namespace CaptureCommon
         protected override void preparePanels(ToolPanelCollection panels)
         {
             panels.add(PanelTypes.About, new AboutPanel(), null);
-            panels.add(PanelTypes.Pref, new PrefPanel(), null);
+            panels.add(PanelTypes.Preferences, new PrefPanel(), null);
         }
     }
 }

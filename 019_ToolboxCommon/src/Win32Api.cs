@@ -32,6 +32,7 @@ namespace ToolboxCommon
             public int top;
             public int right;
             public int bottom;
+            public bool isEmpty() { return right <= left || bottom <= top; }
         }
 
         [StructLayout(LayoutKind.Sequential)]

@@ -98,7 +98,7 @@ namespace WinRTWrappers {
 			toast.Dismissed += toast_Dismissed;
 
 			// Show the toast. Be sure to specify the AppUserModelId on your application's shortcut!
-			ToastNotificationManager.CreateToastNotifier(ShellDll.GetCurrentAppID(AppName)).Show(toast);
+			ToastNotificationManager.CreateToastNotifier(ToolboxCommon.ShellApi.GetCurrentAppID(AppName)).Show(toast);
 		}
 		/// <summary>
 		/// Raised for any dismissal reason; the reason in args is not passed on.
