@@ -332,11 +332,11 @@ namespace CleanDriveCommon
 
                 if (anInt != 0)
                     Logging.PTLog("Empty RecycleBin failure: {0}", Marshal.GetExceptionForHR(anInt));
-                // The bin is queried again after emptying, and CleanedSize is set to the size
-                // found, so it reports the value read back rather than the size before cleaning.
+                // The bin is queried again after emptying: freed = old size - new size.
+                var oldSize = Size;
+                Size = 0;
                 queryRecycleBin();
-                // Size is not reset before the query, and the per-drive path adds to it.
-                CleanedSize = Size;
+                CleanedSize = Math.Max(0, oldSize - Size);
                 onCleanFinished();
             }
 
