@@ -401,7 +401,7 @@ namespace ToolboxCommon
 			}},
 			{ typeof(double),   (k, n, v) => k.SetValue(n, BitConverter.DoubleToInt64Bits((double)v), RegistryValueKind.QWord)},
 			{ typeof(DateTime), (k, n, v) => k.SetValue(n, ((DateTime)v).ToBinary(), RegistryValueKind.QWord)},
-			{ typeof(byte),     (k, n, v) => k.SetValue(n, (int)v, RegistryValueKind.DWord)         },
+			{ typeof(byte),     (k, n, v) => k.SetValue(n, (int)(byte)v, RegistryValueKind.DWord)   },
 			{ typeof(byte[]),   (k, n, v) => k.SetValue(n, (byte[])v, RegistryValueKind.Binary)     },
 		};
 		public object getValueRaw(string valueName)

@@ -163,5 +163,20 @@ namespace Toolbox.Tests
             doc.DocumentElement["UpdateEnabled"].InnerText = "0";
             Assert.Null(choose(new Version(1, 5, 0, 0)));
         }
+
+        // ToolPreferences is a WPF object: its savers and converters are the rules save and load run through.
+        [Fact]
+        public void BytePreferencesAreSavedAndReadBack()
+        {
+            var t = typeof(ToolPreferences);
+            var savers = (System.Collections.IDictionary)t.GetField("_valueSavers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var converters = (System.Collections.IDictionary)t.GetField("_typeConverters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\ToolboxTests"))
+            {
+                ((Delegate)savers[typeof(byte)]).DynamicInvoke(key, "b", (byte)7);
+                Assert.Equal((byte)7, ((Delegate)converters[typeof(byte)]).DynamicInvoke(key.GetValue("b")));
+            }
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\ToolboxTests");
+        }
     }
 }
