@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows;
 using Microsoft.Win32;
 using ToolboxCommon;
+using VerifyChecksum.Properties;
 
 namespace VerifyChecksum
 {
@@ -24,6 +25,8 @@ namespace VerifyChecksum
         {
             var vp = new VerifyPanel();
             vp.OpenButtonPressed = onOpenButtonPressed;
+            vp.dropFileCanvas.DropInitTxt = Strings.dropFile;
+            vp.dropFileCanvas.CanvasAction = Strings.openFile;
             // The panel reports an algorithm change; the file shown, if any, is calculated again.
             vp.RecalculateHash += p => { if (p.FullFileName != null) calculate(p.FullFileName); };
             panels.add(PanelTypes.Drop, vp);

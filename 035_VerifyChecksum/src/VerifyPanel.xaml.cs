@@ -187,7 +187,7 @@ namespace VerifyChecksum
                 _compareBackGrd.Visibility = Visibility.Visible;
             }
             // Placeholder texts and empty strings never count as a value to compare.
-            if (CalculatedHash != string.Empty && CalculatedHash != Strings.uploadedFileChecksum && CalculatedHash != Strings.progressString
+            if (CalculatedHash != string.Empty && CalculatedHash != Strings.uploadedFileChecksum
              && _compareString.Text != string.Empty && _compareString.Text != Strings.compareTxt)
             {
                 // Case-insensitive, so a pasted uppercase reference matches the lowercase hex

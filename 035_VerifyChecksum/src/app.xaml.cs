@@ -42,7 +42,7 @@ namespace VerifyChecksum
         protected override void OnExit(ExitEventArgs e)
         {
             base.OnExit(e);
-            // Reported after base.OnExit so the Closed state is the last state sent.
+            // Reported after base.OnExit so the Off state is the last state sent.
             _toolChannel.SetToolState(ToolStates.Off);
         }
         public void OnFirstInstance(string[] args)

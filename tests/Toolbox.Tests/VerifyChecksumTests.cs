@@ -50,15 +50,17 @@ namespace Toolbox.Tests
         }
 
         [Fact]
-        public async Task CancelRaisesCanceledAndGivesNoResult()
+        public async Task CancelStopsTheCalculationThatStarts()
         {
             var hash = newHash();
-            bool canceled = false, completed = false;
-            hash.CalculationCanceled += () => canceled = true;
-            hash.CalculationCompleted += h => completed = true;
-            Assert.Null(await hash.calculateHashAsync(_file, HashAlgorithms.setHashAlgorithm(ChecksumType.MD5), new CancellationToken(true)));
-            Assert.True(canceled);
-            Assert.False(completed);
+            typeof(HashAlgorithms).GetField("cts", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hash, new CancellationTokenSource());
+            hash.FilePath = _file;
+            var canceled = new TaskCompletionSource<bool>();
+            hash.CalculationCanceled += () => canceled.TrySetResult(true);
+            hash.CalculationCompleted += h => canceled.TrySetResult(false);
+            hash.cancel();
+            hash.start();
+            Assert.True(await canceled.Task);
         }
 
         [Fact]
