@@ -9,8 +9,7 @@ namespace ToolboxCommon {
         Menu,
         Notification,
         TrialBanner,
-        UriSchema,
-        Banner
+        UriSchema
     }
 
     /// <summary>

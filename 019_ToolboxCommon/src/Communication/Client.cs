@@ -46,7 +46,6 @@ namespace ToolboxCommon.Communication {
                     pipe.Connect(ConnectTimeoutMs);
                     using (var ms = new MemoryStream()) {
                         packet.write(ms);
-                        // One write, so the packet is one message of the server's pipe.
                         pipe.Write(ms.GetBuffer(), 0, (int)ms.Length);
                     }
                     pipe.Flush();
