@@ -210,7 +210,7 @@ namespace Agent
 
         protected override void showHeartBeatErrorInst(ToolboxCommon.License.Result result)
         {
-            licenseSwitchPanelInst(LicensePanels.Expired);
+            licenseSwitchPanelInst(LicensePanels.ExpiredPanel);
             
             ((ExpiredPanel)_curPanel).showHeartBeatError(result);
 

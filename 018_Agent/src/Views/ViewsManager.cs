@@ -275,7 +275,7 @@ namespace Agent.Views
 			{
 				if (LicenseManager.License.IsTrial())
 				{
-					return switchPanel(LicensePanels.TimeToBuyPanel, forceNoAnimation);
+					return switchPanel(LicensePanels.TimeToBuy, forceNoAnimation);
 				}
 
 				var expTime = LicenseManager.License.GetExpirationDate();
@@ -429,11 +429,11 @@ namespace Agent.Views
 					return new RegisterFromReferral();
 				case LicensePanels.ExpiredPanel:
 					return new ExpiredPanel();
-				case LicensePanels.TimeToBuyPanel:
+				case LicensePanels.TimeToBuy:
 					return new TimeToBuyPanel();
-				case LicensePanels.ConfirmAccount:
+				case LicensePanels.ConfirmAccountPanel:
 					return new ConfirmAccountPanel();
-				case LicensePanels.TrialOverPanel:
+				case LicensePanels.TrialOver:
 					return new TrialOverPanel(false);
 				case LicensePanels.TrialIsOverCantBuy:
 					return new TrialOverPanel(true);

@@ -99,7 +99,7 @@ namespace Agent.License.Views
 
 		#region Overrides...
 
-		override public ToolboxCommon.LicensePanels PanelType { get { return LicensePanels.Expired; } }
+		override public ToolboxCommon.LicensePanels PanelType { get { return LicensePanels.ExpiredPanel; } }
 
 		/// <summary>
 		/// This panel never checks the referral date.
