@@ -396,8 +396,9 @@ namespace ArchiveCommon
                         {
                             // The password prompt ends without '\r', so it is handled as soon as
                             // its text is complete. With -bsp1, progress lines are redrawn with
-                            // '\r', which is why '\r' closes a line here.
-                            if(HandlePasswordQuestion(line) || ch == '\r')
+                            // '\r', which is why '\r' closes a line here; so does '\n', the only
+                            // line end of 7-Zip's output outside Windows.
+                            if(HandlePasswordQuestion(line) || ch == '\r' || ch == '\n')
                             {
                                 if(LookForProgressInOutput(line, validateOnly) == false)
                                     IsFinished = true;
@@ -476,7 +477,8 @@ namespace ArchiveCommon
             {
                 WasWrongPass = true;
             }
-            else if (outputLine.Contains("Can not open the file as archive"))
+            // Newer 7-Zip versions spell it "Cannot open the file as archive".
+            else if (outputLine.Contains("Can not open the file as archive") || outputLine.Contains("Cannot open the file as archive"))
             {
                 NotAnArchive = true;
             }

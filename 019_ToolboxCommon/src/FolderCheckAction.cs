@@ -5,6 +5,10 @@ namespace ToolboxCommon {
     public enum FolderCheckAction {
         None,
         CheckSilent,
-        CheckMessage
+        CheckMessage,
+        /// <summary>
+        /// A missing folder is created; one that can't be made or written falls back silently.
+        /// </summary>
+        Create
     }
 }

@@ -208,6 +208,11 @@ namespace ToolboxCommon
             // id. With CheckMessage the user sees an error and null is returned.
             if (check != FolderCheckAction.None && !string.IsNullOrEmpty(path))
             {
+                if (check == FolderCheckAction.Create && !Directory.Exists(path))
+                {
+                    try { Directory.CreateDirectory(path); }
+                    catch (Exception ex) { Logging.PTLog("Can't create folder {0}: {1}", path, ex.Message); }
+                }
                 if (!Directory.Exists(path))
                 {
                     if( check == FolderCheckAction.CheckMessage )
