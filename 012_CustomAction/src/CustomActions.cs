@@ -233,7 +233,7 @@ namespace CustomAction
         [CustomAction]
         public static ActionResult TurnOffNotificationManager(Session session)
         {
-            return LaunchProcessWithArgs(session, "ToolboxNotificationManager.exe", "--turnoff");
+            return LaunchProcessWithArgs(session, "ContosoNotificationManager.exe", "--turnoff");
         }
 
 

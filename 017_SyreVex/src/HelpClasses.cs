@@ -186,7 +186,7 @@ namespace SyreVex
 
 		internal static bool KeepNotifiesInRegistry {
 			// A nonzero value keeps notification keys in the registry after they are read.
-			get { return App.getRegInt("DbgKeepNotify", 0, "Software\\Parallels\\Parallels Toolbox\\Tools\\SyreVex") != 0; }
+			get { return App.getRegInt("DbgKeepNotify", 0, NotificationDefines.RegistryPath) != 0; }
 		}
 
 		internal static bool IsNotificationsEnabled {
@@ -208,7 +208,7 @@ namespace SyreVex
 				return null;
 			try {
 				// CreateSubKey opens the parent key, creating it if needed.
-				using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Parallels\\Parallels Toolbox\\Tools\\SyreVex")) {
+				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(NotificationDefines.RegistryPath)) {
 					if (key != null) {
 						NotificationBase info = null;
 						using (RegistryKey nKey = key.OpenSubKey(keyName)) {

@@ -65,8 +65,7 @@ namespace SyreVex
 				DateTime date;
 				if (App.parseDate($"{interval[0]}", out date))
 					StartTime = date;
-				// Assumes a second element; an interval with a single entry throws here.
-				if (App.parseDate($"{interval[1]}", out date))
+				if (interval.Length > 1 && App.parseDate($"{interval[1]}", out date))
 					EndTime = date;
 			}
 

@@ -216,6 +216,7 @@ namespace SyreVex
 		internal void showNotification(IPNCustomNotification notification)
 		{
 			_notification = notification;
+			_caption.Text = notification.Title;
 
 			// Stays cloaked until content loads, so the user never sees an empty frame.
 			cloakWindow(true);
@@ -319,7 +320,7 @@ namespace SyreVex
 			IPNManager.sendIpnReportStatus(_notification.Id, IPNManager.ReportStatuses.ActionButton);
 			// The show-window command is delayed by 200 ms after reporting the click.
 			Utils.performActionAfterTimeout(200, () => {
-				IPNManager.sendIpnCommand(new IpnActionsPacket { Actions = IpnActionsPacket.IpnActions.ShowWindow });
+				IPNManager.sendIpnCommand(new IpnActionsPacket { Actions = IpnActionsPacket.IpnActions.OpenAgentWindow });
 			});
 		}
 

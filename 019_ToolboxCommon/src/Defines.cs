@@ -74,6 +74,8 @@ namespace ToolboxCommon
 
         public static readonly string EulaUrl = "https://eula.example/toolbox-win/{0}/eula.rtf";
 
+        public static readonly string IpnListUrl = "https://download.vendor.example/toolbox-win/ipn_list.json";
+
         public static string getBuyLink()
         {
             string buyLink = getUrlRef();

@@ -64,24 +64,25 @@ namespace ToolboxCommon.Notifications {
                 var ser = new JavaScriptSerializer();
 
 
+                // The short keys are the ones the notification manager reads back.
                 var data = new 
                 {
-                    AppID = AppID,
-                    Argument = Argument,
-                    AppName = AppName,
-                    Title= Title,
-                    Subtitle = Subtitle,
-                    InformativeText = InformativeText,
-                    ActionButtonTitle= ActionButtonTitle,
-                    OtherButtonTitle = OtherButtonTitle,
-                    ContentImagePath = ContentImagePath,
-                    LogoImagePath = LogoImagePath,
-                    ButtonAction = ButtonAction?.serialize(),
-                    OtherButtonAction = OtherButtonAction?.serialize(),
-                    ToastAction = ToastAction?.serialize(),
-                    Sound = Sound.ToString(),
-                    Group = Group,
-                    Tag = Tag
+                    id = AppID,
+                    a = Argument,
+                    an = AppName,
+                    t = Title,
+                    s = Subtitle,
+                    i = InformativeText,
+                    abt = ActionButtonTitle,
+                    obt = OtherButtonTitle,
+                    ci = ContentImagePath,
+                    lip = LogoImagePath,
+                    aba = ButtonAction?.serialize(),
+                    oba = OtherButtonAction?.serialize(),
+                    ta = ToastAction?.serialize(),
+                    sd = Sound.ToString(),
+                    g = Group,
+                    tag = Tag
                 };
                 return ser.Serialize( data );
             }
