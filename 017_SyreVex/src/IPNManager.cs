@@ -82,11 +82,11 @@ namespace SyreVex
 		/// </summary>
 		internal static void processNotificationClick(long id, string url, bool isButton)
 		{
-			CEP.log("IPNClicked", new CEPDictionary { { "Id", id }, { "Source", isButton ? "Button" : "Body" } });
 			sendIpnReportStatus(id, isButton ? ReportStatuses.ActionButton : ReportStatuses.Body);
 			IPNNotification.storeState(id, IPNNotification.States.Action);
 			if (!string.IsNullOrEmpty(url))
 				Utils.openLink(url);
+			CEP.log("IPNClicked", new CEPDictionary { { "Id", id }, { "Source", isButton ? "Button" : "Body" } });
 		}
 
 		/// <summary>

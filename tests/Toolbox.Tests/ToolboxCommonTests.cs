@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Toolbox.Tests
 {
+    [Collection("Agent pipe")]
     public class CommunicationTests
     {
         [Fact]

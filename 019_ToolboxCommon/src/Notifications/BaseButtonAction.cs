@@ -57,12 +57,15 @@ namespace ToolboxCommon.Notifications {
 
         /// <summary>
         /// The type list is captured once, so only assemblies loaded by that point can be rebuilt.
-        /// GetTypes throws on an assembly it cannot load.
+        /// Types that cannot be loaded (a dependency missing) are skipped.
         /// </summary>
         private static Type[] _btnActionsTypes = prepareButtonActionsTypes();
         private static Type[] prepareButtonActionsTypes() {
             var baseType = typeof( BaseButtonAction );
-            return AppDomain.CurrentDomain.GetAssemblies().SelectMany( asm => asm.GetTypes() ).Where( tp => baseType.IsAssignableFrom( tp ) ).ToArray();
+            return AppDomain.CurrentDomain.GetAssemblies().SelectMany( asm => {
+                try { return asm.GetTypes(); }
+                catch( System.Reflection.ReflectionTypeLoadException e ) { return e.Types.Where( tp => tp != null ).ToArray(); }
+            } ).Where( tp => { try { return baseType.IsAssignableFrom( tp ); } catch { return false; } } ).ToArray();
         }
     }
 
