@@ -35,7 +35,7 @@ namespace RecordCommon
         {
             ShortFileName = Utils.defaultFormatDateTime(Strings.recordFileName, DateTime.Now);
 
-            if (audioEndpoint == null || audioEndpoint.DevType == CapturEndPoint.DeviceType.None)
+            if (audioEndpoint == null || audioEndpoint.DevType == AudioSourceType.NoAudio)
                 _audioDevicesCount = 0;
             else
                 _audioDevicesCount = audioEndpoint.isMixed ? 2 : 1;

@@ -60,10 +60,10 @@ namespace RecordCommon
             Top = screenBottomEdge - this.ActualHeight - 96.0 / dpiFactor * 0.4;
             Left = screenXCenter - this.ActualWidth / 2;
 
-            Int32 extStyle = (Int32)Win32Api.GetWindowLong(Handle, Win32Api.SWL_Index.EXSTYLE);
+            Int32 extStyle = (Int32)Win32Api.GetWindowLong(Handle, Win32Api.SWL_Index.GWL_EXSTYLE);
             // The tool-window style keeps the overlay out of the taskbar and Alt+Tab.
-            extStyle |= Win32Api.EXS_TOOLWINDOW;
-            Win32Api.SetWindowLong(Handle, Win32Api.SWL_Index.EXSTYLE, (IntPtr)extStyle);
+            extStyle |= (Int32)Win32Api.WindowStyles.WS_EX_TOOLWINDOW;
+            Win32Api.SetWindowLong(Handle, Win32Api.SWL_Index.GWL_EXSTYLE, (IntPtr)extStyle);
 
             HandleCreated.Set();
         }

@@ -1,5 +1,4 @@
 using ToolboxCommon;
-using ToolboxCommon.Resources;
 using System;
 using System.Windows.Media.Imaging;
 
@@ -21,7 +20,7 @@ namespace RecordCommon
         /// <summary>
         /// Without a panel argument, the window opens on the About panel.
         /// </summary>
-        public MainWindow() : base(PanelTypes.AboutPanel)
+        public MainWindow() : base(PanelTypes.About)
         {
             InitializeComponent();
 
@@ -31,10 +30,13 @@ namespace RecordCommon
 
         protected override void preparePanels(ToolPanelCollection panels)
         {
-            panels.add(PanelTypes.AboutPanel, new AboutPanel());
+            var mainPanel = RecordApplication.Instance.createMainPanel();
+            if (mainPanel != null)
+                panels.add(PanelTypes.Drop, mainPanel);
+            panels.add(PanelTypes.About, new AboutPanel());
             // Preferences bind to the shared Recorder, the same object the floating window uses as
             // its DataContext.
-            panels.add(PanelTypes.PreferencesPanel, new PrefPanel() { DataContext = RecordApplication.Recorder });
+            panels.add(PanelTypes.Preferences, new PrefPanel() { DataContext = RecordApplication.Recorder });
         }
     }
 }

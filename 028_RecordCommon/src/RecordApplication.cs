@@ -1,7 +1,6 @@
 using ToolboxCommon;
 using ToolboxCommon.Communication;
 using ToolboxCommon.License;
-using ToolboxCommon.Resources;
 using System;
 using System.Linq;
 using System.Windows;
@@ -12,7 +11,7 @@ namespace RecordCommon
     public partial class RecordApplication : ToolboxApplication, ISingleInstanceApp, IInitializable
     {
         private static String KEEP_FILES_ARG = "--keep-parts";
-        public static FolderPreferences FolderPrefs { get; } = new FolderPreferences(PreferencesOutputFolders.LastUsed, Utils.getCurrentToolName());
+        public static FolderPreferences FolderPrefs { get; } = new FolderPreferences(PreferencesOutputFolders.Recordings, Utils.getCurrentToolName());
 
         //================ for TrayIcon from agent =======================
         private static BitmapImage toolboxIconImage;
@@ -22,7 +21,7 @@ namespace RecordCommon
 
         private Client _toolChannel;
 
-        private ApplicationType Type = ApplicationType.MAIN_APPLICATION;
+        private ApplicationType Type = ApplicationType.Normal;
         internal static String ToolName { get; private set; }
         internal static String ToolAppIconPath { get; private set; }
         internal static RecordType ToolType { get; private set; }
@@ -113,7 +112,7 @@ namespace RecordCommon
             }
 
             ApplicationType type = GetStateToolTypeFromArgs(args);
-            if (type == ApplicationType.MAIN_APPLICATION)
+            if (type == ApplicationType.Normal)
             {
                 // unfortunately this check is necessary. Even after the application window is closed, the application object is still available
                 if (MainWnd != null)
@@ -167,7 +166,7 @@ namespace RecordCommon
             // Recorder must exist before openWindow or mainLogic, because both read it.
             Recorder = new RecordHelper();
 
-            if (Type != ApplicationType.MAIN_APPLICATION)
+            if (Type != ApplicationType.Normal)
                 openWindow(Type);
             else
                 mainLogic(Environment.GetCommandLineArgs());
@@ -198,10 +197,10 @@ namespace RecordCommon
 
         void openWindow(ApplicationType type)
         {
-            if (type == ApplicationType.PREF_WINDOW || type == ApplicationType.ABOUT_WINDOW)
+            if (type == ApplicationType.Preference || type == ApplicationType.About)
                 CEP.log(CEP.ACTION_OPEN_WINDOW, new CEPDictionary
                 {
-                    { "Window", type == ApplicationType.PREF_WINDOW ? "Preferences" : "About" }
+                    { "Window", type == ApplicationType.Preference ? "Preferences" : "About" }
                 }, null);
 
             // A visible window is reused and switched to the requested panel. MAIN_APPLICATION has
@@ -213,20 +212,20 @@ namespace RecordCommon
 
                 switch (type)
                 {
-                    case ApplicationType.PREF_WINDOW:
-                        MainWnd.showPanel(PanelTypes.PreferencesPanel);
+                    case ApplicationType.Preference:
+                        MainWnd.showPanel(PanelTypes.Preferences);
                         break;
-                    case ApplicationType.ABOUT_WINDOW:
-                        MainWnd.showPanel(PanelTypes.AboutPanel);
+                    case ApplicationType.About:
+                        MainWnd.showPanel(PanelTypes.About);
                         break;
                 }
             }
             else
             {
-                if (type == ApplicationType.PREF_WINDOW)
-                    MainWnd = new MainWindow(PanelTypes.PreferencesPanel);
-                else if (type == ApplicationType.ABOUT_WINDOW)
-                    MainWnd = new MainWindow(PanelTypes.AboutPanel);
+                if (type == ApplicationType.Preference)
+                    MainWnd = new MainWindow(PanelTypes.Preferences);
+                else if (type == ApplicationType.About)
+                    MainWnd = new MainWindow(PanelTypes.About);
                 else
                     MainWnd = new MainWindow();
 
@@ -280,7 +279,7 @@ namespace RecordCommon
             // agent channel.
             _sharedMemory.SetData(active, CommonDefines.RECORDING_TOOLS_ID);
             
-            _toolChannel.SetToolState(active ? ToolStates.Running : ToolStates.Idle);
+            _toolChannel.SetToolState(active ? ToolStates.On : ToolStates.Off);
         }
         
         internal static void sendBlinkToAgent(bool blink)
@@ -289,6 +288,20 @@ namespace RecordCommon
             // This uses the icons loaded in initialize. true selects the active icon.
             packet.asPng(blink ? toolboxRedImage : toolboxIconImage);
             Instance._toolChannel.sendCommand(packet);
+        }
+
+        /// <summary>
+        /// The tool's recording on the chosen sound source into filePath; null when it can't start.
+        /// </summary>
+        protected internal virtual IRecordSession startRecordSession(CapturEndPoint audioSource, String filePath)
+        {
+            return null;
+        }
+
+        /// <summary>The tool's main panel in its window, shown beside About and Preferences; none by default.</summary>
+        protected internal virtual FrameworkElement createMainPanel()
+        {
+            return null;
         }
 
         protected override void onExitEvent()
