@@ -84,7 +84,7 @@ namespace DownloadVideo
             for (int attemptIdx = 0; attemptIdx < MAX_ATTEMPTS_COUNT && DateTime.Now - startTime < MAX_ATTEMPTS_TIME; ++attemptIdx)
             {
                 _dlProcess = new Process();
-                _dlProcess.StartInfo.FileName = Downloader.YouTube.YouTubeDLExePath;
+                _dlProcess.StartInfo.FileName = DownloaderCommon.Downloader.YouTube.YouTubeDLExePath;
                 _dlProcess.StartInfo.WorkingDirectory = Utils.getInstallLocation();
                 _dlProcess.StartInfo.Arguments = getArgumentsString(url, fmt, filePath, isVerbose, downloadSubtitles);
                 _dlProcess.StartInfo.UseShellExecute = false;
@@ -162,7 +162,7 @@ namespace DownloadVideo
             if (String.IsNullOrEmpty(e.Data))
                 return;
 
-            _processOutput += string.Format("{0} Error >>> {1}\r\n", DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss.ms]"), e.Data);
+            _processOutput += string.Format("{0} Error >>> {1}\r\n", DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss.fff]"), e.Data);
             Logging.PTLog("Error >>> " + e.Data);
         }
 
@@ -175,7 +175,7 @@ namespace DownloadVideo
             if (String.IsNullOrEmpty(e.Data))
                 return;
 
-            _processOutput += string.Format("{0} {1}\r\n", DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss.ms]"), e.Data);
+            _processOutput += string.Format("{0} {1}\r\n", DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss.fff]"), e.Data);
 
             //raise progress change
             string[] splitted = e.Data.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);

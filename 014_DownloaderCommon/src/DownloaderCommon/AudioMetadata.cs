@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using CSCore.Streams;
 using System.Web;
 using ToolboxCommon;
 

@@ -1598,7 +1598,7 @@ namespace DownloaderCommon
                 if (IsVideo)
                 {
                     // The output is .mp4 unless it is webm with no mp4 conversion requested.
-                    if (_vidExt != MediaGrabber.WEBM || _convertOptions == ConvertOptions.ConvertToMp4 || _convertOptions == ConvertOptions.Mp4LowerQuality)
+                    if (_vidExt != MediaGrabber.WEBM || _convertOptions == ConvertOptions.ConvertToMp4 || _convertOptions == ConvertOptions.Mp4InLowerQuality)
                     {
                         targetExt = ".mp4";
                     }

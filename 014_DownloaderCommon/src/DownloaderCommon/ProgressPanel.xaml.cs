@@ -74,7 +74,7 @@ namespace DownloaderCommon
             catch
             {
                 CEP.log(CEP.ACTION_STOP, null, new CEPDictionary { { "Status", "InvalidLink" } });
-                MsgBox.showModal(StringSubsitution.ReplaceParams(Strings.errInvalidLinkLong), Strings.errInvalidLinkShort, MsgBoxButton.OK, MsgBoxImage.ERROR);
+                MsgBox.showModal(StringSubsitution.ReplaceParams(Strings.errInvalidLinkLong), Strings.errInvalidLinkShort, MsgBoxButton.OK, MsgBoxImage.Error);
                 return null;
             }
 
@@ -116,7 +116,7 @@ namespace DownloaderCommon
 
                           DownloadFile pendingEntity = tmp ?? Helpers.getDownloadFile(current, info.targetPath);
                           pendingEntity.ID = info.grabber.ID;
-                          pendingEntity.ParentID = info.parent == null ? (Nullable<Guid>)null : info.parent.grabber.ID;
+                          pendingEntity.ParentID = info.parent == null ? null : info.parent.grabber.ID;
 
                           pendingEntity.IsPartial = true;
                           // Positions are added to the stored values, not replaced, so the offsets
@@ -133,8 +133,8 @@ namespace DownloaderCommon
                           pendingEntity.IsInvalid = false;
 
                           // State was set to Pending just above, so the stored state here always
-                          // comes out as Pause.
-                          pendingEntity.State = (DownloadState)(info.grabber.State == DownloadState.Analyzing ? info.grabber.State : DownloadState.Pause);
+                          // comes out as Pending.
+                          pendingEntity.State = (DownloadState)(info.grabber.State == DownloadState.Analyzing ? info.grabber.State : DownloadState.Pending);
                           // A single video keeps the name shown in its row; a playlist entry uses
                           // its own target file name.
                           pendingEntity.VideoName = pendingEntity.ParentID == null ? current.VideoFileName : info.grabber.targetFileName;
@@ -335,7 +335,7 @@ namespace DownloaderCommon
                 if (!System.Windows.Clipboard.ContainsText())
                 {
                     CEP.log(CEP.ACTION_STOP, null, new CEPDictionary { { "Status", "InvalidLink" } });
-                    MsgBox.showModal(StringSubsitution.ReplaceParams(Strings.errInvalidLinkLong), Strings.errInvalidLinkShort, MsgBoxButton.OK, MsgBoxImage.ERROR);
+                    MsgBox.showModal(StringSubsitution.ReplaceParams(Strings.errInvalidLinkLong), Strings.errInvalidLinkShort, MsgBoxButton.OK, MsgBoxImage.Error);
                     return null;
                 }
                 // Cancels the playlist in progress before the pasted link starts.
@@ -352,7 +352,7 @@ namespace DownloaderCommon
                 // Clipboard access can throw while another process holds the clipboard; the user
                 // then gets the same invalid-link message.
                 Logging.PTLog("Can't get data from clipboard: {0}", ex);
-                MsgBox.showModal(StringSubsitution.ReplaceParams(Strings.errInvalidLinkLong), Strings.errInvalidLinkShort, MsgBoxButton.OK, MsgBoxImage.ERROR);
+                MsgBox.showModal(StringSubsitution.ReplaceParams(Strings.errInvalidLinkLong), Strings.errInvalidLinkShort, MsgBoxButton.OK, MsgBoxImage.Error);
             }
 
             return null;
