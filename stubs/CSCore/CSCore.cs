@@ -75,18 +75,25 @@ namespace CSCore.MediaFoundation
         private readonly string _pcmFile = System.IO.Path.GetTempFileName();
         private readonly string _targetFile;
         private readonly int _bitRate;
+        private readonly bool _aac;
         private NAudio.Wave.WaveFileWriter _pcm;
 
-        private MediaFoundationEncoder(WaveFormat format, string targetFile, int bitRate)
+        private MediaFoundationEncoder(WaveFormat format, string targetFile, int bitRate, bool aac = false)
         {
             _targetFile = targetFile;
             _bitRate = bitRate;
+            _aac = aac;
             _pcm = new NAudio.Wave.WaveFileWriter(_pcmFile, new NAudio.Wave.WaveFormat(format.SampleRate, format.BitsPerSample, format.Channels));
         }
 
         public static MediaFoundationEncoder CreateMP3Encoder(WaveFormat format, string targetFile, int bitRate)
         {
             return new MediaFoundationEncoder(format, targetFile, bitRate);
+        }
+
+        public static MediaFoundationEncoder CreateAACEncoder(WaveFormat format, string targetFile, int bitRate)
+        {
+            return new MediaFoundationEncoder(format, targetFile, bitRate, true);
         }
 
         public static void EncodeWholeSource(MediaFoundationEncoder encoder, IWaveSource source)
@@ -109,12 +116,35 @@ namespace CSCore.MediaFoundation
             {
                 NAudio.MediaFoundation.MediaFoundationApi.Startup();
                 using (var reader = new NAudio.Wave.WaveFileReader(_pcmFile))
-                    NAudio.Wave.MediaFoundationEncoder.EncodeToMp3(reader, _targetFile, _bitRate);
+                {
+                    if (_aac)
+                        NAudio.Wave.MediaFoundationEncoder.EncodeToAac(reader, _targetFile, _bitRate);
+                    else
+                        NAudio.Wave.MediaFoundationEncoder.EncodeToMp3(reader, _targetFile, _bitRate);
+                }
             }
             finally
             {
                 System.IO.File.Delete(_pcmFile);
             }
         }
+    }
+}
+
+namespace CSCore.Codecs.WAV
+{
+    /// <summary>Writes the PCM written to it as a WAV file.</summary>
+    public class WaveWriter : IWriteable, IDisposable
+    {
+        private readonly NAudio.Wave.WaveFileWriter _writer;
+
+        public WaveWriter(string fileName, WaveFormat format)
+        {
+            _writer = new NAudio.Wave.WaveFileWriter(fileName, new NAudio.Wave.WaveFormat(format.SampleRate, format.BitsPerSample, format.Channels));
+        }
+
+        public void Write(byte[] buffer, int offset, int count) => _writer.Write(buffer, offset, count);
+
+        public void Dispose() => _writer.Dispose();
     }
 }
