@@ -12,9 +12,9 @@ namespace Archive
         {
             switch (str)
             {
-                case (CommonStrings.archiveCompleted):
+                case (CommonStrings.completed):
                     return Properties.Strings.completed;
-                case (CommonStrings.archiveFailed):
+                case (CommonStrings.failed):
                     return Properties.Strings.failed;
                 case (CommonStrings.failedToProcess):
                     return Properties.Strings.failedToProcess;

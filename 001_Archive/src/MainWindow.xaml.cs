@@ -32,7 +32,7 @@ namespace Archive
         //-----------------------------------------------
 
         //empty constructor
-        public MainWindow() : this(PanelTypes.All) { }
+        public MainWindow() : this(PanelTypes.Undefined) { }
 
         public MainWindow(PanelTypes panel)
             : base(panel)
@@ -71,7 +71,7 @@ namespace Archive
             if (_isClosing) return;
             
             _isClosing = true;
-            var progPanel = getPanel<ProgressPanel>(PanelTypes.ProgressPanel);
+            var progPanel = getPanel<ProgressPanel>(PanelTypes.Progress);
 
             if (!progPanel.IsAnyRunning()) return;
             
@@ -82,7 +82,7 @@ namespace Archive
 
             if (shutdownStarted || ToolboxCommon.Controls.MsgBox.showModal(subDescription, subTitle, 
                                                                            ToolboxCommon.Controls.MsgBoxButton.YesNo, 
-                                                                           ToolboxCommon.Controls.MsgBoxImage.Warning) == ToolboxCommon.Controls.MsgBoxResult.Yes)
+                                                                           ToolboxCommon.Controls.MsgBoxImage.Warning) == ToolboxCommon.Controls.MsgBoxResult.DefaultAction)
             {
                 progPanel.CancelAllRunningProcesses();
                 return;
@@ -100,7 +100,7 @@ namespace Archive
         /// </summary>
         public void ForceClose()
         {
-            var progPanel = getPanel<ProgressPanel>(PanelTypes.ProgressPanel);
+            var progPanel = getPanel<ProgressPanel>(PanelTypes.Progress);
             
             progPanel.CancelAllRunningProcesses();
             Close();
@@ -108,7 +108,7 @@ namespace Archive
 
         public bool CanShutdown()
         {
-            var progPanel = getPanel<ProgressPanel>(PanelTypes.ProgressPanel);
+            var progPanel = getPanel<ProgressPanel>(PanelTypes.Progress);
 
             if (progPanel.IsAnyRunning()) return false;
             return true;
@@ -121,9 +121,9 @@ namespace Archive
         {
             // Leaving or entering preferences with the password box checked but empty unchecks it,
             // so UsePassword is never on with an empty password.
-            if (args.Previous == PanelTypes.PrefsPanel || args.Next == PanelTypes.PrefsPanel)
+            if (args.Previous == PanelTypes.Preferences || args.Next == PanelTypes.Preferences)
             {
-                var prefPanel = getPanel<PrefPanel>(PanelTypes.PrefsPanel);
+                var prefPanel = getPanel<PrefPanel>(PanelTypes.Preferences);
                 if (prefPanel.withPasswordChk.IsChecked is true && prefPanel.txtAdvPasswordbox.Password.Length == 0)
                 {
                     prefPanel.withPasswordChk.IsChecked = false;
@@ -140,7 +140,7 @@ namespace Archive
         {
             _dropPanel = new DropPanel();
 
-            panels.add(PanelTypes.Default, _dropPanel, Strings.tabDropTooltip);
+            panels.add(PanelTypes.Drop, _dropPanel, Strings.tabDropTooltip);
             panels.setPanelMaxHeight(_dropPanel, 360);
 
             ProgressPanel progPanel = new ProgressPanel();
@@ -161,8 +161,8 @@ namespace Archive
 
                 if (progPanel.ItemsCount() == 0)
                 {
-                    enableTopPanelButton(PanelTypes.ProgressPanel, false);
-                    showPanel(PanelTypes.Default);
+                    enableTopPanelButton(PanelTypes.Progress, false);
+                    showPanel(PanelTypes.Drop);
                 }
 
             };
@@ -173,14 +173,14 @@ namespace Archive
             progPanel.AddCompletedList(list, OnCancelArchiving);
             App.Prefs.CompletedItemsList = list;
 
-            panels.add(PanelTypes.ProgressPanel, progPanel, Strings.tabProgressTooltip);
-            panels.add(PanelTypes.AboutPanel, new AboutPanel());
-            panels.add(PanelTypes.PrefsPanel, new PrefPanel());
+            panels.add(PanelTypes.Progress, progPanel, Strings.tabProgressTooltip);
+            panels.add(PanelTypes.About, new AboutPanel());
+            panels.add(PanelTypes.Preferences, new PrefPanel());
 
             if (progPanel.ItemsCount() != 0)
-                enableTopPanelButton(PanelTypes.ProgressPanel, true);
+                enableTopPanelButton(PanelTypes.Progress, true);
             else
-                enableTopPanelButton(PanelTypes.ProgressPanel, false);
+                enableTopPanelButton(PanelTypes.Progress, false);
         }
         
         #region Archive Logic
@@ -189,7 +189,7 @@ namespace Archive
         {
             // A null folder means no output folder is set, so the archive path is derived from the
             // input files alone.
-            string extractionFolderPath = ArchivePreferences.FolderPrefs.getFolderPath(FolderCheckAction.OutputToCwd);
+            string extractionFolderPath = ArchivePreferences.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
             string resultPath = ((extractionFolderPath == null) ? SevenZWrapper.GenerateFullResultArchivePath(filePaths) 
                                                                 : SevenZWrapper.GenerateFullResultArchivePath(filePaths, extractionFolderPath));
 
@@ -222,7 +222,7 @@ namespace Archive
                 (SevenZWrapper.FinishedEventArgs args) =>
                 {
                     CEP.log(CEP.ACTION_STOP, new CEPDictionary { { "Status", args.Status.ToString() } }, null);
-                    var progPanel = getPanel<ProgressPanel>(PanelTypes.ProgressPanel);
+                    var progPanel = getPanel<ProgressPanel>(PanelTypes.Progress);
                     
                     // The finished job moves to the completed section before the history is
                     // updated, which is read, appended and reassigned to persist it.
@@ -247,13 +247,13 @@ namespace Archive
             // The password is passed only when the preference is on; an empty string means no
             // password.
             archiver.Archive(filePaths, App.Prefs.UsePassword ? App.Prefs.Password : "");
-            getPanel<ProgressPanel>(PanelTypes.ProgressPanel).AddItem(proc);
-            enableTopPanelButton(PanelTypes.ProgressPanel, true);
-            showPanel(PanelTypes.ProgressPanel);
+            getPanel<ProgressPanel>(PanelTypes.Progress).AddItem(proc);
+            enableTopPanelButton(PanelTypes.Progress, true);
+            showPanel(PanelTypes.Progress);
             //---------------------------------
 
             //clear filepanel
-            getPanel<DropPanel>(PanelTypes.Default).clearPanel();
+            getPanel<DropPanel>(PanelTypes.Drop).clearPanel();
             // Starts the taskbar bar cleared; progress events switch it to Normal.
             reportProgress(TaskbarItemProgressState.None);
             return 0; //success
@@ -265,7 +265,7 @@ namespace Archive
         /// </summary>
         private void reportProgress(TaskbarItemProgressState taskState)
         {
-            var progPanel = getPanel<ProgressPanel>(PanelTypes.ProgressPanel);
+            var progPanel = getPanel<ProgressPanel>(PanelTypes.Progress);
    
             var totalProgress = progPanel.TotalProgress();
             if (App.MainWnd != null)
@@ -288,7 +288,7 @@ namespace Archive
 
         internal int addSingleItem(string file)
         {
-            var dropPanel = getPanel<DropPanel>(PanelTypes.Default);
+            var dropPanel = getPanel<DropPanel>(PanelTypes.Drop);
             
             // A path already listed is rejected with a beep and return value 1; comparison is
             // exact and case-sensitive.
@@ -337,7 +337,7 @@ namespace Archive
                 foreach (string file in dialog.FileNames)
                     addSingleItem(file);
                 
-                showPanel(PanelTypes.Default);
+                showPanel(PanelTypes.Drop);
                 return true;
             }
             
@@ -355,7 +355,7 @@ namespace Archive
             var proc = (SingleArchiveProcess)((System.Windows.Controls.Button)sender).CommandParameter;
 
             proc.Cancel();
-            var progPanel = getPanel<ProgressPanel>(PanelTypes.ProgressPanel);
+            var progPanel = getPanel<ProgressPanel>(PanelTypes.Progress);
             progPanel.RemoveItem(proc);
             
             //refresh completed item list after deleting
@@ -366,8 +366,8 @@ namespace Archive
             //switch to dropPanel if progPanel is empty
             if (progPanel.ItemsCount() == 0)
             {
-                showPanel(PanelTypes.Default);
-                enableTopPanelButton(PanelTypes.ProgressPanel, false);
+                showPanel(PanelTypes.Drop);
+                enableTopPanelButton(PanelTypes.Progress, false);
             }             
         }
 
@@ -375,12 +375,12 @@ namespace Archive
         {
             BorderBrush = SystemColors.ActiveBorderBrush;
 
-            DropPanel dropPanel = getPanel<DropPanel>(PanelTypes.Default);
+            DropPanel dropPanel = getPanel<DropPanel>(PanelTypes.Drop);
             
-            showPanel(PanelTypes.Default);
+            showPanel(PanelTypes.Drop);
 
             if (dropPanel.Visibility != Visibility.Visible)
-                showPanel(PanelTypes.Default);
+                showPanel(PanelTypes.Drop);
 
             dropPanel.pasteCanvasDrop(e.Data);
 
@@ -401,12 +401,12 @@ namespace Archive
         private void MainWindow_DragLeave(object sender, DragEventArgs e)
         {
             BorderBrush = SystemColors.ActiveBorderBrush;
-            getPanel<DropPanel>(PanelTypes.Default).dropFileCanvas.stopDragAnimation();
+            getPanel<DropPanel>(PanelTypes.Drop).dropFileCanvas.stopDragAnimation();
         }
 
         private void ToolMainWindow_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            getPanel<DropPanel>(PanelTypes.Default).MainPanel_KeyDown(sender, e);
+            getPanel<DropPanel>(PanelTypes.Drop).MainPanel_KeyDown(sender, e);
         }
         #endregion
     }
