@@ -81,6 +81,8 @@ namespace EncryptFiles {
 
 			Encryptor.OnWrongPassword += Encryptor_OnWrongPassword;
 			Encryptor.OnValidationCompleted += Encryptor_OnValidationCompleted;
+			// One check at a time: the button (and Return) wait for its answer.
+			btnDecrypt.IsEnabled = false;
 
 			Encryptor.ValidatePassword(PboxzPath, pwdToDecrypt.Password);
 		}
@@ -102,6 +104,7 @@ namespace EncryptFiles {
 			ToolboxCommon.Utils.execInDispatcher(() => {
 				_passwordError.Visibility = Visibility.Visible;
 				spinnerLoad.Visibility = Visibility.Hidden;
+				btnDecrypt.IsEnabled = true;
 			});
 		}
 

@@ -7,6 +7,8 @@ namespace EncryptFiles {
 
 		public event Action OnOpenButtonPressed;
 
+		public event Action<string[]> OnFilesDropped;
+
 		public DropPanel() {
 			InitializeComponent();
 		}
@@ -15,6 +17,7 @@ namespace EncryptFiles {
 			if (e.Data.GetDataPresent(DataFormats.FileDrop)) {
 				dropFileCanvas.startDragAnimation();
 				var filesAsArray = (string[])e.Data.GetData(DataFormats.FileDrop);
+				OnFilesDropped?.Invoke(filesAsArray);
 			}
 			// Runs whether or not file data was present, so the animation never stays on after a
 			// drop.

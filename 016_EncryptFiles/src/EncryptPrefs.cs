@@ -10,7 +10,7 @@ namespace EncryptFiles {
 		/// Output folder preferences are held once per process and shared by every panel of this
 		/// tool.
 		/// </summary>
-		public static FolderPreferences FolderPrefs { get; } = new FolderPreferences(PreferencesOutputFolders.Encrypt, Utils.getCurrentToolName());
+		public static FolderPreferences FolderPrefs { get; } = new FolderPreferences(PreferencesOutputFolders.EncryptFiles, Utils.getCurrentToolName());
 
 	}
 }

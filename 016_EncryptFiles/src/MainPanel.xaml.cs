@@ -209,21 +209,21 @@ namespace EncryptFiles {
 		internal class EncryptStringsKeeper : StringsKeeper {
 			public string getByEnum(CommonStrings str) {
 				switch (str) {
-					case CommonStrings.ResultMsg:
+					case CommonStrings.completed:
 						return Strings.resultEncryptMsg;
-					case CommonStrings.OperationFailed:
+					case CommonStrings.failed:
 						return Strings.encryptionFailed;
-					case CommonStrings.FailedToMsg:
+					case CommonStrings.failedToProcess:
 						return Strings.failedtoEncrypt;
-					case CommonStrings.FileCannotAccess:
+					case CommonStrings.fileCannotAccess:
 						return Strings.errFileCannotAccess;
-					case CommonStrings.FinishedWithErrors:
+					case CommonStrings.finishedWithErrors:
 						return Strings.encryptionFinishedWithErrors;
-					case CommonStrings.PercentMsg:
+					case CommonStrings.archiveInProgress:
 						return Strings.encryptPercentMsg;
-					case CommonStrings.IconUri:
+					case CommonStrings.appIcon:
 						return "pack://application:,,,/Images/appIcon.ico";
-					case CommonStrings.ToolName:
+					case CommonStrings.toolName:
 						return Strings.toolName;
 					// Keys without an entry, such as FileCannotAccess for decrypt, give an empty
 					// string.
@@ -236,19 +236,19 @@ namespace EncryptFiles {
 		internal class DecryptStringsKeeper : StringsKeeper {
 			public string getByEnum(CommonStrings str) {
 				switch (str) {
-					case CommonStrings.ResultMsg:
+					case CommonStrings.completed:
 						return Strings.resultDecryptMsg;
-					case CommonStrings.OperationFailed:
+					case CommonStrings.failed:
 						return Strings.decryptionFailed;
-					case CommonStrings.FailedToMsg:
+					case CommonStrings.failedToProcess:
 						return Strings.failedtoDecrypt;
-					case CommonStrings.FinishedWithErrors:
+					case CommonStrings.finishedWithErrors:
 						return Strings.decryptionFinishedWithErrors;
-					case CommonStrings.PercentMsg:
+					case CommonStrings.archiveInProgress:
 						return Strings.decryptPercentMsg;
-					case CommonStrings.IconUri:
+					case CommonStrings.appIcon:
 						return "pack://application:,,,/Images/appIcon.ico";
-					case CommonStrings.ToolName:
+					case CommonStrings.toolName:
 						return Strings.toolName;
 					default:
 						return "";

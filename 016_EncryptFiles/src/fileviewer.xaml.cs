@@ -69,7 +69,7 @@ namespace EncryptFiles
       private void processShowFileError()
       {
          MsgBox.showModal( Properties.Strings.errFileNotFound, Properties.Strings.toolName,
-                           MsgBoxButton.ok, MsgBoxImage.error, "" );
+                           MsgBoxButton.OK, MsgBoxImage.Error, "" );
 
          // Update FileList
          App.MainWnd.MainPanel.EncryptPanel?.removeNonExistentFiles();

@@ -1,0 +1,7 @@
+namespace EncryptFiles {
+	public enum EncryptMode {
+		None,
+		Encrypt,
+		Decrypt
+	}
+}
