@@ -370,8 +370,10 @@ namespace ArchiveCommon
                 // that prompts with no line ending are seen as they arrive.
                 StreamReader outputReader = new StreamReader(SevenZProcess.StandardOutput.BaseStream, Encoding.UTF8);
                 // If 7-Zip exited before this task started, its whole output is already buffered.
-                // It is parsed in one pass instead of char by char.
-                if (!IsCanceled && SevenZProcess.HasExited)
+                // It is parsed in one pass instead of char by char. IsFinished tells so: reading
+                // HasExited here would raise Exited on this task, and its handler waits for this
+                // task.
+                if (!IsCanceled && IsFinished)
                 {
                     string output = outputReader.ReadToEnd();
                     CheckErrors(output);

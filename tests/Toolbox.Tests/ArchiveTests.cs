@@ -189,6 +189,45 @@ namespace Toolbox.Tests
         }
 
         [Fact]
+        public void ArchiveStatusTextsComeFromTheToolsStrings()
+        {
+            string existing = file("done.zip", "");
+            string missing = Path.Combine(_dir, "gone.zip");
+            var keeper = new Archive.ArchiveStringsKeeper();
+            Func<int, Status, string, string> text = (code, status, path) => new SevenZWrapper.FinishedEventArgs(code, "", status).getStatusText(path, keeper);
+
+            Assert.Equal(Archive.Properties.Strings.completed, text(0, Status.Ok, existing));
+            Assert.NotEmpty(Archive.Properties.Strings.completed);
+            Assert.Equal(Archive.Properties.Strings.failed, text(2, Status.Ok, missing));
+            Assert.Equal(Archive.Properties.Strings.finishedWithErrors, text(1, Status.WithWarnings, existing));
+            Assert.Equal("", text(0, Status.Canceled, existing));
+            Assert.Equal("Archiving... 40%", string.Format(keeper.getByEnum(CommonStrings.archiveInProgress), 40));
+        }
+
+        [Fact]
+        public void FinishedJobsHistoryRoundTrips()
+        {
+            var items = new System.Collections.Generic.List<CompletedItem> { new CompletedItem { name = "a.zip", statusString = "Archived", errorDetails = "", fullResultPath = Path.Combine(_dir, "a.zip") } };
+            var back = ToolboxCommon.BinarySerializer<CompletedItem>.Serialize(ToolboxCommon.BinarySerializer<CompletedItem>.DeSerialize(items));
+            Assert.Equal(items[0].fullResultPath, Assert.Single(back).fullResultPath);
+            Assert.Equal("Archived", back[0].statusString);
+        }
+
+        [Fact]
+        public void ListedFileKnowsItsSizeAndSameness()
+        {
+            file("folder/one.bin", "12345");
+            file("folder/two.bin", "123");
+            file("folder/inner/deep.bin", "1234567890");
+            var folder = new EncryptFiles.FileItemInfo(Path.Combine(_dir, "folder"));
+            // A folder counts its own files only.
+            Assert.True(folder.IsDirectory);
+            Assert.Equal(8, folder.FileSize);
+            Assert.True(folder.isSame(new EncryptFiles.FileItemInfo(Path.Combine(_dir, "folder"))));
+            Assert.False(folder.isSame(new EncryptFiles.FileItemInfo(Path.Combine(_dir, "folder", "one.bin"))));
+        }
+
+        [Fact]
         public void ResultPathsTakeAFreeName()
         {
             string one = file("report.final.txt", "1");
