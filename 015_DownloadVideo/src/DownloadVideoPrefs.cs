@@ -22,7 +22,7 @@ namespace DownloadVideo
 
         internal event Action<DependencyPropertyChangedEventArgs> PropertyChanged;
 
-        public static readonly DependencyProperty QualityProp = DependencyProperty.Register(nameof(Quality), typeof(VideoQuality), typeof(DownloadVideoPrefs), new UIPropertyMetadata(VideoQuality.q1080p));
+        public static readonly DependencyProperty QualityProp = DependencyProperty.Register(nameof(Quality), typeof(VideoQuality), typeof(DownloadVideoPrefs), new UIPropertyMetadata(VideoQuality.VideoQualityHigh));
         /// <summary>
         /// Gets or sets the download option to use by default:
         /// 1080p, 720p, etc.
@@ -33,7 +33,7 @@ namespace DownloadVideo
             set { SetValue(QualityProp, value); }
         }
 
-        public static readonly DependencyProperty ConvertOptionsProp = DependencyProperty.Register(nameof(ConvertOptions), typeof(ConvertOptions), typeof(DownloadVideoPrefs), new UIPropertyMetadata(ConvertOptions.ToVideo));
+        public static readonly DependencyProperty ConvertOptionsProp = DependencyProperty.Register(nameof(ConvertOptions), typeof(ConvertOptions), typeof(DownloadVideoPrefs), new UIPropertyMetadata(ConvertOptions.ConvertToMp4));
         public ConvertOptions ConvertOptions
         {
             get { return (ConvertOptions)GetValue(ConvertOptionsProp); }
@@ -79,11 +79,10 @@ namespace DownloadVideo
                 if (_pendingPlaylists == null)
                 {
                     var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-                    // If the stored string does not hold a list, the cache stays null and the
-                    // caller gets a fresh list that is not cached, so items added to it are not
-                    // saved.
-                    _pendingPlaylists = serializer.Deserialize(PlaylistsPendingData, typeof(List<Playlist>)) as List<Playlist>;
-                    return _pendingPlaylists ?? new List<Playlist>();
+                    // If the stored string does not hold a list, an empty list is cached, so items
+                    // added to it are saved.
+                    _pendingPlaylists = serializer.Deserialize(PlaylistsPendingData, typeof(List<Playlist>)) as List<Playlist> ?? new List<Playlist>();
+                    return _pendingPlaylists;
                 }
 
                 return _pendingPlaylists;
@@ -104,8 +103,7 @@ namespace DownloadVideo
                 if (PendingDownloadsData == null && _pendingDownloads == null)
                     return _pendingDownloads = new List<DownloadFile>();
 
-                // The loaded list, or null, ends up in the cache; a null result is returned to the
-                // caller as it is.
+                // The loaded list, or an empty one, ends up in the cache.
                 if (_pendingDownloads == null)
                     GetPendingDownloads();
 
@@ -120,14 +118,14 @@ namespace DownloadVideo
         public List<DownloadFile> GetPendingDownloads()
         { 
             var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-            _pendingDownloads = serializer.Deserialize(PendingDownloadsData, typeof(List<DownloadFile>)) as List<DownloadFile>;
-            return _pendingDownloads ?? new List<DownloadFile>();
+            _pendingDownloads = serializer.Deserialize(PendingDownloadsData, typeof(List<DownloadFile>)) as List<DownloadFile> ?? new List<DownloadFile>();
+            return _pendingDownloads;
         }
         public List<Playlist> GetPendingPlaylists()
         {
             var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-            _pendingPlaylists = serializer.Deserialize(PlaylistsPendingData, typeof(List<Playlist>)) as List<Playlist>;
-            return _pendingPlaylists ?? new List<Playlist>();
+            _pendingPlaylists = serializer.Deserialize(PlaylistsPendingData, typeof(List<Playlist>)) as List<Playlist> ?? new List<Playlist>();
+            return _pendingPlaylists;
         }
         /// <summary>
         /// Called when closing the app in order to serialize the data for

@@ -10,7 +10,7 @@ using DownloaderCommon;
 using DownloadVideo.Properties;
 using ToolboxCommon;
 using ToolboxCommon.Controls;
-using ToolboxCommon.License;
+using LicenseManager = ToolboxCommon.License.LicenseManager;
 
 namespace DownloadVideo
 {
@@ -68,7 +68,7 @@ namespace DownloadVideo
 					{
 						// A scheduled item whose metadata cannot be fetched yet is queued on the
 						// scheduler again instead of being restarted now.
-						if (sdiItem.Grabber.State == DownloadState.Scheduled && sdiItem.Grabber.getMediaInfo(ref ex, FormatOutput.MKV) != DownloadState.Meta)
+						if (sdiItem.Grabber.State == DownloadState.Pending && sdiItem.Grabber.getMediaInfo(out ex, FormatOutput.Original) != DownloadState.Analyzed)
 						{
 							PendingDLScheduler.instance.PendingDownloads.Add(Helpers.getDownloadFile(grabber.Info, grabber.Info.targetPath));
 							break;
@@ -87,7 +87,7 @@ namespace DownloadVideo
 						// The running grabber is cancelled before start so the resumed download
 						// does not run twice.
 						sdi.Grabber.Cancel();
-						sdi.Grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.MKV, false);
+						sdi.Grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.Original, false);
 
 						break;
 					}
@@ -110,7 +110,7 @@ namespace DownloadVideo
 				};
 				// State is set after addGrabber so the restored state replaces whatever state the
 				// new grabber starts in.
-				grabber = App.downloads.addGrabber(info, App.downloads.DownloadSubtitles,FormatOutput.MKV);
+				grabber = App.downloads.addGrabber(info, App.downloads.DownloadSubtitles,FormatOutput.Original);
 				grabber.State = dlFile.State;
 				grabber.prepareThumbnail();
 				grabber.OnInCompleteDownload += Grabber_OnInCompleteDownload;
@@ -119,7 +119,7 @@ namespace DownloadVideo
 				SingleDownloadItem sdi = new SingleDownloadItem(grabber);
 				// Unavailable items get no progress update; the IsInvalid check below still
 				// applies.
-				if (grabber.State != DownloadState.Unavailable)
+				if (grabber.State != DownloadState.AnalyzingFailed)
 				{
 					sdi.updateDownloadProgress(dlFile);
 				}
@@ -135,7 +135,7 @@ namespace DownloadVideo
 				sdi.OnmenuRemoveAllClick += Sdi_OnmenuRemoveAllClick;
 				sdi.ContextMenuOpened += Sdi_ContextMenuOpened;
 				prepareDownloadItem(sdi);
-				sdi.Grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.MKV, false);
+				sdi.Grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.Original, false);
 				sdi.updateItemInfo();
 			}
 		}
@@ -161,7 +161,7 @@ namespace DownloadVideo
 					{
 						// Same rule as for single downloads: a scheduled child without obtainable
 						// metadata goes back to the scheduler.
-						if (childInfo.grabber.State == DownloadState.Scheduled && childInfo.grabber.getMediaInfo(ref ex, FormatOutput.MKV) != DownloadState.Meta)
+						if (childInfo.grabber.State == DownloadState.Pending && childInfo.grabber.getMediaInfo(out ex, FormatOutput.Original) != DownloadState.Analyzed)
 						{
 							PendingDLScheduler.instance.PendingDownloads.Add(Helpers.getDownloadFile(childInfo, childInfo.targetPath));
 						}
@@ -171,7 +171,7 @@ namespace DownloadVideo
 
 							// The grabber is restarted on the dispatcher because this method runs
 							// on a worker thread.
-							App.execInDispatcher(() => childInfo.grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.MKV, false));
+							App.execInDispatcher(() => childInfo.grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.Original, false));
 						}
 					}
 				}
@@ -220,9 +220,9 @@ namespace DownloadVideo
 						// positions come from the saved state.
 						info.analizedCount++;
 
-						var _grabber = App.downloads.addGrabber(childInfo, App.downloads.DownloadSubtitles, FormatOutput.MKV);
+						var _grabber = App.downloads.addGrabber(childInfo, App.downloads.DownloadSubtitles, FormatOutput.Original);
 						_grabber.State = x.State;
-						if (_grabber.State == DownloadState.Completed)
+						if (_grabber.State == DownloadState.Finished)
 						{
 
 							Logging.PTLogExt("Video {0} is already finished..........", childInfo.ID);
@@ -241,7 +241,7 @@ namespace DownloadVideo
 
 					// The parent grabber is created after its children, so info.items is already
 					// filled when it is registered.
-					grabber = App.downloads.addGrabber(info, App.downloads.DownloadSubtitles, FormatOutput.MKV);
+					grabber = App.downloads.addGrabber(info, App.downloads.DownloadSubtitles, FormatOutput.Original);
 					grabber.BytesReceived = playlist.CurrentSize;
 					grabber.OnInCompleteDownload += Grabber_OnInCompleteDownload;
 					grabber.ItemPropertiesUpdated += Grabber_ItemPropertiesUpdated;
@@ -254,7 +254,7 @@ namespace DownloadVideo
 					sdi.OnmenuRemoveAllClick += Sdi_OnmenuRemoveAllClick;
 					sdi.ContextMenuOpened += Sdi_ContextMenuOpened;
 					prepareDownloadItem(sdi);
-					sdi.Grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.MKV, false);
+					sdi.Grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.Original, false);
 				});
 
 			}
@@ -329,8 +329,8 @@ namespace DownloadVideo
 			dlFile.DownloadURL = grabber.Url;
 			dlFile.CurrentVideoPosition = grabber.Info.currentPosition;
 			dlFile.CurrentAudioPosition = grabber.Info.audioCurrentPosition;
-			// Any state other than Completed or Unavailable is stored as Deleted.
-			dlFile.State = grabber.State != DownloadState.Completed && grabber.State != DownloadState.Unavailable ? DownloadState.Deleted : grabber.State;
+			// Any state other than Finished or AnalyzingFailed is stored as Pending.
+			dlFile.State = grabber.State != DownloadState.Finished && grabber.State != DownloadState.AnalyzingFailed ? DownloadState.Pending : grabber.State;
 			dlFile.FileSize = grabber.TotalBytes;
 			dlFile.IsInvalid = false;
 			// The guard above ensures sdi is not null when playlistID is null.
@@ -363,7 +363,7 @@ namespace DownloadVideo
 		}
 		#endregion
 		internal bool OnPlaylist { get; private set; }
-		public MainWindow() : this(PanelTypes.None)
+		public MainWindow() : this(PanelTypes.Undefined)
 		{
 		}
 		double _defaultHeight = 468;
@@ -388,7 +388,7 @@ namespace DownloadVideo
 
 				// With no panel requested, the window opens on the drop panel when nothing is
 				// listed.
-				if (panel == PanelTypes.None)
+				if (panel == PanelTypes.Undefined)
 					hideIfEmpty();
 			}
 			catch
@@ -401,7 +401,7 @@ namespace DownloadVideo
 			//add main panel
 			MainPanel mainPanel = new MainPanel();
 			mainPanel.dropFileCanvas.ButtonClick += onDropFileCanvasButtonClick;
-			panels.add(PanelTypes.Main, mainPanel, Strings.tabDropTooltip);
+			panels.add(PanelTypes.Drop, mainPanel, Strings.tabDropTooltip);
 			panels.setPanelMaxHeight(mainPanel, 300);
 
 
@@ -432,7 +432,7 @@ namespace DownloadVideo
 			//add about panel
 			panels.add(PanelTypes.About, new AboutPanel());
 			//add settings panel
-			panels.add(PanelTypes.Settings, prefPanel);
+			panels.add(PanelTypes.Preferences, prefPanel);
 
 			//init initial states
 			enableTopPanelButton(PanelTypes.Progress, App.Prefs.PastDownloads.Count != 0);
@@ -457,7 +457,7 @@ namespace DownloadVideo
 		{
 			//when the user clicked on plus button to switch to drop panel we should remove progress panel tab
 			enableTopPanelButton(PanelTypes.Progress, false);
-			showPanel(PanelTypes.Main);
+			showPanel(PanelTypes.Drop);
 
 		}
 
@@ -511,12 +511,12 @@ namespace DownloadVideo
 
 		private void _playlist_LoadPlaylistStarted(MediaGrabber grabber, List<MediaInfo> selected)
 		{
-			App.downloads.startLoadPlaylist(grabber, selected, getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.MKV);
+			App.downloads.startLoadPlaylist(grabber, selected, getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.Original);
 		}
 
 		internal static string getDefaultDownloadPath()
 		{
-			return App.FolderPrefs.getFolderPath(FolderCheckAction.ReturnDownloads);
+			return App.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
 		}
 
 		private void _playlist_SwitchToPreviousPanel()
@@ -554,7 +554,7 @@ namespace DownloadVideo
 		private void onDropFileCanvasButtonClick()
 		{
 			mainPanel.dropFileCanvas.startDragAnimation();
-			SingleDownloadItem sdi = progressPanel.doPaste(App.downloads, OnPlaylist, true, getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.MKV);
+			SingleDownloadItem sdi = progressPanel.doPaste(App.downloads, OnPlaylist, true, getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.Original);
 
 			if (sdi != null)
 			{
@@ -574,7 +574,7 @@ namespace DownloadVideo
 		{
 			get
 			{
-				return getPanel<MainPanel>(PanelTypes.Main);
+				return getPanel<MainPanel>(PanelTypes.Drop);
 			}
 		}
 
@@ -593,7 +593,7 @@ namespace DownloadVideo
 			{
 				if (e.Key == Key.V)
 				{
-					SingleDownloadItem sdi = progressPanel.doPaste(App.downloads, OnPlaylist, true, getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.MKV);
+					SingleDownloadItem sdi = progressPanel.doPaste(App.downloads, OnPlaylist, true, getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.Original);
 					if (sdi != null)
 					{
 						sdi.MenuRemoveFromlist.Header = Strings.cancelDownload;
@@ -670,12 +670,16 @@ namespace DownloadVideo
 					// A new drop cancels any playlist selection in progress.
 					PlayList.cancel();
 
-					SingleDownloadItem sdi = progressPanel.addDownload(App.downloads, (string)e.Data.GetData(DataFormats.Text), App.Prefs.Quality, FormatOutput.MKV);
-					sdi.CloseDownloadClicked += Sdi_CloseDownloadClicked;
-					sdi.OnmenuRemoveAllClick += Sdi_OnmenuRemoveAllClick;
-					sdi.ContextMenuOpened += Sdi_ContextMenuOpened;
-					prepareDownloadItem(sdi);
-					sdi.Grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.MKV, false);
+					SingleDownloadItem sdi = progressPanel.addDownload(App.downloads, (string)e.Data.GetData(DataFormats.Text), App.Prefs.Quality, FormatOutput.Original);
+					// No row for an invalid link or when no grabber was made.
+					if (sdi != null)
+					{
+						sdi.CloseDownloadClicked += Sdi_CloseDownloadClicked;
+						sdi.OnmenuRemoveAllClick += Sdi_OnmenuRemoveAllClick;
+						sdi.ContextMenuOpened += Sdi_ContextMenuOpened;
+						prepareDownloadItem(sdi);
+						sdi.Grabber.start(App.getDefaultDownloadPath(), App.Prefs.Quality, App.Prefs.ConvertOptions, FormatOutput.Original, false);
+					}
 				}
 			}
 			// The border and animation are reset for every drop, accepted or not.
@@ -696,7 +700,7 @@ namespace DownloadVideo
 
 		internal void ShowPastDownload(DownloadFile dlFile)
 		{
-			SingleDownloadItem sdi = new SingleDownloadItem(dlFile, true);
+			SingleDownloadItem sdi = new SingleDownloadItem(dlFile, true, false);
 			if (sdi.IsInvalid)
 			{
 				App.Prefs.PastDownloads.Remove(dlFile);
@@ -796,7 +800,7 @@ namespace DownloadVideo
 			else if (App.downloads.hasActiveDownloads())
 			{
 
-				if (MsgBox.showModal(StringSubsitution.ReplaceParams(Strings.quitWarningLong), DownloaderCommon.Properties.Strings.quitWarningShort, MsgBoxButton.YesNo, MsgBoxImage.Question) == MsgBoxResult.No)
+				if (MsgBox.showModal(StringSubsitution.ReplaceParams(Strings.quitWarningLong), DownloaderCommon.Properties.Strings.quitWarningShort, MsgBoxButton.YesNo, MsgBoxImage.Question) == MsgBoxResult.Cancel)
 				{
 					// The user chose to stay, so closing is cancelled and a later close asks
 					// again.
@@ -834,7 +838,9 @@ namespace DownloadVideo
 
 		private void clearAllBtn_Click(object sender, RoutedEventArgs e)
 		{
-			clearAll();
+			// The panel's own handler has cleared the history already.
+			if (progressPanel.SpDownloads.Children.Count == 0)
+				enableDropPanelAndDisableProgress();
 		}
 
 		internal void clearAll()
@@ -876,7 +882,7 @@ namespace DownloadVideo
 		private void enableDropPanelAndDisableProgress()
 		{
 			enableTopPanelButton(PanelTypes.Progress, false);
-			showPanel(PanelTypes.Main);
+			showPanel(PanelTypes.Drop);
 
 		}
 		internal void showPlaylist(bool show)
@@ -887,12 +893,12 @@ namespace DownloadVideo
 				_progressPanel.Button.Visibility = Visibility.Collapsed;
 				_playlistPanel.Button.Visibility = Visibility.Visible;
 				showPanel(PLAYLIST_PANEL);
-				enableTopPanelButton(PanelTypes.Main, false);
+				enableTopPanelButton(PanelTypes.Drop, false);
 				AllowDrop = false;
 			}
 			else
 			{
-				enableTopPanelButton(PanelTypes.Main, true);
+				enableTopPanelButton(PanelTypes.Drop, true);
 				_progressPanel.Button.Visibility = Visibility.Visible;
 				_playlistPanel.Button.Visibility = Visibility.Collapsed;
 				AllowDrop = true;
@@ -902,7 +908,7 @@ namespace DownloadVideo
 
 		private void storeWindowSize()
 		{
-			var panelID = getActivePanel().ID;
+			var panelID = getCurrentPanelID();
 			// Only the two resizable panels store their size, so the small fixed panels do not
 			// overwrite it.
 			if (panelID == PLAYLIST_PANEL || panelID == (int)PanelTypes.Progress)
@@ -943,7 +949,7 @@ namespace DownloadVideo
 				Width = App.Prefs.WindowSize.Width;
 				Height = App.Prefs.WindowSize.Height;
 			}
-			else if (nextID == (int)PanelTypes.Settings)
+			else if (nextID == (int)PanelTypes.Preferences)
 			{
 				SizeToContent = SizeToContent.Manual;
 				Height = _defaultHeight;
@@ -985,7 +991,7 @@ namespace DownloadVideo
 				Height = App.Prefs.WindowSize.Height;
 				if (playlistPanel != null) playlistPanel.initFocus();
 			}
-			else if (activeID == (int)PanelTypes.Settings)
+			else if (activeID == (int)PanelTypes.Preferences)
 			{
 				SizeToContent = SizeToContent.Manual;
 				Height = _defaultHeight;

@@ -87,7 +87,6 @@ namespace DownloaderCommon
                 TargetPath = targetPath,
                 IsInvalid = sdi.IsInvalid,
                 DownloadStatus = sdi.ToolTip as string,
-                Thumbnail = new ThumbnailWrap(sdi.Thumbnail.Source),
                 FileSize = grabber?.TotalBytes ?? 0,
                 Duration = grabber == null ? 0 : (int)grabber.Info.duration.TotalSeconds,
                 State = grabber?.State ?? DownloadState.Finished,
