@@ -43,7 +43,7 @@ namespace DownloadAudio
         PlaylistPanel _playlist;
         int _prevPanel;
 
-        public MainWindow() : this(PanelTypes.NONE)
+        public MainWindow() : this(PanelTypes.Undefined)
         {
             InitializeComponent();
         }
@@ -125,7 +125,7 @@ namespace DownloadAudio
                     {
                         // A cancelled grabber whose media info no longer parses is put back in the
                         // scheduler queue instead of being restarted in place.
-                        if (currentSDI.Grabber.State == Canceled && currentSDI.Grabber.getMediaInfo(ref ex) != Parsed)
+                        if (currentSDI.Grabber.State == Cancelled && currentSDI.Grabber.getMediaInfo(out ex) != Analyzed)
                         {
                             PendingDLScheduler.instance.PendingDownloads.Add(Helpers.getDownloadFile(grabber.Info, grabber.Info.targetPath));
                         }
@@ -147,7 +147,7 @@ namespace DownloadAudio
                             // when it resumes from the saved positions.
                             sdi.Grabber.Cancel();
 
-                            sdi.Grabber.start(App.getDefaultDownloadPath(), VideoQuality._2160p, ConvertOptions.ConvertFFmpeg, App.Prefs.SoundFormat);
+                            sdi.Grabber.start(App.getDefaultDownloadPath(), VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion, App.Prefs.SoundFormat);
                             break;
                         }
                     }
@@ -184,7 +184,7 @@ namespace DownloadAudio
                 sdi.ContextMenuOpened += Sdi_ContextMenuOpened;
 
                 prepareDownloadItem(sdi);
-                sdi.Grabber.start(App.getDefaultDownloadPath(), VideoQuality._2160p, ConvertOptions.ConvertFFmpeg, App.Prefs.SoundFormat);
+                sdi.Grabber.start(App.getDefaultDownloadPath(), VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion, App.Prefs.SoundFormat);
                 sdi.updateItemInfo();
             }
         }
@@ -221,16 +221,17 @@ namespace DownloadAudio
                     var childInfo = grabber.Info.items.FirstOrDefault(x => x.ID == p.ID);
                     if (childInfo != null)
                     {
-                        if (childInfo.grabber.State == Canceled && childInfo.grabber.getMediaInfo(ref ex) != Parsed)
+                        if (childInfo.grabber.State == Cancelled && childInfo.grabber.getMediaInfo(out ex) != Analyzed)
                         {
-                            PendingDLScheduler.instance.PendingDownloads.Add(Helpers.getDownloadFile(childInfo, childInfo.targetPath));
+                            // The scheduler's list is walked on the UI thread.
+                            App.execInDispatcher(() => PendingDLScheduler.instance.PendingDownloads.Add(Helpers.getDownloadFile(childInfo, childInfo.targetPath)));
                             continue;
                         }
 
                         childInfo.grabber.Cancel();
                         App.execInDispatcher(() =>
                         {
-                            childInfo.grabber.start(App.getDefaultDownloadPath(), VideoQuality._2160p, ConvertOptions.ConvertFFmpeg, App.Prefs.SoundFormat);
+                            childInfo.grabber.start(App.getDefaultDownloadPath(), VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion, App.Prefs.SoundFormat);
                         });
                     }
 
@@ -318,7 +319,7 @@ namespace DownloadAudio
                     sdi.ContextMenuOpened += Sdi_ContextMenuOpened;
 
                     prepareDownloadItem(sdi);
-                    sdi.Grabber.start(App.getDefaultDownloadPath(), VideoQuality._2160p, ConvertOptions.ConvertFFmpeg, App.Prefs.SoundFormat);
+                    sdi.Grabber.start(App.getDefaultDownloadPath(), VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion, App.Prefs.SoundFormat);
                 });
             }
         }
@@ -342,7 +343,7 @@ namespace DownloadAudio
         {
             var panel = new MainPanel();
             panel.dropFileCanvas.ButtonClick += onDropFileCanvasButtonClick;
-            panels.add(PanelTypes.MAIN_PANEL, panel, DownloadAudio.Properties.Strings.tabDropTooltip);
+            panels.add(PanelTypes.Drop, panel, DownloadAudio.Properties.Strings.tabDropTooltip);
             panels.setPanelMaxHeight(panel, 300);
 
             var progressPanel = new ProgressPanel(App.Prefs.PastDownloads.Count != 0);
@@ -352,7 +353,7 @@ namespace DownloadAudio
             progressPanel.DownloadsCleared += ProgressPanel_DownloadsCleared;
             progressPanel.PlaylistCancelled += ProgressPanel_PlaylistCancelled;
             progressPanel.OnPanelSwitchedToDrop += ProgressPanel_OnPanelSwitchedToDrop;
-            _progressPanel = panels.add(PanelTypes.PROGRESS_PANEL, progressPanel, DownloadAudio.Properties.Strings.tabProgressTooltip);
+            _progressPanel = panels.add(PanelTypes.Progress, progressPanel, DownloadAudio.Properties.Strings.tabProgressTooltip);
 
 
             _playlist = new PlaylistPanel();
@@ -372,13 +373,13 @@ namespace DownloadAudio
             AllowDrop = true;
 
             var about = new AboutPanel();
-            panels.add(PanelTypes.ABOUT_PANEL, about);
+            panels.add(PanelTypes.About, about);
             panels.setPanelMaxHeight(about, 400);
 
             var pref = new PrefPanel();
-            panels.add(PanelTypes.PREF_PANEL, pref);
+            panels.add(PanelTypes.Preferences, pref);
 
-            enableTopPanelButton(PanelTypes.PROGRESS_PANEL, App.Prefs.PastDownloads.Count != 0);
+            enableTopPanelButton(PanelTypes.Progress, App.Prefs.PastDownloads.Count != 0);
 
             _progressPanel.Button.Visibility = Visibility.Visible;
             _playlistPanel.Button.Visibility = Visibility.Hidden;
@@ -393,13 +394,13 @@ namespace DownloadAudio
         {
             get
             {
-                return getPanel<MainPanel>(PanelTypes.MAIN_PANEL);
+                return getPanel<MainPanel>(PanelTypes.Drop);
             }
         }
 
         private void _playlist_LoadPlaylistStarted(MediaGrabber grabber, List<MediaInfo> selected)
         {
-            App.downloads.startLoadPlaylist(grabber, selected, App.getDefaultDownloadPath(), VideoQuality._2160p, ConvertOptions.ConvertFFmpeg, App.Prefs.SoundFormat);
+            App.downloads.startLoadPlaylist(grabber, selected, App.getDefaultDownloadPath(), VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion, App.Prefs.SoundFormat);
         }
 
         private void _playlist_SwitchToPreviousPanel()
@@ -412,7 +413,7 @@ namespace DownloadAudio
         /// </summary>
         internal void switchToPreviousPanel()
         {
-            if (_prevPanel == (int)PanelTypes.PROGRESS_PANEL && hideIfEmpty())
+            if (_prevPanel == (int)PanelTypes.Progress && hideIfEmpty())
             {
                 return;
             }
@@ -427,7 +428,7 @@ namespace DownloadAudio
 
         private void _playlist_OnItemRemoved(IDisplayItem uiItem)
         {
-            var prog = App.MainWnd.getPanel<ProgressPanel>(PanelTypes.PROGRESS_PANEL);
+            var prog = App.MainWnd.getPanel<ProgressPanel>(PanelTypes.Progress);
             prog.removeDownloadItem(uiItem as SingleDownloadItem);
         }
 
@@ -437,8 +438,8 @@ namespace DownloadAudio
         }
 
         /// <summary>
-        /// Raised from download threads, so all work is marshalled to the dispatcher. Ready,
-        /// Canceled and both error states count as end states that finish the row in the progress
+        /// Raised from download threads, so all work is marshalled to the dispatcher. Finished,
+        /// Cancelled and both failure states count as end states that finish the row in the progress
         /// panel.
         /// </summary>
         private void _playlist_DLStateChanged(MediaInfo Info, IDisplayItem uiItem, DownloadState value, long totalBytes)
@@ -450,11 +451,11 @@ namespace DownloadAudio
 
                 switch (value)
                 {
-                    case DownloadState.Ready:
-                    case DownloadState.Canceled:
-                    case DownloadState.Error:
-                    case DownloadState.ErrorCopyright:
-                        App.MainWnd.getPanel<ProgressPanel>(PanelTypes.PROGRESS_PANEL).downloadCompleted(Info.grabber);
+                    case DownloadState.Finished:
+                    case DownloadState.Cancelled:
+                    case DownloadState.DownloadFailed:
+                    case DownloadState.DownloadDlFailed:
+                        App.MainWnd.getPanel<ProgressPanel>(PanelTypes.Progress).downloadCompleted(Info.grabber);
                         break;
                     default:
 
@@ -467,7 +468,7 @@ namespace DownloadAudio
         {
             get
             {
-                return getPanel<ProgressPanel>(PanelTypes.PROGRESS_PANEL);
+                return getPanel<ProgressPanel>(PanelTypes.Progress);
             }
         }
 
@@ -477,14 +478,14 @@ namespace DownloadAudio
             {
                 sdi.MenuRemoveFromlist.Header = DownloadAudio.Properties.Strings.cancelDownload;
                 progressPanel.SpDownloads.Children.Insert(0, sdi);
-                enableTopPanelButton(PanelTypes.PROGRESS_PANEL, true);
-                showPanel(PanelTypes.PROGRESS_PANEL);
+                enableTopPanelButton(PanelTypes.Progress, true);
+                showPanel(PanelTypes.Progress);
             }
         }
 
         internal void ShowPastDownload(DownloadFile dlFile)
         {
-            var urlItem = new SingleDownloadItem(dlFile);
+            var urlItem = new SingleDownloadItem(dlFile, false, false);
 
             if (urlItem.IsInvalid)
             {
@@ -678,7 +679,7 @@ namespace DownloadAudio
                     playlist.initFocus();
                 }
             }
-            else if (activeID == (int)PanelTypes.ABOUT_PANEL)
+            else if (activeID == (int)PanelTypes.About)
             {
                 ResizeMode = ResizeMode.CanResize;
                 SizeToContent = SizeToContent.Height;
@@ -714,12 +715,12 @@ namespace DownloadAudio
                 _progressPanel.Button.Visibility = Visibility.Hidden;
                 _playlistPanel.Button.Visibility = Visibility.Visible;
                 showPanel(PLAYLIST_PANEL);
-                enableTopPanelButton(PanelTypes.MAIN_PANEL, false);
+                enableTopPanelButton(PanelTypes.Drop, false);
                 AllowDrop = false;
             }
             else
             {
-                enableTopPanelButton(PanelTypes.MAIN_PANEL, true);
+                enableTopPanelButton(PanelTypes.Drop, true);
                 _progressPanel.Button.Visibility = Visibility.Visible;
                 _playlistPanel.Button.Visibility = Visibility.Hidden;
                 AllowDrop = true;
@@ -739,7 +740,7 @@ namespace DownloadAudio
 
         void storeWindowSize()
         {
-            var panelId = getActivePanel().ID;
+            var panelId = getCurrentPanelID();
             if (panelId == PLAYLIST_PANEL || panelId == 1)
             {
                 App.Prefs.WindowSize = new Size(ActualWidth, ActualHeight);
@@ -748,8 +749,8 @@ namespace DownloadAudio
 
         private void ProgressPanel_OnPanelSwitchedToDrop()
         {
-            enableTopPanelButton(PanelTypes.PROGRESS_PANEL, false);
-            showPanel(PanelTypes.MAIN_PANEL);
+            enableTopPanelButton(PanelTypes.Progress, false);
+            showPanel(PanelTypes.Drop);
         }
 
         private void ProgressPanel_PlaylistCancelled()
@@ -805,8 +806,8 @@ namespace DownloadAudio
 
         private void EnableDropPanelAndDisableProgress()
         {
-            enableTopPanelButton(PanelTypes.PROGRESS_PANEL, false);
-            showPanel(PanelTypes.MAIN_PANEL);
+            enableTopPanelButton(PanelTypes.Progress, false);
+            showPanel(PanelTypes.Drop);
         }
 
         void MainWindow_DragOver(object sender, DragEventArgs e)
@@ -857,7 +858,7 @@ namespace DownloadAudio
                 ExtractUnfinishedDownloadsAndSaveForLater();
             }
 
-            if (getCurrentPanelID() == (int)PanelTypes.PROGRESS_PANEL)
+            if (getCurrentPanelID() == (int)PanelTypes.Progress)
             {
                 storeWindowSize();
             }
@@ -897,7 +898,7 @@ namespace DownloadAudio
 
         /// <summary>
         /// A grabber whose received bytes equal its nonzero total is marked Finished. Any other
-        /// state is saved as Invalid. A standalone download with no visible row is not saved. A
+        /// state is saved as Pending. A standalone download with no visible row is not saved. A
         /// playlist child is saved even without a row, and takes its name from the grabber instead
         /// of the row.
         /// </summary>
@@ -923,7 +924,7 @@ namespace DownloadAudio
                 DownloadURL = grabber.Url,
                 CurrentVideoPosition = grabber.Info.currentPosition,
                 CurrentAudioPosition = grabber.Info.audioCurrentPosition,
-                State = grabber.State != Finished ? Invalid : grabber.State,
+                State = grabber.State != Finished ? Pending : grabber.State,
                 FileSize = grabber.TotalBytes,
                 IsInvalid = false,
                 VideoName = playlistID == null ? childSDI.VideoFileName : grabber.targetFileName,
@@ -990,12 +991,10 @@ namespace DownloadAudio
         private void onDropFileCanvasButtonClick()
         {
             mainPanel.dropFileCanvas.startDragAnimation();
-            // The drop-canvas button and Ctrl+V pass OnPlaylist and true to doPaste in opposite
-            // argument positions.
-            var dl = progressPanel.doPaste(App.downloads, OnPlaylist, true, App.getDefaultDownloadPath(), VideoQuality._2160p, ConvertOptions.ConvertFFmpeg, App.Prefs.SoundFormat);
+            var dl = progressPanel.doPaste(App.downloads, OnPlaylist, true, App.getDefaultDownloadPath(), VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion, App.Prefs.SoundFormat);
             if (dl != null)
             {
-                enableTopPanelButton(PanelTypes.PROGRESS_PANEL, true);
+                enableTopPanelButton(PanelTypes.Progress, true);
                 dl.MenuRemoveFromlist.Header = DownloadAudio.Properties.Strings.cancelDownload;
 
                 dl.CloseDownloadClicked += Sdi_CloseDownloadClicked;
@@ -1003,7 +1002,7 @@ namespace DownloadAudio
                 dl.ContextMenuOpened += Sdi_ContextMenuOpened;
 
                 progressPanel.SpDownloads.Children.Insert(0, dl);
-                showPanel(PanelTypes.PROGRESS_PANEL);
+                showPanel(PanelTypes.Progress);
             }
 
             mainPanel.dropFileCanvas.stopDragAnimation();
@@ -1016,7 +1015,7 @@ namespace DownloadAudio
             {
                 if (e.Key == Key.V)
                 {
-                    var dl = progressPanel.doPaste(App.downloads, false, OnPlaylist, App.getDefaultDownloadPath(), VideoQuality._2160p, ConvertOptions.ConvertFFmpeg, App.Prefs.SoundFormat);
+                    var dl = progressPanel.doPaste(App.downloads, OnPlaylist, false, App.getDefaultDownloadPath(), VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion, App.Prefs.SoundFormat);
                     if (dl != null)
                     {
                         dl.MenuRemoveFromlist.Header = DownloadAudio.Properties.Strings.cancelDownload;
@@ -1024,10 +1023,10 @@ namespace DownloadAudio
                         dl.OnmenuRemoveAllClick += Sdi_OnmenuRemoveAllClick;
                         dl.ContextMenuOpened += Sdi_ContextMenuOpened;
 
-                        enableTopPanelButton(PanelTypes.PROGRESS_PANEL, true);
+                        enableTopPanelButton(PanelTypes.Progress, true);
 
                         progressPanel.SpDownloads.Children.Insert(0, dl);
-                        showPanel(PanelTypes.PROGRESS_PANEL);
+                        showPanel(PanelTypes.Progress);
                     }                    
                 }
             }
@@ -1063,13 +1062,17 @@ namespace DownloadAudio
                     // download starts.
                     PlayList.cancel();
 
-                    var dl = progressPanel.addDownload(App.downloads, e.Data.GetData(DataFormats.Text) as String, VideoQuality._2160p, App.Prefs.SoundFormat);
-                    dl.CloseDownloadClicked += Sdi_CloseDownloadClicked;
-                    dl.OnmenuRemoveAllClick += Sdi_OnmenuRemoveAllClick;
-                    dl.ContextMenuOpened += Sdi_ContextMenuOpened;
-                    prepareDownloadItem(dl);
+                    var dl = progressPanel.addDownload(App.downloads, e.Data.GetData(DataFormats.Text) as String, VideoQuality.VideoQualityMax, App.Prefs.SoundFormat);
+                    // No row for an invalid link or when no grabber was made.
+                    if (dl != null)
+                    {
+                        dl.CloseDownloadClicked += Sdi_CloseDownloadClicked;
+                        dl.OnmenuRemoveAllClick += Sdi_OnmenuRemoveAllClick;
+                        dl.ContextMenuOpened += Sdi_ContextMenuOpened;
+                        prepareDownloadItem(dl);
 
-                    dl.Grabber.start(App.getDefaultDownloadPath(), VideoQuality._2160p, ConvertOptions.ConvertFFmpeg, App.Prefs.SoundFormat);
+                        dl.Grabber.start(App.getDefaultDownloadPath(), VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion, App.Prefs.SoundFormat);
+                    }
                 }
             }
             MainWindow_DragLeave(sender, e);
