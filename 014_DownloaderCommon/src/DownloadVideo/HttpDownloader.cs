@@ -233,14 +233,14 @@ namespace DownloadVideo
 
                     var chunkSize = _chunkSize == 0 ? CHUNK_SIZE : _chunkSize;
                     chunk.start(_url, this._maxPosition, chunkSize, cancelToken);
-                    this._maxPosition += chunkSize;
 
-                    // The saved position is the start of the next chunk, not bytes written, so a
-                    // resume may refetch the in-flight chunk.
+                    // The saved position is the start of the chunk in flight: all before it is
+                    // written, so a resume fetches that chunk again.
                     if (_isVideo)
                         _info.currentPosition = this._maxPosition;
                     else
                         _info.audioCurrentPosition = this._maxPosition;
+                    this._maxPosition += chunkSize;
                 }
 
             }
