@@ -16,32 +16,42 @@ using Xunit;
 namespace Toolbox.Tests
 {
     /// <summary>
-    /// A media file that the test makes with ffmpeg, served with Range support on 127.0.0.1.
-    /// Requests from CutFrom on fail while Cut is set.
+    /// Media files that the test makes with ffmpeg, served with Range support on 127.0.0.1.
+    /// Range requests from CutFrom on fail while Cut is set.
     /// </summary>
     public sealed class LocalMediaServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
-        public byte[] Media { get; }
-        public string Url { get; }
+        private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
+        private readonly string _root;
         public bool Cut { get; set; }
         public long CutFrom { get; set; }
 
-        public LocalMediaServer(string name, string ffmpegInput)
+        public LocalMediaServer()
         {
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + Path.GetExtension(name));
-            run("ffmpeg", "-v error -f lavfi -i " + ffmpegInput + " -y " + file);
-            Media = File.ReadAllBytes(file);
-            File.Delete(file);
             var socket = new TcpListener(IPAddress.Loopback, 0);
             socket.Start();
             int port = ((IPEndPoint)socket.LocalEndpoint).Port;
             socket.Stop();
-            Url = "http://127.0.0.1:" + port + "/" + name;
-            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            _root = "http://127.0.0.1:" + port + "/";
+            _listener.Prefixes.Add(_root);
             _listener.Start();
             new Thread(serve) { IsBackground = true }.Start();
         }
+
+        /// <summary>
+        /// Makes the file with ffmpeg from the given input and output options and serves it.
+        /// </summary>
+        public byte[] add(string name, string ffmpegArgs)
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + Path.GetExtension(name));
+            run("ffmpeg", "-v error " + ffmpegArgs + " -y " + file);
+            _files[name] = File.ReadAllBytes(file);
+            File.Delete(file);
+            return _files[name];
+        }
+
+        public string url(string name) => _root + name;
 
         private void serve()
         {
@@ -50,34 +60,35 @@ namespace Toolbox.Tests
                 HttpListenerContext ctx;
                 try { ctx = _listener.GetContext(); } catch { return; }
                 var response = ctx.Response;
-                long from = 0, to = Media.Length - 1;
+                byte[] media;
+                if (!_files.TryGetValue(ctx.Request.Url.AbsolutePath.TrimStart('/'), out media))
+                {
+                    response.StatusCode = 404;
+                    response.Close();
+                    continue;
+                }
+                long from = 0, to = media.Length - 1;
                 var range = ctx.Request.Headers["Range"];
                 if (range != null)
                 {
                     var parts = range.Substring("bytes=".Length).Split('-');
                     from = long.Parse(parts[0]);
                     if (parts[1] != "") to = Math.Min(to, long.Parse(parts[1]));
-                    if (from >= Media.Length)
+                    if (from >= media.Length || Cut && from >= CutFrom)
                     {
-                        response.StatusCode = 416;
-                        response.Close();
-                        continue;
-                    }
-                    if (Cut && from >= CutFrom)
-                    {
-                        response.StatusCode = 503;
+                        response.StatusCode = from >= media.Length ? 416 : 503;
                         response.Close();
                         continue;
                     }
                     response.StatusCode = 206;
-                    response.AddHeader("Content-Range", "bytes " + from + "-" + to + "/" + Media.Length);
+                    response.AddHeader("Content-Range", "bytes " + from + "-" + to + "/" + media.Length);
                 }
-                response.ContentType = "audio/mp4";
+                response.ContentType = Path.GetExtension(ctx.Request.Url.AbsolutePath) == ".mp4" ? "video/mp4" : "audio/mp4";
                 response.ContentLength64 = to - from + 1;
                 try
                 {
                     if (ctx.Request.HttpMethod != "HEAD")
-                        response.OutputStream.Write(Media, (int)from, (int)(to - from + 1));
+                        response.OutputStream.Write(media, (int)from, (int)(to - from + 1));
                     response.Close();
                 }
                 catch { }
@@ -107,34 +118,138 @@ namespace Toolbox.Tests
             AppDomain.CurrentDomain.AssemblyResolve += (s, e) => e.Name.StartsWith("PresentationCore,") ? typeof(DownloaderTests).Assembly : null;
         }
 
-        public DownloaderTests() => Directory.CreateDirectory(_dir);
+        private const string SINE = "-f lavfi -i sine=frequency=440:duration=4";
+
+        /// <summary>
+        /// The downloader program and ffmpeg as the tools find them: Debian's yt-dlp stands for
+        /// dl.exe, and ffmpeg.exe in the install folder (the test's own) is Debian's ffmpeg.
+        /// </summary>
+        public DownloaderTests()
+        {
+            Directory.CreateDirectory(_dir);
+            DownloaderCommon.Downloader.YouTube.YouTubeDLExePath = "/usr/bin/yt-dlp";
+            DownloaderCommon.Downloader.YouTube.YouTubeDir = _dir;
+            var ffmpeg = Path.Combine(Utils.getInstallLocation(), "ffmpeg.exe");
+            if (!File.Exists(ffmpeg))
+                LocalMediaServer.run("ln", "-sf /usr/bin/ffmpeg " + ffmpeg);
+        }
+
+        private static string probe(string file, string entries) =>
+            LocalMediaServer.run("ffprobe", "-v error -show_entries " + entries + " -of csv=p=0 \"" + file + "\"").Trim();
 
         public void Dispose() => Directory.Delete(_dir, true);
 
         [Fact]
         public async Task HttpDownloaderFetchesRangeChunksAndResumesAfterACut()
         {
-            using (var server = new LocalMediaServer("clip.m4a", "sine=frequency=440:duration=4"))
+            using (var server = new LocalMediaServer())
             {
                 const int chunk = 8192;
-                var info = new MediaInfo { url = server.Url, fullSize = server.Media.Length };
+                var media = server.add("clip.m4a", SINE);
+                var url = server.url("clip.m4a");
+                var info = new MediaInfo { url = url, fullSize = media.Length };
                 new MediaGrabber(info, false, false);
                 var path = Path.Combine(_dir, "clip.m4a");
                 MediaInfo incomplete = null;
 
                 server.Cut = true;
                 server.CutFrom = 3 * chunk;
-                var first = new HttpDownloader(info, server.Url, false, chunk);
+                var first = new HttpDownloader(info, url, false, chunk);
                 first.OnIncompleteDownload += i => incomplete = i;
-                await first.DownloadFileTaskAsync(0, server.Url, null, path, false);
+                await first.DownloadFileTaskAsync(0, url, null, path, false);
                 Assert.Same(info, incomplete);
                 Assert.Equal(DownloadState.Pending, info.grabber.State);
                 Assert.Equal(3 * chunk, info.audioCurrentPosition);
 
                 server.Cut = false;
-                await new HttpDownloader(info, server.Url, false, chunk).DownloadFileTaskAsync(info.audioCurrentPosition, server.Url, null, path, false);
-                Assert.Equal(server.Media, File.ReadAllBytes(path));
+                await new HttpDownloader(info, url, false, chunk).DownloadFileTaskAsync(info.audioCurrentPosition, url, null, path, false);
+                Assert.Equal(media, File.ReadAllBytes(path));
             }
+        }
+
+        [Fact]
+        public void AudioIsAnalysedThroughTheDownloaderProgramDownloadedAndRemuxed()
+        {
+            using (var server = new LocalMediaServer())
+            using (var done = new ManualResetEventSlim())
+            {
+                var media = server.add("clip.m4a", SINE);
+                var grabber = new MediaGrabber(new MediaInfo { url = server.url("clip.m4a") }, false, false);
+                Exception failure = null;
+                grabber.DownloadCompleted += (i, ui, g) => done.Set();
+                grabber.DownloadFailed += (i, g, ui, ex) => { failure = ex ?? new Exception(g.State.ToString()); done.Set(); };
+                grabber.start(_dir, VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion);
+                Assert.True(done.Wait(60000));
+                Assert.Null(failure);
+                Assert.Equal(DownloadState.Finished, grabber.State);
+                Assert.Equal(Path.Combine(_dir, "clip.m4a"), grabber.targetPath);
+                var source = Path.Combine(_dir, "source.m4a");
+                File.WriteAllBytes(source, media);
+                Assert.Equal(probe(source, "packet=size"), probe(grabber.targetPath, "packet=size"));
+            }
+        }
+
+        [Fact]
+        public void VideoPageJsonChoosesTheBestFormatsThenDownloadsAndMerges()
+        {
+            using (var server = new LocalMediaServer())
+            using (var done = new ManualResetEventSlim())
+            {
+                var video = server.add("video.mp4", "-f lavfi -i testsrc=size=320x180:rate=10:duration=2 -c:v libx264");
+                var audio = server.add("audio.m4a", SINE);
+                string format(string id, string ext, string vcodec, string acodec, int height, string file, long size) =>
+                    "{\"format_id\":\"" + id + "\",\"ext\":\"" + ext + "\",\"protocol\":\"http\",\"vcodec\":\"" + vcodec + "\",\"acodec\":\"" + acodec +
+                    "\",\"height\":" + height + ",\"abr\":128,\"filesize\":" + size + ",\"url\":\"" + server.url(file) + "\"}";
+                var json = "{\"title\":\"Clip/test\",\"ext\":\"webm\",\"duration\":2,\"formats\":[" + string.Join(",",
+                    format("1080", "mp4", "avc1", "none", 1080, "missing.mp4", 1),
+                    format("720", "mp4", "avc1", "none", 720, "video.mp4", video.Length),
+                    format("720w", "webm", "vp9", "none", 720, "missing.webm", 1),
+                    format("m4a", "m4a", "none", "mp4a.40.2", 0, "audio.m4a", audio.Length),
+                    format("opus", "webm", "none", "opus", 0, "missing.opus", 1)) + "]}";
+                var grabber = new MediaGrabber(new MediaInfo { url = server.url("page") }, true, false) { _downloadPath = _dir, _quality = VideoQuality.VideoQualityMedium };
+                grabber.DownloadCompleted += (i, ui, g) => done.Set();
+                grabber.DownloadFailed += (i, g, ui, ex) => done.Set();
+
+                Assert.Equal(DownloadState.Analyzed, grabber.parseVideoInfo((IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(json)));
+                Assert.Equal(video.Length + audio.Length, grabber.Info.fullSize);
+                Assert.Equal(Path.Combine(_dir, "Cliptest.mp4"), grabber.targetPath);
+
+                grabber.startDownloader();
+                Assert.True(done.Wait(60000));
+                Assert.Equal(DownloadState.Finished, grabber.State);
+                Assert.Equal("video\naudio", probe(grabber.targetPath, "stream=codec_type").Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void PendingDownloadIsFoundAgainAfterARestart()
+        {
+            var partial = Path.Combine(_dir, "partial.m4a");
+            File.WriteAllBytes(partial, new byte[100]);
+            var kept = new MediaInfo { url = "http://127.0.0.1/kept", title = "kept", audioCurrentPosition = 100 };
+            var lost = new MediaInfo { url = "http://127.0.0.1/lost", title = "lost", audioCurrentPosition = 100 };
+            new MediaGrabber(kept, false, false);
+            new MediaGrabber(lost, false, false);
+            var saved = new JavaScriptSerializer().Serialize(new List<DownloadFile>
+            {
+                Helpers.getDownloadFile(kept, partial),
+                Helpers.getDownloadFile(lost, Path.Combine(_dir, "gone.m4a"))
+            });
+
+            var scheduler = new PendingDLScheduler();
+            scheduler.PendingDownloads.AddRange(new JavaScriptSerializer().Deserialize<List<DownloadFile>>(saved));
+            var loaded = new List<DownloadFile>();
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            scheduler.DownloadLoaded += f => { loaded.Add(f); frame.Continue = loaded.Count < 2; };
+            scheduler.start();
+            using (new Timer(_ => frame.Continue = false, null, 10000, Timeout.Infinite))
+                System.Windows.Threading.Dispatcher.PushFrame(frame);
+            scheduler.turnOffCheckPendingDownloads();
+
+            Assert.Equal(new[] { "http://127.0.0.1/kept", "http://127.0.0.1/lost" }, loaded.Select(f => f.DownloadURL));
+            Assert.Equal(new long[] { 100, 0 }, loaded.Select(f => f.CurrentAudioPosition));
+            Assert.Equal(kept.ID, loaded[0].ID);
+            Assert.Empty(scheduler.PendingDownloads);
         }
     }
 }
