@@ -51,6 +51,8 @@ namespace Toolbox.Tests
             return _files[name];
         }
 
+        public void add(string name, byte[] data) => _files[name] = data;
+
         public string url(string name) => _root + name;
 
         private void serve()
@@ -83,7 +85,8 @@ namespace Toolbox.Tests
                     response.StatusCode = 206;
                     response.AddHeader("Content-Range", "bytes " + from + "-" + to + "/" + media.Length);
                 }
-                response.ContentType = Path.GetExtension(ctx.Request.Url.AbsolutePath) == ".mp4" ? "video/mp4" : "audio/mp4";
+                var ext = Path.GetExtension(ctx.Request.Url.AbsolutePath);
+                response.ContentType = ext == ".mp4" ? "video/mp4" : ext == ".m4a" ? "audio/mp4" : "application/rss+xml";
                 response.ContentLength64 = to - from + 1;
                 try
                 {
@@ -218,6 +221,50 @@ namespace Toolbox.Tests
                 Assert.True(done.Wait(60000));
                 Assert.Equal(DownloadState.Finished, grabber.State);
                 Assert.Equal("video\naudio", probe(grabber.targetPath, "stream=codec_type").Replace("\r", ""));
+            }
+        }
+
+        /// <summary>
+        /// The row of a playlist, as the tools' windows join it: its items report to it.
+        /// </summary>
+        private class PlaylistRow : IDisplayItem
+        {
+            public bool IsInvalid { get; set; }
+            public void mergeProgress(int percent, long size) { }
+            public void downloadFailed(MediaGrabber grabber, Exception error) { }
+            public void downloadCompleted() { }
+            public void stateChanged(DownloadState newState, long totalBytes, int childCount) { }
+            public void updatePlayListInfo() { }
+            public void startDownloadPlaylistSelection() { }
+            public void updateItemThumnail() { }
+            public void updateItemInfo() { }
+        }
+
+        [Fact]
+        public void PlaylistPageGivesItsItemsWhichDownloadIntoTheirFolder()
+        {
+            using (var server = new LocalMediaServer())
+            using (var done = new ManualResetEventSlim())
+            {
+                server.add("one.m4a", SINE);
+                server.add("two.m4a", SINE);
+                server.add("feed.xml", System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>Songs</title>" +
+                    string.Concat(new[] { "one", "two" }.Select(n => "<item><title>" + n + "</title><guid>" + n + "</guid><enclosure url=\"" + server.url(n + ".m4a") + "\" type=\"audio/mp4\" length=\"1\"/></item>")) +
+                    "</channel></rss>"));
+                var playlist = new MediaGrabber(new MediaInfo { url = server.url("feed.xml") }, false, false) { _downloadPath = _dir };
+                Exception ex;
+                Assert.Equal(DownloadState.Analyzed, playlist.getMediaInfo(out ex));
+                Assert.Equal("Songs", playlist.Info.title);
+                Assert.Equal(new[] { "one.m4a", "two.m4a" }, playlist.Info.items.Select(i => new Uri(i.url).Segments.Last()));
+
+                foreach (var item in playlist.Info.items)
+                    new MediaGrabber(item, false, false).DLStateChanged += (i, ui, state, total) => i.parent.itemStateChanged(state);
+                playlist.uiItem = new PlaylistRow();
+                playlist.DownloadCompleted += (i, ui, g) => done.Set();
+                playlist.Info.isParsed = true;
+                playlist.start(_dir, VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion);
+                Assert.True(done.Wait(60000));
+                Assert.Equal(2, Directory.GetFiles(Path.Combine(_dir, "Songs"), "*.m4a").Length);
             }
         }
 

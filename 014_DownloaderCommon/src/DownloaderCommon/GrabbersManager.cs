@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using DownloaderCommon;
 using ToolboxCommon;
 
@@ -104,7 +105,8 @@ namespace MediaParser
         }
 
         /// <summary>
-        /// The page is a playlist: its items go to the selection panel and are analysed there.
+        /// The page is a playlist: its items go to the selection panel and are analysed there, at
+        /// most five at once, for targets in the playlist's folder.
         /// </summary>
         private void playlistProcessed(MediaGrabber grabber, VideoQuality quality, ConvertOptions convertOptions, FormatOutput soundFormat)
         {
@@ -120,8 +122,20 @@ namespace MediaParser
             }
             panel.showListInfo(grabber.Info);
             _showPlaylist(true);
-            foreach (var item in grabber.Info.items)
-                item.grabber.start(grabber._downloadPath, quality, convertOptions, soundFormat, true);
+            var items = grabber.Info.items.Select(i => i.grabber).ToList();
+            new Thread(() =>
+            {
+                var analysing = new List<WaitHandle>();
+                foreach (var item in items)
+                {
+                    if (analysing.Count >= 5)
+                        analysing.RemoveAt(WaitHandle.WaitAny(analysing.ToArray()));
+                    if (_parsedPlaylist != grabber)
+                        return;
+                    item.start(grabber.targetPath, quality, convertOptions, soundFormat, true);
+                    analysing.Add(item.parseWaiter);
+                }
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>
