@@ -24,6 +24,10 @@ namespace Toolbox.Tests
         private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
         private readonly string _root;
+        private static readonly Dictionary<string, string> _types = new Dictionary<string, string>
+        {
+            { ".mp4", "video/mp4" }, { ".m4a", "audio/mp4" }, { ".m3u8", "application/vnd.apple.mpegurl" }, { ".ts", "video/mp2t" }
+        };
         public bool Cut { get; set; }
         public long CutFrom { get; set; }
 
@@ -85,8 +89,8 @@ namespace Toolbox.Tests
                     response.StatusCode = 206;
                     response.AddHeader("Content-Range", "bytes " + from + "-" + to + "/" + media.Length);
                 }
-                var ext = Path.GetExtension(ctx.Request.Url.AbsolutePath);
-                response.ContentType = ext == ".mp4" ? "video/mp4" : ext == ".m4a" ? "audio/mp4" : "application/rss+xml";
+                string type;
+                response.ContentType = _types.TryGetValue(Path.GetExtension(ctx.Request.Url.AbsolutePath), out type) ? type : "application/rss+xml";
                 response.ContentLength64 = to - from + 1;
                 try
                 {
@@ -221,6 +225,29 @@ namespace Toolbox.Tests
                 Assert.True(done.Wait(60000));
                 Assert.Equal(DownloadState.Finished, grabber.State);
                 Assert.Equal("video\naudio", probe(grabber.targetPath, "stream=codec_type").Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void StreamedAudioDownloadsThroughTheDownloaderProgramWithItsProgress()
+        {
+            using (var server = new LocalMediaServer())
+            using (var done = new ManualResetEventSlim())
+            {
+                var hls = Path.Combine(_dir, "hls");
+                Directory.CreateDirectory(hls);
+                LocalMediaServer.run("ffmpeg", "-v error " + SINE + " -c:a aac -f hls -hls_time 1 -hls_playlist_type vod " + Path.Combine(hls, "audio.m3u8"));
+                foreach (var file in Directory.GetFiles(hls))
+                    server.add(Path.GetFileName(file), File.ReadAllBytes(file));
+                var grabber = new MediaGrabber(new MediaInfo { url = server.url("audio.m3u8") }, false, false);
+                grabber.DownloadCompleted += (i, ui, g) => done.Set();
+                grabber.DownloadFailed += (i, g, ui, ex) => done.Set();
+                grabber.start(_dir, VideoQuality.VideoQualityMax, ConvertOptions.WithoutConversion);
+                Assert.True(done.Wait(60000));
+                Assert.Equal(DownloadState.Finished, grabber.State);
+                Assert.Equal(Path.Combine(_dir, "audio.mp4"), grabber.targetPath);
+                Assert.Equal("audio", probe(grabber.targetPath, "stream=codec_type"));
+                Assert.True(grabber.BytesReceived > 0 && grabber.TotalBytes >= grabber.BytesReceived);
             }
         }
 
