@@ -124,14 +124,14 @@ namespace FindDuplicates {
         internal void sortFiles(SortCharacteristics sortChar, SortDirections sortDir) {
             switch (sortChar) {
                 case SortCharacteristics.Name:
-                    if (sortDir == SortDirections.Asc) {
+                    if (sortDir == SortDirections.Ascenting) {
                         _files.Sort((x, y) => x.Filename.CompareTo(y.Filename));
                     } else {
                         _files.Sort((x, y) => -x.Filename.CompareTo(y.Filename));
                     }
                     break;
                 case SortCharacteristics.FileType:
-                    if (sortDir == SortDirections.Asc) {
+                    if (sortDir == SortDirections.Ascenting) {
                         _files.Sort((x, y) => x.FileExt.CompareTo(y.FileExt));
                     } else {
                         _files.Sort((x, y) => -x.FileExt.CompareTo(y.FileExt));

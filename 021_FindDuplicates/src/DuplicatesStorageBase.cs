@@ -40,21 +40,21 @@ namespace FindDuplicates
       switch (sortChar) {
 
         case SortCharacteristics.Name:
-          if (sortDir == SortDirections.SORT_UP)
+          if (sortDir == SortDirections.Ascenting)
             _items.Sort((DuplicatesEntity x, DuplicatesEntity y) => x.Name.CompareTo(y.Name));
           else
             _items.Sort((DuplicatesEntity x, DuplicatesEntity y) => -x.Name.CompareTo(y.Name));
           break;
 
         case SortCharacteristics.Size:
-          if (sortDir == SortDirections.SORT_UP)
+          if (sortDir == SortDirections.Ascenting)
             _items.Sort((DuplicatesEntity x, DuplicatesEntity y) => x.Size.CompareTo(y.Size));
           else
             _items.Sort((DuplicatesEntity x, DuplicatesEntity y) => -x.Size.CompareTo(y.Size));
           break;
 
         case SortCharacteristics.FileType:
-          if (sortDir == SortDirections.SORT_UP)
+          if (sortDir == SortDirections.Ascenting)
             _items.Sort((DuplicatesEntity x, DuplicatesEntity y) => x.Ext.CompareTo(y.Ext));
           else
             _items.Sort((DuplicatesEntity x, DuplicatesEntity y) => -x.Ext.CompareTo(y.Ext));

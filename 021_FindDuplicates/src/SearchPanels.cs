@@ -13,14 +13,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 
-using GP = FindDuplicates.GlobalProperties;
-using PMode = FindDuplicates.GlobalProperties.PreviewModes;
-using SearchMode = FindDuplicates.GlobalProperties.SearchModes;
 using Prop = FindDuplicates.Properties;
-using SMode = FindDuplicates.GlobalProperties.SimilarityModes;
-using SPrecise = FindDuplicates.GlobalProperties.SearchPrecisions;
-
-using TC_DataBase = ToolboxCommon.DataBase;
 
 namespace FindDuplicates {
 	// ============================================================================
@@ -118,7 +111,7 @@ namespace FindDuplicates {
 				_terminating = false;
 				this.progressPanel.Visibility = Visibility.Hidden;
 				this.searchTxt.Visibility = Visibility.Visible;
-				App.MainWnd.showPanel(PanelTypes.left);
+				App.MainWnd.showPanel(PanelTypes.Drop);
 				App.MainWnd.DropPanel.enableLocationsPanel();
 				App.MainWnd.State = MainWindow.States.BeforeSearchWithLocations;
 			}
@@ -258,6 +251,8 @@ namespace FindDuplicates {
 		internal void setupView(DuplicatesStorage dups) {
 			if (this.Dups != null)
 				this.Dups.PropertyChanged -= this.onDupsPropertyChanged;
+			// Set anew, so the list shows the sets as they are now, also for the same storage.
+			this.Dups = null;
 			this.Dups = dups;
 			if (this.Dups != null)
 				this.Dups.PropertyChanged += this.onDupsPropertyChanged;

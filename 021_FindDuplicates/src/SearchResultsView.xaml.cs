@@ -12,7 +12,6 @@ using System.Linq;
 using ToolboxCommon;
 using ToolboxCommon.Controls;
 using ToolboxCommon.Notifications;
-using ToolboxCommon.NotifiedExceptions;
 using System.Reflection;
 
 namespace FindDuplicates {
@@ -160,9 +159,9 @@ namespace FindDuplicates {
 
 			var errors = 0;
 			// Counts failed files across all sets. For example, 2 sets with 1 and 3 failures give
-			// 4.
+			// 4. A retry replaces each set's errors with its own.
 			foreach (var res in removeResult)
-				errors += res.Dups.Files.Count(x => x.HasRemoveError);
+				errors += res.Error.Count;
 
 			if (errors > 0 ) {
 				var window = new RemoveErrorWnd { Owner = App.MainWnd };
@@ -207,7 +206,12 @@ namespace FindDuplicates {
 			// retry.
 			_remover.RemoveFinished += r => combineResult(removeResult, r);
 			_inRemove = true;
-			_remover.startRemove(new DuplicatesStorage(errList));
+			// The rebuilt files are all to be moved again.
+			var retry = new DuplicatesStorage(errList);
+			foreach (var set in retry.Items)
+				foreach (var file in set.Files)
+					file.IsSelected = true;
+			_remover.startRemove(retry);
 		} 
 
 		//-----------------------------------------------------------
@@ -231,6 +235,10 @@ namespace FindDuplicates {
 			// stay on this screen.
 			if (_duplicates.Items.Count == 0)
 				App.MainWnd.getPanel<FinalResults>(MainWindow.States.FinalResults).showResult(restore);
+			else {
+				_duplicates.SelectedItem = null;
+				_dupsView.setupView(_duplicates);
+			}
 		}
 
 		//-----------------------------------------------------------
@@ -272,7 +280,27 @@ namespace FindDuplicates {
 		}
 
 		//-----------------------------------------------------------
+		/// <summary>
+		/// Ends a re-check. When it found changes, the files that are no longer copies leave the set,
+		/// and the sets found among the checked files take the place of what they overlap.
+		/// </summary>
 		internal void finalizeCheck(DuplicatesEntity dups, List<DuplicatesEntityBase> newItems, List<string> checkedFiles) {
+			_inChecking = false;
+			_remover = null;
+			if (newItems != null && (newItems.Count > 0 || checkedFiles.Count > 0) && _duplicates.Items.Contains(dups)) {
+				checkedFiles.ForEach(x => dups.removeFile(x));
+				dups.refresh();
+				var fresh = newItems.Select(x => new DuplicatesEntity(x)).ToList();
+				fresh.ForEach(x => x.selectFiles(App.Prefs.SelectionType, true));
+				var items = _duplicates.Items.Where(x => x != dups).ToList();
+				if (dups.Files.Count > 1 && !fresh.Any(x => x.Files.Any(f => dups.Files.Any(d => d.Filename == f.Filename))))
+					items.Add(dups);
+				_duplicates = new DuplicatesStorage(items.Concat(fresh).ToList());
+				_duplicates.sort();
+				prepareViews();
+				return;
+			}
+			setActionState(false);
 		}
 
 		//-----------------------------------------------------------

@@ -68,15 +68,15 @@ namespace FindDuplicates
         [MarshalAs(UnmanagedType.LPStruct)]Guid riid,
         out IShellItem item);
 
-        private static Shell32.Folder getShell()
+        private static dynamic getShell()
         {
             var shellAppType = Type.GetTypeFromProgID("Shell.Application");
             var shell        = Activator.CreateInstance(shellAppType);
             // Namespace 10 is the shell folder for the recycle bin.
-            return (Shell32.Folder)shellAppType.InvokeMember("NameSpace", System.Reflection.BindingFlags.InvokeMethod, null, shell, new object[] { 10 });
+            return shellAppType.InvokeMember("NameSpace", System.Reflection.BindingFlags.InvokeMethod, null, shell, new object[] { 10 });
         }
 
-        private static string RetrievePathOfRecycleItem(Shell32.Folder recycler, Shell32.FolderItem recycleItem)
+        private static string RetrievePathOfRecycleItem(dynamic recycler, dynamic recycleItem)
         {
             // Column 0 holds the original name and column 1 the original folder. The name can lack
             // its extension, so the extension of the stored item is added when the two differ.
@@ -101,12 +101,12 @@ namespace FindDuplicates
         {
             allRestored = false;
             bool localAllRestored = true;
-            Shell32.Folder recycler = null;
+            dynamic recycler = null;
             try
             {
                 recycler = getShell();
-                var recycleItems = new List<Shell32.FolderItem>();
-                Shell32.FolderItems items = recycler.Items();
+                var recycleItems = new List<dynamic>();
+                dynamic items = recycler.Items();
 
                 // Loop through entire collection of files in the Recycle Bin
                 for (int i = 0; i < items.Count; i++)
@@ -115,7 +115,7 @@ namespace FindDuplicates
                     if(recycleItems.Count == files.Count)
                         break;
 
-                    Shell32.FolderItem recycleItem = items.Item(i);
+                    dynamic recycleItem = items.Item(i);
                     if (recycleItem != null)
                     {
                         // Retrieve full path of file (original path + name, including extension)
@@ -126,7 +126,7 @@ namespace FindDuplicates
                             {
                                 // An item is not restored while a file is already at its original
                                 // path; that path counts as not restored.
-                                if(!new FileInfo(fullFilePath).Exists)
+                                if(!new System.IO.FileInfo(fullFilePath).Exists)
                                 {
                                     recycleItems.Add(recycleItem);
                                 }
@@ -159,13 +159,13 @@ namespace FindDuplicates
             }
         }
 
-        static int    RestoreVerb(Shell32.Folder Recycler, List<string> filesToRestore, List<Shell32.FolderItem> recycleItems, out bool allRestored)
+        static int    RestoreVerb(dynamic Recycler, List<string> filesToRestore, List<dynamic> recycleItems, out bool allRestored)
         {
             allRestored = true;
             int      restored = 0;
             foreach (var item in recycleItems)
             {
-                var itemFile = new FileInfo(RetrievePathOfRecycleItem(Recycler, item));
+                var itemFile = new System.IO.FileInfo(RetrievePathOfRecycleItem(Recycler, item));
                 if (!itemFile.Exists)
                 {
                     if (!CallShellItemVerb(item.Path, "undelete")) // Invoke restore verb on the file
