@@ -55,8 +55,8 @@ namespace UnitConverter.Controls
       try
       {
         // Parse failures are logged and yield 0.0 rather than throwing, just like empty input or a
-        // lone minus sign.
-        return Convert.ToDouble(value);
+        // lone minus sign. Parsed in the UI language, whose separator was put in above.
+        return Convert.ToDouble(value, CultureInfo.CurrentUICulture);
       }
       catch(Exception e)
       {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Evmedex.Unitconverter.Model;
 
 namespace UnitConverter.Controls {
   public abstract partial class SmartEditBox : UserControl {

@@ -138,7 +138,7 @@ namespace UnitConverter.Controls
             var test2 = VisualTreeHelper.HitTest(copyBtn, e.GetPosition(copyBtn));
             var isBtnHit = test1 != null || test2 != null;
             if (!isBtnHit)
-		        MainPanel.selectSuggestionItem(this, suppressEvent: false);
+		        MainPanel.selectSuggestionItem(this, suppressEvents: false);
         }
         void onMouseEnter(object sender, MouseEventArgs e)
         {
