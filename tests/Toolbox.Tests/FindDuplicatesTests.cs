@@ -157,13 +157,11 @@ namespace Toolbox.Tests
             set.addFile(b);
             var first = new RemoveResults(set);
             first.Error.AddRange(set.Files);
-            first.RemovedByTool.Add(set.Files[0]);
             var retry = new RemoveResults(set);
             retry.Removed.Add(set.Files[1]);
             first.combine(retry);
             Assert.Empty(first.Error);
             Assert.Equal(new[] { set.Files[1] }, first.Removed);
-            Assert.Equal(new[] { set.Files[0] }, first.RemovedByTool);
         }
 
         [Fact]
