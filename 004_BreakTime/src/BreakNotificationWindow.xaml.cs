@@ -106,8 +106,8 @@ namespace BreakTime {
 			// The handle only exists after the window is created, which is why the no-activate
 			// style is applied here and not in the constructor.
 			WindowInteropHelper wndHelper = new WindowInteropHelper(this);
-			Win32Api.WindowStyles exStyle = (Win32Api.WindowStyles)(int)Win32Api.GetWindowLong(wndHelper.Handle, Win32Api.SWL_Index.ExStyle);
-			Win32Api.SetWindowLong(wndHelper.Handle, Win32Api.SWL_Index.ExStyle, (IntPtr)((int)exStyle | WS_EX_NOACTIVATE));
+			Win32Api.WindowStyles exStyle = (Win32Api.WindowStyles)(int)Win32Api.GetWindowLong(wndHelper.Handle, Win32Api.SWL_Index.GWL_EXSTYLE);
+			Win32Api.SetWindowLong(wndHelper.Handle, Win32Api.SWL_Index.GWL_EXSTYLE, (IntPtr)((int)exStyle | WS_EX_NOACTIVATE));
 
 			GenerateNotifWindow();
 		}
@@ -165,7 +165,7 @@ namespace BreakTime {
 		/// </summary>
 		public void GenerateProgressLogoIcon(double progress) {
 			IconBitmapDecoder ibd = new IconBitmapDecoder(new Uri(this.LogoImagePath), BitmapCreateOptions.None, BitmapCacheOption.Default);
-			double dpi = Utils.getDpi(this);
+			double dpi = Utils.getDpi(this, true);
 			ImageSource iconFrame = Utils.loadIconFrame(ibd, 28.0 * dpi);
 			progressIcon.Source = Utils.prepareProgressImage(mainBorder, iconFrame, progress);
 		}

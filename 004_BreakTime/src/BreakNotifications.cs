@@ -26,6 +26,8 @@ namespace BreakTime
         {
             if (shouldShowBreakNotif())
             {
+                // Activity counted during an earlier break does not shorten this one.
+                ignoredSeconds = 0;
                 player = new SoundPlayer();
                 breakTimer = new System.Windows.Threading.DispatcherTimer();
                 breakTimer.Interval = TimeSpan.FromSeconds(1);
@@ -219,8 +221,8 @@ namespace BreakTime
             {
                 if (ActivityDetection.LastMouseOrKeyboardActivitySeconds() < 5)
                 {
-                    // Each tick with fresh input creates another 5-second timer, so several
-                    // closing timers can be pending at once.
+                    // The break timer stops at once, so only one closing timer is made.
+                    breakTimer.Stop();
                     var timer = new System.Windows.Threading.DispatcherTimer
                     {
                         Interval = TimeSpan.FromSeconds(5),
@@ -253,9 +255,8 @@ namespace BreakTime
             }
 
             // If activity keeps resetting the count for the whole break length, e.g. 5 min = 300
-            // ticks, the break is skipped. This needs exact equality with the tick count, so it
-            // fires only once.
-            if (ignoredSeconds == breakDuration * 60)
+            // ticks, the break is skipped.
+            if (ignoredSeconds >= breakDuration * 60)
             {
                 SkipBreak();
                 ignoredSeconds = 0;
@@ -345,6 +346,7 @@ namespace BreakTime
         {
             if (ActivityDetection.LastMouseOrKeyboardActivitySeconds() < 5)
             {
+                idleTimer.Stop();
                 var timer = new System.Windows.Threading.DispatcherTimer
                 {
                     Interval = TimeSpan.FromSeconds(5),

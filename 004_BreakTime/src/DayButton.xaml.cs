@@ -39,9 +39,7 @@ namespace BreakTime {
             DataContext = _this;
         }
         private void _this_Click(object sender, RoutedEventArgs e) {
-            // Throws if no handler is attached, so every DayButton needs a subscriber before it
-            // can be clicked.
-            OnDaySelected(this);
+            OnDaySelected?.Invoke(this);
         }
     }
 }

@@ -97,7 +97,7 @@ namespace BreakTime {
             Scheduler.EndWorkTime = newDate.Value;
         }
         public void showNotTrackingOutsideSchedule () {
-            _durationView.showNextBreak(isNext: false);
+            _durationView.showNextBreak(show: false);
             chooseContent();
         }
 

@@ -28,7 +28,7 @@ namespace BreakTime
         public MainWindow(PanelTypes panel) : base(panel)
         {
             InitializeComponent();
-            Width = MaxWidth = panel == PanelTypes.Prefs ? PREFS_PANEL_MAXWIDTH : 300;
+            Width = MaxWidth = panel == PanelTypes.Preferences ? PREFS_PANEL_MAXWIDTH : 300;
         }
         #endregion
         #region Properties
@@ -55,8 +55,8 @@ namespace BreakTime
             panels.setPanelMaxWidth(_mainPanel, Math.Max(300, PREFS_PANEL_MAXWIDTH));
             _prefPanel.OnWorkScheduleSettingChanged += onWorkScheduleSettingChanged;
             panels.add(BREAK_PANEL, _mainPanel, CommonResources["MainBreakImg"], CommonResources["MainBreakImgPressed"], BreakTime.Properties.Strings.tabBreakTime);
-            panels.add(PanelTypes.Version, new AboutPanel(), null);
-            panels.add(PanelTypes.Prefs, _prefPanel, null);
+            panels.add(PanelTypes.About, new AboutPanel(), null);
+            panels.add(PanelTypes.Preferences, _prefPanel, null);
         }
 
         protected override bool beforeSwitchAnimation(int prevIdx, int nextIdx)
@@ -65,7 +65,7 @@ namespace BreakTime
             FocusManager.SetFocusedElement(this, _topPanel);
             // Width is reset on every switch because the preferences panel is wider than the
             // others (430 for Japanese UI, otherwise 386) and every other panel uses 300.
-            Width = MaxWidth = getPanelIdByIndex(nextIdx) == PanelTypes.Prefs ? PREFS_PANEL_MAXWIDTH : 300;
+            Width = MaxWidth = getPanelIdByIndex(nextIdx) == (int)PanelTypes.Preferences ? PREFS_PANEL_MAXWIDTH : 300;
             // Only height follows content; fixing Width and MaxWidth first keeps the window from
             // growing sideways to fit the new panel.
             SizeToContent = SizeToContent.Height;
@@ -140,7 +140,7 @@ namespace BreakTime
         #region Public Functions
         internal void closeFirstTimePanel()
         {
-            showPanel(PanelTypes.Prefs);
+            showPanel(PanelTypes.Preferences);
             _mainPanel.showView(BreakTime.MainPanel.Views.Stopped);
         }
 

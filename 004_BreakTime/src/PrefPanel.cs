@@ -181,7 +181,8 @@ namespace BreakTime
                 else
                 {
                     // On cancel the selection falls back to no sound. The nested event this raises
-                    // takes the no-sound branch.
+                    // takes the no-sound branch, so the custom marker is cleared first.
+                    _previousSoundChoice = App.Prefs.SoundFile;
                     cmbSoundNotif.SelectedItem = Strings.noSound;
                 }
             }
@@ -209,7 +210,7 @@ namespace BreakTime
                 {
                     // Could not play file (BadHeader Exception due to some wav files)
                     MsgBox.showModal(Strings.unsupportedWav, Strings.toolName,
-                        MsgBoxButton.OK, MsgBoxImage.Problem);
+                        MsgBoxButton.OK, MsgBoxImage.Error);
                     
                     // Revert back sound to default
                     App.Prefs.SoundFile = Strings.noSound;

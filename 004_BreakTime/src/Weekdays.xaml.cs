@@ -45,8 +45,9 @@ namespace BreakTime
                 dayButton.Day = DaysOfWeek[i];
                 dayButton.DayId = (DayOfWeek)((i + firstDay) % 7);
                 dayButton.IsChecked = App.Prefs.DaysSelected.HasFlag(TimeDayHelper.GetSelectedDayOfWeek(dayButton.DayId));
-                // ChangeDays runs in the constructor and again when the schedule is enabled, so
-                // each later call subscribes the handler once more.
+                // ChangeDays runs in the constructor and again when the schedule is enabled; the
+                // handler is subscribed once.
+                dayButton.OnDaySelected -= Day_OnDaySelected;
                 dayButton.OnDaySelected += Day_OnDaySelected;
             }
         }

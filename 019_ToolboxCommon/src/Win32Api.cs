@@ -145,7 +145,8 @@ namespace ToolboxCommon
             SWP_SHOWWINDOW = 0x0040,
             IgnoreResize = SWP_NOSIZE,
             IgnoreMove = SWP_NOMOVE,
-            ShowWindow = SWP_SHOWWINDOW
+            ShowWindow = SWP_SHOWWINDOW,
+            SWP_NOACTIVATE = 0x0010
         }
 
         public enum DwmWindowAttribute : int

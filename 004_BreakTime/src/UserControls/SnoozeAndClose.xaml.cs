@@ -7,12 +7,6 @@ using ToolboxCommon;
 
 namespace BreakTime.UserControls
 {
-    public enum ClickType
-    {
-        ActionButton,
-        OtherButton
-    }
-
     public partial class BreakFullScreenWindow : Window
     {
         #region Fields
@@ -133,7 +127,7 @@ namespace BreakTime.UserControls
 
            // The window is placed on its monitor as a topmost window without activation, so it
            // covers that screen without taking focus from the foreground app.
-           Win32Api.SetWindowPos(hWnd, Win32Api.HWND_TOPMOST, monitorXPos, monitorYPos, monitorWidth, monitorHeight, Win32Api.SetWindowPosFlags.Show | Win32Api.SetWindowPosFlags.NoActivate);
+           Win32Api.SetWindowPos(hWnd, Win32Api.HWND_TOPMOST, monitorXPos, monitorYPos, monitorWidth, monitorHeight, Win32Api.SetWindowPosFlags.ShowWindow | Win32Api.SetWindowPosFlags.SWP_NOACTIVATE);
             this.UpdateLayout();
             // After the handle exists the layout is refreshed and the DPI decorator rescales
             // content for the monitor the window was moved to.
