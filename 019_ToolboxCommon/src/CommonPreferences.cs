@@ -126,5 +126,14 @@ namespace ToolboxCommon
             base.OnPropertyChanged(e);
             _propertyChanged?.Invoke(this, new PropertyChangedEventArgs(e.Property.Name));
         }
+
+        /// <summary>
+        /// Forgets every remembered display and stores the empty list.
+        /// </summary>
+        public void ForgetAllDisplayIDs()
+        {
+            DisplayIDs.Clear();
+            SaveAllDisplayIDs();
+        }
     }
 }
