@@ -46,7 +46,9 @@ namespace ToolboxCommon
         public enum DisplayDeviceStates : int
         {
             DISPLAY_DEVICE_ACTIVE = 0x1,
-            DISPLAY_DEVICE_MIRRORING_DRIVER = 0x8
+            DISPLAY_DEVICE_MIRRORING_DRIVER = 0x8,
+            DISPLAY_DEVICE_MULTI_DRIVER = 0x2,
+            DISPLAY_DEVICE_PRIMARY_DEVICE = 0x4
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
@@ -474,5 +476,39 @@ namespace ToolboxCommon
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         internal static extern bool CreateProcessWithTokenW(IntPtr hToken, int dwLogonFlags, string lpApplicationName, StringBuilder lpCommandLine, int dwCreationFlags, IntPtr lpEnvironment, string lpCurrentDirectory, ref STARTUPINFO lpStartupInfo, out PROCESS_INFORMATION lpProcessInformation);
+
+        public const int DISP_CHANGE_SUCCESSFUL = 0;
+
+        /// <summary>
+        /// DEVMODE.dmDisplayFixedOutput: how a lower resolution is shown on a fixed-resolution display.
+        /// </summary>
+        public enum DeviceOutputType : int
+        {
+            Normal = 0,
+            Stretch = 1,
+            Center = 2
+        }
+
+        /// <summary>
+        /// DEVMODE.dmDisplayOrientation, in quarter turns counterclockwise.
+        /// </summary>
+        public enum DisplayOrientationType : int
+        {
+            Default = 0,
+            Portrait = 1,
+            Landscape_Flipped = 2,
+            Portrait_Flipped = 3
+        }
+
+        /// <summary>
+        /// DEVMODE.dmFields bits.
+        /// </summary>
+        public static class DM
+        {
+            public const int DM_DISPLAYORIENTATION = 0x00000080;
+        }
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        public static extern int ChangeDisplaySettingsEx(string lpszDeviceName, ref DEVMODE lpDevMode, IntPtr hwnd, uint dwflags, IntPtr lParam);
     }
 }

@@ -377,7 +377,7 @@ namespace SwitchResolution
 			for (uint iDevNum = 0; EnumDisplayDevices(null, iDevNum, ref disDev, 0); iDevNum++)
 			{
 				// Keeps only devices attached to the desktop or flagged MultiDriver.
-				if ((disDev.StateFlags & DisplayDeviceState.AttachedToDesktop) == 0 && (disDev.StateFlags & DisplayDeviceState.MultiDriver) == 0)
+				if ((disDev.StateFlags & DisplayDeviceStates.DISPLAY_DEVICE_ACTIVE) == 0 && (disDev.StateFlags & DisplayDeviceStates.DISPLAY_DEVICE_MULTI_DRIVER) == 0)
 					continue;
 
 				MonitorInfo mi = new MonitorInfo
@@ -414,9 +414,9 @@ namespace SwitchResolution
 						continue;
 					// A mode passes only if its fixed-output type is selected in outTypes. The
 					// menu asks for Normal only.
-					if (!(((outTypes & OutputTypes.Normal) != 0 && mode.dmDisplayFixedOutput == DeviceOutputType.Normal) ||
-						((outTypes & OutputTypes.Stretch) != 0 && mode.dmDisplayFixedOutput == DeviceOutputType.Stretch) ||
-						((outTypes & OutputTypes.Center) != 0 && mode.dmDisplayFixedOutput == DeviceOutputType.Center)))
+					if (!(((outTypes & OutputTypes.Normal) != 0 && mode.dmDisplayFixedOutput == (int)DeviceOutputType.Normal) ||
+						((outTypes & OutputTypes.Stretch) != 0 && mode.dmDisplayFixedOutput == (int)DeviceOutputType.Stretch) ||
+						((outTypes & OutputTypes.Center) != 0 && mode.dmDisplayFixedOutput == (int)DeviceOutputType.Center)))
 					{
 						continue;
 					}
@@ -565,7 +565,7 @@ namespace SwitchResolution
 			internal List<ResolutionInfo> Resolutions;
 			internal List<ResolutionInfo> LastResolutions;
 			internal ResolutionInfo RecommendedResolution;
-			internal bool isPrimary { get => (Device.StateFlags & DisplayDeviceState.PrimaryDevice) != 0; }
+			internal bool isPrimary { get => (Device.StateFlags & DisplayDeviceStates.DISPLAY_DEVICE_PRIMARY_DEVICE) != 0; }
 			internal bool rotationSupported;
 
 			/// <summary>
