@@ -217,7 +217,9 @@ namespace ToolboxCommon
 				}
 				else
 				{
-					SetValue(prop, val);
+					// Other types are saved as their text (see the save path) and read back
+					// through their TypeConverter, e.g. a Color as "#FF0AFF00".
+					SetValue(prop, val is string str ? TypeDescriptor.GetConverter(prop.PropertyType).ConvertFromInvariantString(str) : val);
 				}
 			}
 			catch { }

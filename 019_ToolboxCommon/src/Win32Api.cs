@@ -33,6 +33,7 @@ namespace ToolboxCommon
             public int right;
             public int bottom;
             public bool isEmpty() { return right <= left || bottom <= top; }
+            public Rect toWpfRect() { return new Rect(left, top, right - left, bottom - top); }
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -40,6 +41,7 @@ namespace ToolboxCommon
         {
             public int x;
             public int y;
+            public Point toWpfPoint() { return new Point(x, y); }
         }
 
         [Flags]
@@ -510,5 +512,12 @@ namespace ToolboxCommon
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern int ChangeDisplaySettingsEx(string lpszDeviceName, ref DEVMODE lpDevMode, IntPtr hwnd, uint dwflags, IntPtr lParam);
+
+        public const uint WS_POPUP = 0x80000000;
+        public const int SW_SHOW = 5;
+
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
     }
 }

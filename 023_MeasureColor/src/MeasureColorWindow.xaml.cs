@@ -85,7 +85,7 @@ namespace MeasureColor
             x = Math.Min(x, monitor.rect.Right - CURSOR_SHIFT - wndWidth);
 
             // NoSize moves without resizing, so the zero width and height are ignored.
-            Win32Api.SetWindowPos(wnd.Handle, Win32Api.HWND_TOPMOST, (int)(x - wndOffsetX), (int)(y - wndOffsetY), 0, 0, Win32Api.SetWindowPosFlags.NoSize);
+            Win32Api.SetWindowPos(wnd.Handle, Win32Api.HWND_TOPMOST, (int)(x - wndOffsetX), (int)(y - wndOffsetY), 0, 0, Win32Api.SetWindowPosFlags.IgnoreResize);
         }
 
         private static Monitor getMonitorForPoint(Win32Api.POINT pt)
@@ -115,6 +115,45 @@ namespace MeasureColor
             }
 
             return monitor;
+        }
+    }
+}
+
+namespace MeasureColor
+{
+    /// <summary>
+    /// Main window: the colour panel and About. It hides while a colour is picked.
+    /// </summary>
+    public partial class MeasureColorWindow : ToolMainWindow
+    {
+        private PickWindow _pickWindow;
+
+        public MeasureColorWindow() : base(PanelTypes.Drop)
+        {
+            InitializeComponent();
+        }
+
+        protected override void preparePanels(ToolPanelCollection panels)
+        {
+            var panel = new ColorPanel();
+            panel.PickClicked += startPicking;
+            panels.add(PanelTypes.Drop, panel);
+            panels.add(PanelTypes.About, new AboutPanel());
+        }
+
+        private void startPicking()
+        {
+            if (_pickWindow != null)
+                return;
+            Hide();
+            _pickWindow = new PickWindow();
+            _pickWindow.Closed += (s, e) =>
+            {
+                _pickWindow = null;
+                Show();
+                restoreAndActivate();
+            };
+            _pickWindow.start();
         }
     }
 }
