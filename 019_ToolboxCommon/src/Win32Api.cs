@@ -515,6 +515,7 @@ namespace ToolboxCommon
 
         public const uint WS_POPUP = 0x80000000;
         public const int SW_SHOW = 5;
+        public const int SW_SHOWDEFAULT = 10;
 
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
