@@ -22,6 +22,7 @@ namespace PresentationMode
         private DoNotDisturbController _doNotDisturb;
         private DoNotSleepController _doNotSleep;
         private StateController _turnOffTimer;
+        private DurationOption _turnOffDuration;
         private MainWindow _window;
 
         private static readonly ToolIdentity _toolId = new ToolIdentity("PresentationMode");
@@ -155,15 +156,22 @@ namespace PresentationMode
         }
 
         /// <summary>
-        /// Starts the chosen duration again while the mode is on; when it is over the mode turns
-        /// off. A timer replaced by a newer one does nothing.
+        /// While the mode is on, the chosen duration runs from when it was turned on or chosen;
+        /// when it is over the mode turns off. A timer replaced by a newer one does nothing.
         /// </summary>
         public void ScheduleTurningOffIfNeeded()
         {
-            _turnOffTimer = null;
             if (!_runningMode.HasFlag(RunningMode.Background))
+            {
+                _turnOffTimer = null;
                 return;
-            var timer = new StateController(Prefs.PresentationDuration);
+            }
+            // The preferences panel reports its duration when it opens; the same duration keeps
+            // its running timer.
+            if (_turnOffTimer != null && _turnOffDuration == Prefs.PresentationDuration)
+                return;
+            _turnOffDuration = Prefs.PresentationDuration;
+            var timer = new StateController(_turnOffDuration);
             timer.OnTurnOffTimerTicked += () =>
             {
                 if (timer == _turnOffTimer)
