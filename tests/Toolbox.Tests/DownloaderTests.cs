@@ -119,8 +119,11 @@ namespace Toolbox.Tests
         private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
         // Mono has no PresentationCore; MediaInfo and ThumbnailWrap keep thumbnails in its image
-        // types, which must resolve for the types to load. No test reaches a thumbnail.
-        static DownloaderTests()
+        // types, which must resolve for the types to load. No test reaches a thumbnail. The hook is set
+        // when the test assembly loads, before any test can fail to load PresentationCore (Mono then
+        // keeps the failure).
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void resolveImageTypes()
         {
             AppDomain.CurrentDomain.AssemblyResolve += (s, e) => e.Name.StartsWith("PresentationCore,") ? typeof(DownloaderTests).Assembly : null;
         }
@@ -332,6 +335,12 @@ namespace System.Windows.Media
 {
     /// <summary>Stands in for PresentationCore's type under Mono (see DownloaderTests).</summary>
     public abstract class ImageSource { }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
 }
 
 namespace System.Windows.Media.Imaging
