@@ -74,10 +74,9 @@ namespace CleanDrive
 						// into slot i is still checked.
 						for (var i = 0; i < filesAll.Count; )
 						{
-							// Prefix match on the parent path: a file is counted under the first
-							// directory whose lowercase name begins its parent and is then
-							// removed, so it is never counted twice.
-							if (filesAll[i].Parent != null && filesAll[i].Parent.StartsWith(parentName))
+							// A file is counted under the first directory that holds it, at any
+							// depth, and is then removed, so it is never counted twice.
+							if (filesAll[i].Parent != null && (filesAll[i].Parent == parentName || filesAll[i].Parent.StartsWith(parentName + System.IO.Path.DirectorySeparatorChar)))
 							{
 								size += filesAll[i].Size;
 								filesAll.RemoveAt(i);

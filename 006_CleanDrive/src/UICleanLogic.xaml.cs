@@ -87,6 +87,9 @@ namespace CleanDrive
 		{
 			Utils.execInDispatcher(() =>
 			{
+				// Every cleaner raises its own finish; the run is over when the last one has.
+				if (--_waitForItems > 0)
+					return;
 				App.CommonPrefs.LastCleanDate = DateTime.Now;
 				App.CommonPrefs.CleanDriveShowNotifDate = DateTime.Now.AddMonths(CleanConstants.delayAfterCleanMnths);
 
@@ -160,6 +163,9 @@ namespace CleanDrive
 		{
 			Utils.execInDispatcher(() =>
 			{
+				if (--_waitForItems > 0)
+					return;
+				enableItems(true);
 				var items = App.Prefs.Items;
 				foreach (var info in _infos)
 				{
@@ -189,6 +195,7 @@ namespace CleanDrive
 		internal static void calculateSize()
 		{
 			_state = State.Calculating;
+			_waitForItems = 0;
 			enableItems(false);
 			foreach (var info in _infos)
 			{
@@ -199,6 +206,7 @@ namespace CleanDrive
 				}
 				else
 				{
+					_waitForItems++;
 					info.Cleaner.calculate();
 				}
 			}
@@ -241,6 +249,10 @@ namespace CleanDrive
         }
 		static long _lastSize = 0;
 		/// <summary>
+		/// Cleaners started by the running calculation or clean that have not finished yet.
+		/// </summary>
+		static int _waitForItems = 0;
+		/// <summary>
 		/// Sums sizes already rounded to hundredths of a GB, so the total matches the sum of the
 		/// displayed per-item values.
 		/// </summary>
@@ -265,15 +277,21 @@ namespace CleanDrive
 			CEP.log(CEP.ACTION_START, null, null);
 
 			_state = State.Cleaning;
+			_waitForItems = 0;
 			enableItems(false);
 			foreach (var info in _infos)
 			{
 				var ui = info.UIItem;
 				// A null (indeterminate) check state is cleaned too.
 				if (ui.IsChecked != false)
+				{
+					_waitForItems++;
 					info.Cleaner.clean();
+				}
 				ui.CheckEnabled = false;
 			}
+			if (_waitForItems == 0)
+				onCleanFinished();
 		}
 
 		internal static bool terminate()
