@@ -26,7 +26,7 @@ namespace NetworkUsage
 		internal IntPtr Handle { get; private set; }
 
 		internal readonly static Size NETWORKS_PANEL_SIZE = new Size(430, 310);
-		internal MainWindow(PanelTypes panel = PanelTypes.PT_MAIN): base(panel)
+		internal MainWindow(PanelTypes panel = (PanelTypes)NETWORKS_PANEL_ID): base(panel)
 		{
 			// With ShowActivated set, the window takes focus when it is first shown.
 			ShowActivated = true;
@@ -35,7 +35,7 @@ namespace NetworkUsage
 
 			// The main panel opens at the fixed networks size. Every other starting panel uses the
 			// default size.
-			if (panel == PanelTypes.PT_MAIN)
+			if (panel == (PanelTypes)NETWORKS_PANEL_ID)
 			{
 				Width = NETWORKS_PANEL_SIZE.Width;
 				Height = NETWORKS_PANEL_SIZE.Height;
@@ -71,8 +71,8 @@ namespace NetworkUsage
 			var topRightPanel = new TextBlock
 				 { Style = resourceContentStyle, Text = Observer.UpDownSign, Foreground = Theme.Current.Foreground };
 			panels.add(NETWORKS_PANEL_ID, _generalPanel, topLeftPanel, topRightPanel, Strings.toolName);
-			panels.add(PanelTypes.PT_PREFERENCES, new PrefsPanel());
-			panels.add(PanelTypes.PT_ABOUT, new AboutPanel());
+			panels.add(PanelTypes.Preferences, new PrefsPanel { DataContext = NUApp.Prefs });
+			panels.add(PanelTypes.About, new AboutPanel());
 		}
 
 		internal void forceShow()
@@ -105,7 +105,7 @@ namespace NetworkUsage
 				Width = NETWORKS_PANEL_SIZE.Width;
 				Height = NETWORKS_PANEL_SIZE.Height;
 			}
-			else if (pid == (int)PanelTypes.PT_PREFERENCES)
+			else if (pid == (int)PanelTypes.Preferences)
 			{
 				Width = MinWidth = DEFAULT_SIZE.Width;
 				Height = DEFAULT_SIZE.Height;

@@ -98,21 +98,21 @@ namespace NetworkUsage
         }
 
         /// <summary>
-        /// Any type other than Home or Settings opens the Quote panel. The main window is created
+        /// A normal start opens the networks panel, --prefs the preferences, --about the About panel. The main window is created
         /// once and reused. Its Closed handler clears the field so that a later call builds a new
         /// one.
         /// </summary>
         void performAction(string[] args)
         {
             ApplicationType type = GetStateToolTypeFromArgs(args);
-            PanelTypes viewType = PanelTypes.Quote;
+            PanelTypes viewType = PanelTypes.About;
             switch (type)
             {
-                case ApplicationType.Home:
-                    viewType = PanelTypes.Home;
+                case ApplicationType.Normal:
+                    viewType = (PanelTypes)NetworkUsage.MainWindow.NETWORKS_PANEL_ID;
                     break;
-                case ApplicationType.Settings:
-                    viewType = PanelTypes.Settings;
+                case ApplicationType.Preference:
+                    viewType = PanelTypes.Preferences;
                     break;
             }
             if (MainWindow == null)
@@ -158,7 +158,7 @@ namespace NetworkUsage
 
         internal void sendActiveState(bool active)
         {
-            _toolChannel.SetToolState(active ? ToolStates.Active : ToolStates.Inactive, false);
+            _toolChannel.SetToolState(active ? ToolStates.On : ToolStates.Off, false);
         }
     }
 }

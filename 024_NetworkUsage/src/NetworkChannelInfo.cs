@@ -43,12 +43,13 @@ namespace NetworkUsage
         internal Measurement update(DateTime tm, IPHLApi.NetworkEntityRaw entity, AdapterConnection connDesc)
         {
             // A missing entity, missing description or disconnected connection marks the channel
-            // inactive and clears the baseline, so the next active update reports the full counter
-            // relative to zero unless a newer connection time resets it.
+            // inactive and clears the baseline; the next active update takes the counters as its
+            // new baseline, so the counter as a whole is never counted as traffic.
             if (null == entity || null == connDesc || !connDesc.IsConnected)
             {
                 IsActive = false;
                 LastReceived = LastSent = 0;
+                _markedTime = DateTime.MinValue;
                 LastCheck = tm;
                 return null;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using ToolboxCommon;
-using IPTypes = IPHLApi.IPHLAPIDefine_Types;
 
 namespace NetworkUsage
 {
@@ -43,17 +42,20 @@ namespace NetworkUsage
         private static IPHLApi _ipHelper = new IPHLApi();
 
         internal static bool IsRunning => _workingTimer != null;
+        /// <summary>
+        /// Takes the pending command; None when there is none.
+        /// </summary>
         private static Commands Command
         {
-            get { lock (_cmdGuard) { return _command; } }
+            get { lock (_cmdGuard) { var cmd = _command; _command = Commands.None; return cmd; } }
         }
         /// <summary>
-        /// Only the latest command is kept; a command sent before the worker reads the previous one
-        /// replaces it, so a Tick can overwrite a pending Reset or Export.
+        /// Only one command waits at a time: a later command replaces a pending one, but a Tick
+        /// does not replace a pending Reset or Export (the worker measures with those anyway).
         /// </summary>
         private static void sendCommand(Commands cmd)
         {
-            lock (_cmdGuard) { _command = cmd; }
+            lock (_cmdGuard) { if (cmd != Commands.Tick || _command == Commands.None) _command = cmd; }
             _commandSignal?.Set();
         }
         internal static void run()

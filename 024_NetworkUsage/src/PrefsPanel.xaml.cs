@@ -30,11 +30,11 @@ namespace NetworkUsage
                 Owner = NUApp.MainWindow
             };
             dlg.ShowDialog();
-            if (dlg.Result == MsgBoxResult.Ok)
+            if (dlg.Result == MsgBoxResult.DefaultAction)
             {
                 Observer.resetTodayData();
                 NUApp.MainWindow.updateGeneralTitle(true);
-                NUApp.MainWindow.showPanel(NUMainWindow.PanelIds.TodayStats);
+                NUApp.MainWindow.showPanel(MainWindow.NETWORKS_PANEL_ID);
             }
         }
         private void btnExportClick(object sender, RoutedEventArgs e)
