@@ -58,6 +58,8 @@ namespace RecognizeText
 
         public RecognizeLanguage LanguageChosen { get; set; }
 
+        private WebClient _client;
+
         public LanguageDownloader(RecognizeLanguage language, bool useHighQuality)
         {
             LanguageChosen = language;
@@ -85,6 +87,7 @@ namespace RecognizeText
                 // the transfer is still running.
                 using (WebClient wc = new WebClient())
                 {
+                    _client = wc;
                     string filename = GetLanguageText(LanguageChosen) + LANG_FILES_EXT;
                     wc.DownloadProgressChanged += wc_DownloadProgressChanged;
                     wc.DownloadFileCompleted += Wc_DownloadFileCompleted;
@@ -99,6 +102,12 @@ namespace RecognizeText
             // boxes and touch windows.
             Utils.execInDispatcher(() =>
             {
+                // A cancelled download leaves a part of the file, which goes.
+                if (e.Cancelled)
+                {
+                    File.Delete(Path.Combine(LanguagePath, GetLanguageText(LanguageChosen) + LANG_FILES_EXT));
+                    return;
+                }
                 if (e.Error is object)
                 {
                     OnLanguageTrainDataFailed?.Invoke(Recognizer.LocalizedLanguage, e.Error);
@@ -114,6 +123,14 @@ namespace RecognizeText
             OnDownloadProgressChanged?.Invoke(e.ProgressPercentage, LanguageChosen.ToString());
         }
         
+        /// <summary>
+        /// Stops the running download; its completion then deletes the part written.
+        /// </summary>
+        public void CancelDownload()
+        {
+            _client?.CancelAsync();
+        }
+
         public bool DoesLanguagedTrainedDataExist(RecognizeLanguage language)
         {
             return LanguagePackExistsAndValid(language);

@@ -142,7 +142,7 @@ namespace RecognizeText
                 if (!_languageDownloader.DoesLanguagedTrainedDataExist(App.Prefs.Language))
                 {
                     string language = Recognizer.LocalizedLanguage;
-                    if (MsgBox.showModal(Strings.downloadLangQ, string.Format(Strings.lbldownloadRequire, language), MsgBoxButton.YesNo, MsgBoxImage.Question) == MsgBoxResult.Yes)
+                    if (MsgBox.showModal(Strings.downloadLangQ, string.Format(Strings.lbldownloadRequire, language), MsgBoxButton.YesNo, MsgBoxImage.Question) == MsgBoxResult.DefaultAction)
                     {
                         _downloadProgressWnd = new ProgressWindow();
                         _downloadProgressWnd.OnCancelled += _downloadProgressWnd_OnCancelled;
@@ -176,9 +176,8 @@ namespace RecognizeText
             Utils.execInDispatcher(() =>
             {
                 extractTextPanel.btnRecognizeTxt.IsEnabled = true;
-                // Deletes by language code without the .traineddata extension, so this name
-                // differs from the file the downloader writes.
-                File.Delete(Path.Combine(_languageDownloader.LanguagePath, LanguageDownloader.GetLanguageText(App.Prefs.Language)));
+                // The downloader deletes the part of the file written once the download stops.
+                _languageDownloader.CancelDownload();
             });
         }
 

@@ -68,7 +68,7 @@ namespace RecognizeText
             IsCancelled = true;
             OnCancelled?.Invoke();
             // Returns the main window to the main panel as part of every cancel.
-            App.MainWnd.showPanel(PanelTypes.Main);
+            App.MainWnd.showPanel(PanelTypes.Drop);
         }
 
         private void LanguageDownloader_OnLanguageTrainDataDownloaded()
@@ -97,7 +97,7 @@ namespace RecognizeText
                 {
                     using (Pix img = PixConverter.ToPix(imgsource))
                     {
-                        using (Page page = tesseractEngine.Process(img, pageSegMode))
+                        using (Tesseract.Page page = tesseractEngine.Process(img, pageSegMode))
                         {
                             // recognized stays null if Tesseract throws; listeners get null and
                             // treat it as "not converted".

@@ -52,7 +52,7 @@ namespace RecognizeText
         internal bool IsInDrag => _dragStart.HasValue;
 
         private ImageSelector _owner;
-        private Point? _dragStart;
+        private Vector? _dragStart;
 
         internal SelectionGrip(ImageSelector owner, GripTypes gripType)
         {
@@ -97,7 +97,7 @@ namespace RecognizeText
             {
                 // _dragStart is the offset from pointer to grip center at press time, so the grip
                 // keeps that offset instead of jumping its center under the cursor.
-                Point newPos = _dragStart.Value + (Vector)e.GetPosition(_owner);
+                Point newPos = e.GetPosition(_owner) + _dragStart.Value;
                 _owner.tryMoveGrip(this, newPos);
             }
         }
