@@ -473,5 +473,65 @@ namespace ToolboxCommon
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         internal static extern bool CreateProcessWithTokenW(IntPtr hToken, int dwLogonFlags, string lpApplicationName, StringBuilder lpCommandLine, int dwCreationFlags, IntPtr lpEnvironment, string lpCurrentDirectory, ref STARTUPINFO lpStartupInfo, out PROCESS_INFORMATION lpProcessInformation);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        struct BROWSEINFO
+        {
+            public IntPtr hwndOwner;
+            public IntPtr pidlRoot;
+            public string pszDisplayName;
+            public string lpszTitle;
+            public uint ulFlags;
+            public BrowseCallbackProc lpfn;
+            public IntPtr lParam;
+            public int iImage;
+        }
+
+        delegate int BrowseCallbackProc(IntPtr hwnd, uint msg, IntPtr lParam, IntPtr lpData);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        static extern IntPtr SHBrowseForFolder(ref BROWSEINFO bi);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        static extern bool SHGetPathFromIDList(IntPtr pidl, StringBuilder path);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        static extern IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, string lParam);
+
+        /// <summary>
+        /// The shell's folder picker with the given BIF_ flags (BIF_BROWSEINCLUDEFILES lets a file
+        /// be picked too), opened at initialPath. Returns the chosen path, or null when the user cancels.
+        /// </summary>
+        public static string browseForFolder(string initialPath, string title, Window owner, uint flags)
+        {
+            const uint BIF_NEWDIALOGSTYLE = 0x40, BFFM_INITIALIZED = 1, BFFM_SETSELECTIONW = 0x467;
+            BrowseCallbackProc callback = (hwnd, msg, lParam, data) =>
+            {
+                if (msg == BFFM_INITIALIZED && !string.IsNullOrEmpty(initialPath))
+                    SendMessage(hwnd, BFFM_SETSELECTIONW, new IntPtr(1), initialPath);
+                return 0;
+            };
+            var bi = new BROWSEINFO
+            {
+                hwndOwner = owner == null ? IntPtr.Zero : new WindowInteropHelper(owner).Handle,
+                pszDisplayName = new string('\0', 260),
+                lpszTitle = title,
+                ulFlags = flags | BIF_NEWDIALOGSTYLE,
+                lpfn = callback
+            };
+            IntPtr pidl = SHBrowseForFolder(ref bi);
+            GC.KeepAlive(callback);
+            if (pidl == IntPtr.Zero)
+                return null;
+            try
+            {
+                var path = new StringBuilder(260);
+                return SHGetPathFromIDList(pidl, path) ? path.ToString() : null;
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(pidl);
+            }
+        }
     }
 }

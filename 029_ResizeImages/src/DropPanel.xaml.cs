@@ -471,7 +471,7 @@ namespace ResizeImages
         private void ClearResizeParameters()
         {
             _txtHeight.Text = _txtWidth.Text = String.Empty;
-            lblImgCount.Text = Pluralize.Format(Strings.imgCountDesc, imageCount = 0);
+            lblImgCount.Text = Pluralize.Format("imgCountDesc", imageCount = 0);
             lblSizeDiff.Text = String.Format(Strings.sizeDesc, String.Format(Strings.sizeDiffDesc, 0, ToolboxCommon.Properties.Strings.kilobytes, 0, ToolboxCommon.Properties.Strings.kilobytes));
         }
 
@@ -831,8 +831,10 @@ namespace ResizeImages
                 _resizeWorker.OnConversionCancelled += Rw_OnConversionCancelled;
                 _resizeWorker.OnConversionFailed += _resizeWorker_OnConversionFailed;
                 _resizeWorker.ResizeCompleted += Rw_OnConversionCompleted;
-                _resizeWorker.Start();
+                _resizeWorker.OnConversionProgress += p => Utils.execInDispatcher(() => PercentValue = String.Format(Strings.processingMsg, Math.Max(0, p)));
+                // A new batch goes into a new folder; reset before the worker asks for it.
                 ResizeEngine.ResetCurrentConvertFolder();
+                _resizeWorker.Start();
             });
         }
 
@@ -879,8 +881,6 @@ namespace ResizeImages
                 if (ReturnedToDropPanel != null)
                     ReturnedToDropPanel();
 
-                showNotification(true, imageCount);
-
                 var directory = new DirectoryInfo(ResizeEngine.GetConvertedImagesFolder());                
                 var fileInfo = directory.EnumerateFiles().FirstOrDefault();
                 var filepath = fileInfo.FullName;
@@ -890,7 +890,7 @@ namespace ResizeImages
                 // file in the converted-images folder is shown.
                 if (directory.EnumerateFiles().Count() == 1)
                 {
-                    string folderPath = App.FolderPrefs.getFolderPath(FolderCheckAction.Save);
+                    string folderPath = App.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
                     string filename = fileInfo.Name;
                     filepath = FileUtils.createNonDuplicatedFilename(folderPath, filename);
                     File.Copy(fileInfo.FullName, filepath, true);
@@ -898,6 +898,7 @@ namespace ResizeImages
                     FileUtils.safeDelete(directory.FullName, true, true);
                 }
 
+                showNotification(true, imageCount, filepath);
                 Utils.showFileInExplorer(filepath);
 
 	            FinalizeProgress();
@@ -943,7 +944,7 @@ namespace ResizeImages
 		/// fullNotif false shows only the processing-error text. With fullNotif true, a fileCount
 		/// of 0 or more reports success, and the default of -1 reports a failed resize.
 		/// </summary>
-		public static void showNotification(bool fullNotif, int fileCount = -1)
+		public static void showNotification(bool fullNotif, int fileCount = -1, string file = null)
         {
             var notif = new Notification(Strings.toolName, "pack://application:,,,/Images/appIcon.ico");
 
@@ -954,9 +955,11 @@ namespace ResizeImages
                 {
                     notif.Title = determineNotificationMsg(fileCount);
                     notif.Subtitle = ToolboxCommon.Properties.Strings.showItemExplorer;
-                    if(getConvertedFile() != null)
+                    // The file shown is the one left once the single result has been moved out.
+                    file = file ?? getConvertedFile();
+                    if(file != null)
                     {
-                        notif.ButtonAction = new OpenInFolderAction(getConvertedFile());
+                        notif.ButtonAction = new OpenInFolderAction(file);
                         notif.ActionButtonTitle = Strings.show;
                     }
                 }

@@ -31,9 +31,8 @@ namespace ResizeImages
         /// </summary>
         private static object lockfile = new object();
         /// <summary>
-        /// Shared depth counter for the file-size search. It is never reset per image, so it must
-        /// be set back to 0 whenever a search ends, or the next image starts with a smaller step
-        /// and fewer retries.
+        /// Shared depth counter for the file-size search. It is set back to 0 when a search starts
+        /// and when it ends, so each image starts with the full step and all its retries.
         /// </summary>
         private static int pass = 1;
 
@@ -44,7 +43,7 @@ namespace ResizeImages
         /// </summary>
         public static string GetConvertedImagesFolder()
         {
-            var selectedFolder = App.FolderPrefs.getFolderPath(FolderCheckAction.Final);
+            var selectedFolder = App.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
 
             var convertedImgFolder = ResizeHelper.GetConvertedImagesFolder(selectedFolder);
             if (_currentConvertFolder == null)
@@ -733,6 +732,8 @@ namespace ResizeImages
 
         public static BitmapFrame ReduceIncreaseImageSize(InputBitmap inputBitmap, ResizeImageFormat imageFormat, long oldLength, int desiredSize, BitmapMetadata bmpNewMeta, BitmapFrame bitmapFrame, ref double alteredSize)
         {
+            // Each search starts from the first step, also after one that gave up.
+            pass = 0;
             // Compared in whole KB; only an exact match skips the search.
             if (oldLength == desiredSize)
             {
