@@ -145,7 +145,8 @@ namespace ToolboxCommon
             SWP_SHOWWINDOW = 0x0040,
             IgnoreResize = SWP_NOSIZE,
             IgnoreMove = SWP_NOMOVE,
-            ShowWindow = SWP_SHOWWINDOW
+            ShowWindow = SWP_SHOWWINDOW,
+            SWP_NOACTIVATE = 0x0010
         }
 
         public enum DwmWindowAttribute : int
@@ -533,5 +534,11 @@ namespace ToolboxCommon
                 Marshal.FreeCoTaskMem(pidl);
             }
         }
+
+        public const int SW_SHOWDEFAULT = 10;
+
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
     }
 }
