@@ -39,7 +39,6 @@ namespace CleanDrive
 
         protected override void OnExit(ExitEventArgs e)
         {
-            UICleanLogic.terminate();
             base.OnExit(e);
             _toolChannel.SetToolState(ToolStates.Off);
         }

@@ -86,7 +86,13 @@ namespace RecognizeText
 
         private void MainWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if ((e.Key == Key.Escape || e.Key == Key.Delete) && _recognizePanel.IsVisible && !(e.OriginalSource is TextBox))
+            if (e.Key == Key.Escape && _recognizePanel.resultPanel.IsVisible)
+            {
+                // Back from the text to the image, for another selection.
+                showImage();
+                e.Handled = true;
+            }
+            else if ((e.Key == Key.Escape || e.Key == Key.Delete) && _recognizePanel.IsVisible && !(e.OriginalSource is TextBox))
             {
                 _recognizePanel.extractTextPanel.ImageSelector.OnEscDelPressed();
                 e.Handled = true;
