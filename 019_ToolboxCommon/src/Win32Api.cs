@@ -33,6 +33,7 @@ namespace ToolboxCommon
             public int right;
             public int bottom;
             public bool isEmpty() { return right <= left || bottom <= top; }
+            public Rect toWpfRect() { return new Rect(left, top, right - left, bottom - top); }
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -40,13 +41,16 @@ namespace ToolboxCommon
         {
             public int x;
             public int y;
+            public Point toWpfPoint() { return new Point(x, y); }
         }
 
         [Flags]
         public enum DisplayDeviceStates : int
         {
             DISPLAY_DEVICE_ACTIVE = 0x1,
-            DISPLAY_DEVICE_MIRRORING_DRIVER = 0x8
+            DISPLAY_DEVICE_MIRRORING_DRIVER = 0x8,
+            DISPLAY_DEVICE_MULTI_DRIVER = 0x2,
+            DISPLAY_DEVICE_PRIMARY_DEVICE = 0x4
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
@@ -475,6 +479,103 @@ namespace ToolboxCommon
         [return: MarshalAs(UnmanagedType.Bool)]
         internal static extern bool CreateProcessWithTokenW(IntPtr hToken, int dwLogonFlags, string lpApplicationName, StringBuilder lpCommandLine, int dwCreationFlags, IntPtr lpEnvironment, string lpCurrentDirectory, ref STARTUPINFO lpStartupInfo, out PROCESS_INFORMATION lpProcessInformation);
 
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        struct BROWSEINFO
+        {
+            public IntPtr hwndOwner;
+            public IntPtr pidlRoot;
+            public string pszDisplayName;
+            public string lpszTitle;
+            public uint ulFlags;
+            public BrowseCallbackProc lpfn;
+            public IntPtr lParam;
+            public int iImage;
+        }
+
+        delegate int BrowseCallbackProc(IntPtr hwnd, uint msg, IntPtr lParam, IntPtr lpData);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        static extern IntPtr SHBrowseForFolder(ref BROWSEINFO bi);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        static extern bool SHGetPathFromIDList(IntPtr pidl, StringBuilder path);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        static extern IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, string lParam);
+
+        /// <summary>
+        /// The shell's folder picker with the given BIF_ flags (BIF_BROWSEINCLUDEFILES lets a file
+        /// be picked too), opened at initialPath. Returns the chosen path, or null when the user cancels.
+        /// </summary>
+        public static string browseForFolder(string initialPath, string title, Window owner, uint flags)
+        {
+            const uint BIF_NEWDIALOGSTYLE = 0x40, BFFM_INITIALIZED = 1, BFFM_SETSELECTIONW = 0x467;
+            BrowseCallbackProc callback = (hwnd, msg, lParam, data) =>
+            {
+                if (msg == BFFM_INITIALIZED && !string.IsNullOrEmpty(initialPath))
+                    SendMessage(hwnd, BFFM_SETSELECTIONW, new IntPtr(1), initialPath);
+                return 0;
+            };
+            var bi = new BROWSEINFO
+            {
+                hwndOwner = owner == null ? IntPtr.Zero : new WindowInteropHelper(owner).Handle,
+                pszDisplayName = new string('\0', 260),
+                lpszTitle = title,
+                ulFlags = flags | BIF_NEWDIALOGSTYLE,
+                lpfn = callback
+            };
+            IntPtr pidl = SHBrowseForFolder(ref bi);
+            GC.KeepAlive(callback);
+            if (pidl == IntPtr.Zero)
+                return null;
+            try
+            {
+                var path = new StringBuilder(260);
+                return SHGetPathFromIDList(pidl, path) ? path.ToString() : null;
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(pidl);
+            }
+        }
+
+
+        public const int DISP_CHANGE_SUCCESSFUL = 0;
+
+        /// <summary>
+        /// DEVMODE.dmDisplayFixedOutput: how a lower resolution is shown on a fixed-resolution display.
+        /// </summary>
+        public enum DeviceOutputType : int
+        {
+            Normal = 0,
+            Stretch = 1,
+            Center = 2
+        }
+
+        /// <summary>
+        /// DEVMODE.dmDisplayOrientation, in quarter turns counterclockwise.
+        /// </summary>
+        public enum DisplayOrientationType : int
+        {
+            Default = 0,
+            Portrait = 1,
+            Landscape_Flipped = 2,
+            Portrait_Flipped = 3
+        }
+
+        /// <summary>
+        /// DEVMODE.dmFields bits.
+        /// </summary>
+        public static class DM
+        {
+            public const int DM_DISPLAYORIENTATION = 0x00000080;
+        }
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        public static extern int ChangeDisplaySettingsEx(string lpszDeviceName, ref DEVMODE lpDevMode, IntPtr hwnd, uint dwflags, IntPtr lParam);
+
+        public const uint WS_POPUP = 0x80000000;
+        public const int SW_SHOW = 5;
         public const int SW_SHOWDEFAULT = 10;
 
         [DllImport("user32.dll")]
