@@ -416,9 +416,10 @@ namespace ArchiveCommon
                 }
 
                 // Capacity stays nonzero once any character was added, even after Clear. So the
-                // trailing partial line is checked whenever any output was read.
+                // trailing partial line is checked whenever any output was read, with the rest of
+                // the output, part of which this reader may already hold in its buffer.
                 if (IsFinished && output_Line.Capacity != 0)
-                    CheckErrors(new string(output_Line.ToArray()));
+                    CheckErrors(new string(output_Line.ToArray()) + outputReader.ReadToEnd());
             }
             catch(Exception ex)
             {

@@ -6,8 +6,6 @@ using ToolboxCommon.License;
 
 namespace EncryptFiles {
 	public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializable {
-		public static EncryptPrefs Prefs { get; } = new EncryptPrefs();
-
 		/// <summary>
 		/// Icons of the listed files, shared by every row of the file list.
 		/// </summary>
