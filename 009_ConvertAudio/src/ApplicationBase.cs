@@ -44,12 +44,12 @@ namespace ConvertAudio
 
 			performAction(e.Args);
 
-			_agentChannel.SetToolState(ToolStates.Started);
+			_agentChannel.SetToolState(ToolStates.On);
 		}
 
 		protected override void OnExit(ExitEventArgs e)
 		{
-			_agentChannel.SetToolState(ToolStates.Closed);
+			_agentChannel.SetToolState(ToolStates.Off);
 			base.OnExit(e);
 		}
 
@@ -92,7 +92,7 @@ namespace ConvertAudio
 		/// </summary>
 		private void performAction(string[] args)
 		{
-			PanelTypes panelId = PanelTypes.None;
+			PanelTypes panelId = PanelTypes.Undefined;
 			if (args.Contains("--about"))
 			{
 				CEP.log(CEP.ACTION_OPEN_WINDOW, new CEPDictionary() { { "Window", "About" } });
@@ -114,7 +114,7 @@ namespace ConvertAudio
 			MainWnd.restoreAndActivate();
 		}
 
-		private void createMainWindow(PanelTypes panelId = PanelTypes.Automatic)
+		private void createMainWindow(PanelTypes panelId = PanelTypes.Undefined)
 		{
 			if (MainWnd == null)
 			{

@@ -29,7 +29,7 @@ namespace ConvertAudio
            typeof(byte[]), typeof(ConvertAudioPrefs));
 
         private static FolderPreferences _folderPrefs =
-            new(PreferencesOutputFolders.OpenInsertFilesFolder, Utils.getCurrentToolName());
+            new(PreferencesOutputFolders.ConvertedAudios, Utils.getCurrentToolName());
 
 
         public static FolderPreferences FolderPrefs => _folderPrefs;
@@ -40,7 +40,7 @@ namespace ConvertAudio
             set => SetValue(ContainerProp, value);
         }
 
-        public KnownFolders Location => FolderPrefs.getKnownFolderId(FolderCheckAction.ConvertFileFolder);
+        public KnownFolders Location => FolderPrefs.getKnownFolderId(FolderCheckAction.CheckSilent);
         public bool TrayIconPinned
         {
             get => (bool)GetValue(TrayIconPinnedProp);

@@ -92,11 +92,11 @@ namespace ConvertAudio
                 // Only the listed states show a dialog; any other failure state is silent here.
                 switch (state)
                 {
-                    case ConvertEngine.ConversionState.eParsingFailed:
+                    case ConvertEngine.ConversionState.NoAudioFound:
                         MsgBox.showModal(string.Format(Properties.Strings.errNoAudio, curConversion.VideoFile), Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
                         break;
-                    case ConvertEngine.ConversionState.eFailed:
-                    case ConvertEngine.ConversionState.eAborted:
+                    case ConvertEngine.ConversionState.Failed:
+                    case ConvertEngine.ConversionState.Cancelled:
                         MsgBox.showModal(string.Format(Properties.Strings.errFailConversion, curConversion.VideoFile), Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Warning);
                         break;
                 }

@@ -115,8 +115,8 @@ namespace ConvertAudio
             string audioOutputPath = Path.GetDirectoryName(conversions[0].VideoFile)!;
             // With LastUsed the output goes next to the first source file; otherwise it goes to
             // the configured folder. Either way a dated subfolder is added.
-            if (App.Prefs.Location != KnownFolders.LastUsed)
-                audioOutputPath = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.UseClipFolder);
+            if (App.Prefs.Location != KnownFolders.Original)
+                audioOutputPath = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
             FolderPath = Path.Combine(audioOutputPath,
                     Utils.defaultFormatDateTime(Properties.Strings.filePathConvertedAudioFiles, DateTime.Now));
 
@@ -124,7 +124,7 @@ namespace ConvertAudio
             // from it.
             Directory.CreateDirectory(FolderPath);
 
-            thumbnail.Source = Utils.extractIcon(FolderPath);
+            thumbnail.Source = Utils.extractIcon(FolderPath, true);
             foreach (var conversion in conversions)
             {
                 conversion.OnParsingCompleted += Conversion_OnParsingComplete;
@@ -228,7 +228,7 @@ namespace ConvertAudio
             TotalFilesTitle = conversionFile.AudioName;
             FolderPath = conversionFile.AudioPath!;
             IsInvalid = conversionFile.IsInvalid;
-            thumbnail.Source = Utils.extractIcon(FolderPath);
+            thumbnail.Source = Utils.extractIcon(FolderPath, true);
 
             if (conversionFile.IsInvalid)
             {
@@ -249,13 +249,13 @@ namespace ConvertAudio
                 switch (newState)
                 {
                     // Both in-progress states refresh the row the same way.
-                    case ConvertEngine.ConversionState.eConversionInProgress:
+                    case ConvertEngine.ConversionState.Converting:
                         SizeProgress = getSizeProgressText();
                         TotalFilesTitle = string.Format(Properties.Strings.totalFilesTitle, MultiConversionsInfo.Conversions);
                         TotalFileProgress = string.Format(Properties.Strings.totalFilesProgress, MultiConversionsInfo.ReadyConversions, MultiConversionsInfo.Conversions);
                         this.ToolTip = txtAudioName.Text;
                         break;
-                    case ConvertEngine.ConversionState.eStreamConversionInProgress:
+                    case ConvertEngine.ConversionState.Converted:
                         SizeProgress = getSizeProgressText();
                         TotalFilesTitle = string.Format(Properties.Strings.totalFilesTitle, MultiConversionsInfo.Conversions);
                         TotalFileProgress = string.Format(Properties.Strings.totalFilesProgress, MultiConversionsInfo.ReadyConversions, MultiConversionsInfo.Conversions);
@@ -320,7 +320,7 @@ namespace ConvertAudio
                 TotalFileProgress = Strings.parsed;
                 var currLoaction = App.Prefs.Location;
                 var container = conversion.AudioContainerFromExt;
-                var defaultOutputFolder = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.UseClipFolder);
+                var defaultOutputFolder = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
                 conversion.Start(new ConvertAudioPrefParams(currLoaction, container, defaultOutputFolder));
                 EstimateTime = new(DateTime.Now);
                 SizeProgress = EstimateTime.getTimeLeft();
@@ -342,7 +342,7 @@ namespace ConvertAudio
                     MultiConversionsInfo_OnTotalSizeReached();
                 }
                 else
-                    updateProgressPanel(curConversion, ConvertEngine.ConversionState.eStreamConversionInProgress);
+                    updateProgressPanel(curConversion, ConvertEngine.ConversionState.Converted);
             });
         }
         #endregion

@@ -178,10 +178,10 @@ namespace ConvertAudio
 			{
 				switch (newState)
 				{
-					case ConvertEngine.ConversionState.Parsing:
+					case ConvertEngine.ConversionState.Analyzing:
 						PercentValue = ConvertCommon.Properties.Strings.initialPercentDesc;
 						break;
-					case ConvertEngine.ConversionState.Running:
+					case ConvertEngine.ConversionState.Converting:
 						break;
 					// Parsed starts the conversion at once with the location, the container from
 					// the extension and the output folder, which is created if needed. The time
@@ -190,12 +190,12 @@ namespace ConvertAudio
 						PercentValue = ConvertCommon.Properties.Strings.parsed;
 						KnownFolders location = (KnownFolders)App.Prefs.Location;
 						AudioOutputContainer type = cve.AudioContainerFromExt;
-						string folderPath = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.HOT_CREATE_IF_NEEDED);
+						string folderPath = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
 						cve.Start(new ConvertAudioPrefParams(location, type, folderPath));
 						EstTime = new EstimateTime(DateTime.Now);
 						TimerValue = EstTime.getTimeLeft();
 						break;
-					case ConvertEngine.ConversionState.InvalidFile:
+					case ConvertEngine.ConversionState.Failed:
 						IsInvalid = true;
 						PercentValue = ConvertCommon.Properties.Strings.errNotVideo;
 						changeItemToCompleted();
@@ -206,7 +206,7 @@ namespace ConvertAudio
 						changeItemToCompleted();
 						break;
 					// Unlike the other failures, this one also clears the time text.
-					case ConvertEngine.ConversionState.NoAudioInVideo:
+					case ConvertEngine.ConversionState.NoAudioFound:
 						IsInvalid = true;
 						PercentValue = Properties.Strings.errNoAudio;
 						TimerValue = null;
@@ -218,8 +218,8 @@ namespace ConvertAudio
 
 		/// <summary>
 		/// Failures set IsInvalid, which keeps Open and Show in Explorer hidden when the item moves
-		/// to the past list. Here InvalidFile and Corrupted block with a modal box, whereas the
-		/// parse handler only sets text.
+		/// to the past list. Here Corrupted blocks with a modal box (the window reports a Failed
+		/// run), whereas the parse handler only sets text.
 		/// </summary>
 		private void Cve_OnStateChanged(object sender, ConvertEngine.ConversionState newState)
 		{
@@ -228,29 +228,28 @@ namespace ConvertAudio
 				ConvertEngine cve = (ConvertEngine)sender;
 				switch (newState)
 				{
-					case ConvertEngine.ConversionState.Finished:
+					case ConvertEngine.ConversionState.AddedToiTunes:
 						PercentValue = ConvertCommon.Properties.Strings.addtoiTunes;
 						changeItemToCompleted();
 						break;
-					case ConvertEngine.ConversionState.Running:
+					case ConvertEngine.ConversionState.Converting:
 						PercentValue = string.Format(Properties.Strings.conversionPercentMsg, Percent);
 						break;
-					case ConvertEngine.ConversionState.InvalidFile:
 					case ConvertEngine.ConversionState.Corrupted:
 						IsInvalid = true;
-						MsgBox.showModal(string.Format(Properties.Strings.errFailConversion, cve.VideoFile), Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Information);
+						MsgBox.showModal(string.Format(Properties.Strings.errFailConversion, cve.VideoFile), Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Info);
 						changeItemToCompleted();
 						break;
-					case ConvertEngine.ConversionState.NoAudioInVideo:
+					case ConvertEngine.ConversionState.NoAudioFound:
 						IsInvalid = true;
-						MsgBox.showModal(string.Format(Properties.Strings.errNoAudio, cve.VideoFile), Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Information);
+						MsgBox.showModal(string.Format(Properties.Strings.errNoAudio, cve.VideoFile), Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Info);
 						changeItemToCompleted();
 						break;
-					case ConvertEngine.ConversionState.Completed:
+					case ConvertEngine.ConversionState.Converted:
 						PercentValue = Properties.Strings.completeConversion;
 						changeItemToCompleted();
 						break;
-					case ConvertEngine.ConversionState.Parsing:
+					case ConvertEngine.ConversionState.Analyzing:
 						PercentValue = ConvertCommon.Properties.Strings.initialPercentDesc;
 						this.ToolTip = AudioName;
 						break;

@@ -38,7 +38,7 @@ namespace ConvertAudio
         /// call here runs it a second time for this path.
         /// </summary>
         public MainWindow()
-            : this(PanelTypes.NOT_SET)
+            : this(PanelTypes.Undefined)
         {
             InitializeComponent();
         }
@@ -51,7 +51,7 @@ namespace ConvertAudio
             // progress tab, which preparePanels left disabled.
             if (App.Prefs.PastConversions.Count > 0)
             {
-                enableTopPanelButton(PanelTypes.DOWNLOADS, true);
+                enableTopPanelButton(PanelTypes.Progress, true);
                 AddToPastConversionList();
             }
             // Subscribed after the history is loaded, so rebuilding past items does not raise
@@ -67,9 +67,9 @@ namespace ConvertAudio
             TaskbarItemProgressState taskState = TaskbarItemProgressState.None;
             switch (state)
             {
-                case ConversionsManager.OverallState.Indetermined: taskState = TaskbarItemProgressState.Indeterminate; break;
-                case ConversionsManager.OverallState.Normal: taskState = TaskbarItemProgressState.Normal; break;
-                case ConversionsManager.OverallState.Error: taskState = TaskbarItemProgressState.Error; break;
+                case ConversionsManager.OverallState.Analyzing: taskState = TaskbarItemProgressState.Indeterminate; break;
+                case ConversionsManager.OverallState.Converting: taskState = TaskbarItemProgressState.Normal; break;
+                case ConversionsManager.OverallState.Failed: taskState = TaskbarItemProgressState.Error; break;
             }
             // The event can come from a conversion thread, so the taskbar is touched only on the
             // dispatcher. A new TaskbarItemInfo is assigned each time instead of mutating the old
@@ -119,18 +119,18 @@ namespace ConvertAudio
             dp.dropFileCanvas.ButtonClick += onDropFileCanvasButtonClick;
             
             // Add the panel, specify which types it support, add some appropriate information
-            panels.add(PanelTypes.DOWNLOAD, dp, Properties.Strings.tabDropTooltip);
+            panels.add(PanelTypes.Drop, dp, Properties.Strings.tabDropTooltip);
             panels.setPanelMaxHeight(dp, 385);
 
             // The flag tells the panel whether past conversions exist when it is built, for its
             // first layout.
             ProgressPanel pp = new ProgressPanel(App.Prefs.PastConversions.Count > 0);
             pp.OnClickAllClicked += onProgressPanelClickAllClicked;
-            panels.add(PanelTypes.DOWNLOADS, pp);
+            panels.add(PanelTypes.Progress, pp);
             // Make it initially disabled, since we do not have anything to display there
-			enableTopPanelButton(PanelTypes.DOWNLOADS, false);
-            panels.add(PanelTypes.ABOUT, new AboutPanel());
-            panels.add(PanelTypes.PREF, new PrefPanel());
+			enableTopPanelButton(PanelTypes.Progress, false);
+            panels.add(PanelTypes.About, new AboutPanel());
+            panels.add(PanelTypes.Preferences, new PrefPanel());
 
             // If conversions are not registered we want to make sure the application
             // will show the Pref Panel and not the tabs.
@@ -269,12 +269,12 @@ namespace ConvertAudio
         #region Convenient properties
         private DropPanel dropPanel
         {
-            get { return getPanel<DropPanel>(PanelTypes.DOWNLOAD); }
+            get { return getPanel<DropPanel>(PanelTypes.Drop); }
         }
 
         public ProgressPanel progressPanel
         {
-            get { return getPanel<ProgressPanel>(PanelTypes.DOWNLOADS); }
+            get { return getPanel<ProgressPanel>(PanelTypes.Progress); }
         }
         #endregion
 
@@ -385,7 +385,7 @@ namespace ConvertAudio
                 {
                     CEP.log(CEP.ACTION_STOP, null, new CEPDictionary() { { "Status", "CorruptedVideo" } });
                     MsgBox.showModal(String.Format(Properties.Strings.errFailConversion, fileName),
-                        Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Attention);
+                        Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Warning);
                     return;
                 }
                 else
@@ -394,7 +394,7 @@ namespace ConvertAudio
                     {
                         CEP.log(CEP.ACTION_STOP, null, new CEPDictionary() { { "Status", "UnknownFormat" } });
                         MsgBox.showModal(String.Format(Properties.Strings.errFailConversion, fileName),
-                            Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Attention);
+                            Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Warning);
                         return;
                     }
             }
@@ -402,11 +402,11 @@ namespace ConvertAudio
             {
                 CEP.log(CEP.ACTION_STOP, null, new CEPDictionary() { { "Status", "ErrorUnknown" } });
                 MsgBox.showModal(String.Format(Properties.Strings.errFailConversion, fileName),
-                    Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Attention);
+                    Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Warning);
                 return;
             }
-            enableTopPanelButton(PanelTypes.DOWNLOADS, true);
-            showPanel(PanelTypes.DOWNLOADS);
+            enableTopPanelButton(PanelTypes.Progress, true);
+            showPanel(PanelTypes.Progress);
 
             // Handlers are attached only after validation passes, so rejected files never raise
             // completion or failure events here.
@@ -432,8 +432,8 @@ namespace ConvertAudio
         {
             var mcp = new MultiConvertProgressItem(multiFileGrabbers);
 
-            enableTopPanelButton(PanelTypes.DOWNLOADS, true);
-            showPanel(PanelTypes.DOWNLOADS);
+            enableTopPanelButton(PanelTypes.Progress, true);
+            showPanel(PanelTypes.Progress);
 
             mcp.menuRemoveFromlist.Header = ConvertCommon.Properties.Strings.cancelConversion;
             mcp.menuRemoveFromlist.CommandParameter = mcp;
@@ -566,7 +566,7 @@ namespace ConvertAudio
         /// </summary>
         private void clearAll()
         {
-            var progressPanel = getPanel<ProgressPanel>(PanelTypes.DOWNLOADS);
+            var progressPanel = getPanel<ProgressPanel>(PanelTypes.Progress);
             if (progressPanel.spConvertingVideoItems.Children.Count == 0)
             {
                 // switch back the panel to download panel
@@ -590,8 +590,8 @@ namespace ConvertAudio
 
         private void EnableDropPanelAndDisableProgress()
         {
-            enableTopPanelButton(PanelTypes.DOWNLOADS, false);
-            showPanel(PanelTypes.DOWNLOAD);
+            enableTopPanelButton(PanelTypes.Progress, false);
+            showPanel(PanelTypes.Drop);
         }
         
         private void CloseConversionBtn_Click(object sender, RoutedEventArgs e)
@@ -640,7 +640,7 @@ namespace ConvertAudio
         /// </summary>
         private void RemoveConversion(UIElement progressItem)
         {
-            var progressPanel = getPanel<ProgressPanel>(PanelTypes.DOWNLOADS);
+            var progressPanel = getPanel<ProgressPanel>(PanelTypes.Progress);
             // A fresh manager is created here, so RemoveGrabber acts on this new instance, not on
             // the window's conversions field. Cancelling the engine is what stops the work.
             var conversionManager = new ConversionsManager();
@@ -688,8 +688,8 @@ namespace ConvertAudio
                 progressPanel.pastConversionsHeader.Visibility = Visibility.Collapsed;
                 if (progressPanel.spConvertingVideoItems.Children.Count == 0)
                 {
-                    enableTopPanelButton(PanelTypes.DOWNLOADS, false);
-                    showPanel(PanelTypes.DOWNLOAD);
+                    enableTopPanelButton(PanelTypes.Progress, false);
+                    showPanel(PanelTypes.Drop);
                 }
             }
             // Forcing to rebuild Taskbar progress
@@ -763,7 +763,7 @@ namespace ConvertAudio
 				
                 // The music library is fed before the null check below, so that check does not
                 // protect this call.
-                if (App.Prefs.Location == KnownFolders.IPOD)
+                if (App.Prefs.Location == KnownFolders.ITunes)
                 {                  
                     iTunes.Instance.addFileToiTunes(cvEngine);
                 }
@@ -961,17 +961,17 @@ namespace ConvertAudio
                 // the active list without a message.
                 switch (state)
                 {
-                    case ConvertEngine.ConversionState.ConvertError:
-                    case ConvertEngine.ConversionState.FileNotFoundError:
+                    case ConvertEngine.ConversionState.Failed:
+                    case ConvertEngine.ConversionState.Corrupted:
                         itemToMove.IsInvalid = true;
                         MsgBox.showModal(String.Format(Properties.Strings.errFailConversion, cvEngine.VideoFile),
-                            Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Attention);
+                            Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Warning);
                         MoveToCompleted(itemToMove, cvEngine);
                         break;
-                    case ConvertEngine.ConversionState.NoAudio:
+                    case ConvertEngine.ConversionState.NoAudioFound:
                         itemToMove.IsInvalid = true;
                         MsgBox.showModal(String.Format(Properties.Strings.errNoAudio, cvEngine.VideoFile),
-                            Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Attention);
+                            Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
                         MoveToCompleted(itemToMove, cvEngine);
                         break;
                 }
@@ -989,7 +989,7 @@ namespace ConvertAudio
                 if (MsgBox.showModal(StringSubsitution.ReplaceParams(ConvertCommon.Properties.Strings.quitWarningLong),
                     ConvertCommon.Properties.Strings.quitWarningShort,
                     MsgBoxButton.OKCancel,
-                    ToolboxCommon.Controls.MsgBoxImage.Question) == MsgBoxResult.OK)
+                    ToolboxCommon.Controls.MsgBoxImage.Question) == MsgBoxResult.DefaultAction)
                 {
                     conversions.cancelAll();
                 }

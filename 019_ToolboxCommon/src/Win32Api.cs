@@ -473,5 +473,34 @@ namespace ToolboxCommon
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         internal static extern bool CreateProcessWithTokenW(IntPtr hToken, int dwLogonFlags, string lpApplicationName, StringBuilder lpCommandLine, int dwCreationFlags, IntPtr lpEnvironment, string lpCurrentDirectory, ref STARTUPINFO lpStartupInfo, out PROCESS_INFORMATION lpProcessInformation);
+    
+
+        /// <summary>
+        /// The ASSOCSTR values that the tools ask for.
+        /// </summary>
+        public enum AssocStr
+        {
+            Command = 1,
+            ExecutableName = 2,
+            AppID = 21
+        }
+
+        [DllImport("shlwapi.dll", CharSet = CharSet.Unicode)]
+        static extern uint AssocQueryString(uint flags, AssocStr str, string pszAssoc, string pszExtra, StringBuilder pszOut, ref uint pcchOut);
+
+        /// <summary>
+        /// What the shell associates with an extension such as ".mp3"; null when nothing is.
+        /// </summary>
+        public static string AssocQueryString(AssocStr association, string extension)
+        {
+            const uint ASSOCF_NOTRUNCATE = 0x20;
+            uint length = 0;
+            if (AssocQueryString(ASSOCF_NOTRUNCATE, association, extension, null, null, ref length) != 1)
+                return null;
+            var sb = new StringBuilder((int)length);
+            if (AssocQueryString(ASSOCF_NOTRUNCATE, association, extension, null, sb, ref length) != 0)
+                return null;
+            return sb.ToString();
+        }
     }
 }

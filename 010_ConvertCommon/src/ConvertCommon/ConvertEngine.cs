@@ -235,7 +235,7 @@ namespace ConvertCommon
                 }
                 // An iTunes destination hands the engine to the iTunes singleton. In that case
                 // OnConversionCompleted is not raised from here.
-                if (PrefParams.Location == KnownFolders.iTunes)
+                if (PrefParams.Location == KnownFolders.ITunes)
                 {
                     iTunes.Instance.addFileToiTunes(this);
                 }
@@ -258,7 +258,7 @@ namespace ConvertCommon
                 String destPath = String.Empty;
                 switch (prefParams.Location)
                 {
-                    case KnownFolders.iTunes:
+                    case KnownFolders.ITunes:
                         destPath = saveInITunes();
                         break;
 

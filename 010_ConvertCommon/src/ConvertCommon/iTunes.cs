@@ -104,7 +104,7 @@ namespace ConvertCommon
                     // Only the exception message is logged here, unlike the other methods, which
                     // log the exception itself.
                     Logging.PTLog( "iTunes could not be loaded", ex.Message );
-                    Utils.execInDispatcher( () => MsgBox.showModal(Strings.iTunes_unableToPerform, Strings.itunes, MsgBoxButton.Ok, MsgBoxImage.Warning) );
+                    Utils.execInDispatcher( () => MsgBox.showModal(Strings.iTunes_unableToPerform, Strings.itunes, MsgBoxButton.OK, MsgBoxImage.Warning) );
                 }
             } );
         }
