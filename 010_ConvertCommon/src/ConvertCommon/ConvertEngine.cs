@@ -233,16 +233,9 @@ namespace ConvertCommon
                         Logging.PTLog("An unexpected error occurred while copying to destination video path", e);
                     }
                 }
-                // An iTunes destination hands the engine to the iTunes singleton. In that case
-                // OnConversionCompleted is not raised from here.
-                if (PrefParams.Location == KnownFolders.ITunes)
-                {
-                    iTunes.Instance.addFileToiTunes(this);
-                }
-                else
-                {
-                    OnConversionCompleted?.Invoke(this);
-                }
+                // With an iTunes destination the tools' completion handlers add the file to
+                // iTunes.
+                OnConversionCompleted?.Invoke(this);
                 return;
             }
         }
@@ -955,7 +948,8 @@ namespace ConvertCommon
                         break;
 
                     case AudioOutputContainer.OGG:
-                        a = "vorbis";
+                        // ffmpeg's own "vorbis" encoder is experimental and refuses to run.
+                        a = "libvorbis";
                         break;
 
                     case AudioOutputContainer.WAV:
@@ -1027,12 +1021,13 @@ namespace ConvertCommon
                 ffmpegProcess.ErrorDataReceived += (sender, e) => errorReceived(sender, e);
                 ffmpegProcess.BeginErrorReadLine();            
                 ffmpegProcess.WaitForExit();  
-                // Moving and cleanup run only for Converted. A failed or cancelled run leaves here
-                // without calling CompleteConversion, so its temp file stays.
-                if(_state == ConversionState.Converted)
+                // The exit code decides, as in the Exited handler: a run that ends in an error is
+                // failed. CompleteConversion moves the output or removes the temp file.
+                if(_state != ConversionState.Cancelled)
                 {
-                    CompleteConversion();
-                }                
+                    setState(ffmpegProcess.ExitCode == 0 ? ConversionState.Converted : ConversionState.Failed);
+                }
+                CompleteConversion();
             }
             catch (Exception ex)
             {
@@ -1048,6 +1043,7 @@ namespace ConvertCommon
                 {
                     Logging.PTLogExt("Conversion has failed with InvalidOperationException...");
                 }
+                CompleteConversion();
             }
             finally
             {
