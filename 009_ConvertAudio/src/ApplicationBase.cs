@@ -92,6 +92,15 @@ namespace ConvertAudio
 		/// </summary>
 		private void performAction(string[] args)
 		{
+			// The iTunes notification relaunches the tool: its button plays the file in iTunes,
+			// its toast shows it there.
+			int i = System.Array.IndexOf(args, "--notification-action");
+			if (i >= 0 && i + 1 < args.Length)
+				iTunes.Instance.playFileiniTunes(args[i + 1]);
+			i = System.Array.IndexOf(args, "--notification-toast");
+			if (i >= 0 && i + 1 < args.Length)
+				iTunes.Instance.revealTrack(args[i + 1]);
+
 			PanelTypes panelId = PanelTypes.Undefined;
 			if (args.Contains("--about"))
 			{

@@ -57,9 +57,9 @@ namespace ConvertAudio
             get
             {
 
-                // not used before
+                // not used before: one list, kept until the first save stores it
                 if (convertFileData == null)
-                    return _pastConversions = new List<ConversionFile>();
+                    return _pastConversions ??= new List<ConversionFile>();
                 // The stored XML is read only on the first access. Later reads return the cached
                 // list, so changing convertFileData afterwards is not reflected here.
                 if (_pastConversions == null)

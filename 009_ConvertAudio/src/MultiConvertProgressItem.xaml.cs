@@ -434,8 +434,8 @@ namespace ConvertAudio
                 if (iTunes)
                 {
                     notification.InformativeText = ConvertCommon.Properties.Strings.notifyTextiTunes;
-                    notification.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly()!.Location), $"--notification-action\"{MultiConversionsInfo.FinalPath}\"");
-                    notification.ToastAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly()!.Location), $"--notification-toast\"{MultiConversionsInfo.FinalPath}\"");
+                    notification.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly()!.Location), $"--notification-action \"{MultiConversionsInfo.FinalPath}\"");
+                    notification.ToastAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly()!.Location), $"--notification-toast \"{MultiConversionsInfo.FinalPath}\"");
                 }
                 else
                 {

@@ -109,6 +109,7 @@ namespace ConvertAudio
 				cve.OnParsingCompleted += Cve_OnParsingCompleted;
 				cve.OnConversionProgress += UpdateProgress;
 				cve.OnStateChanged += Cve_OnStateChanged;
+				cve.OnVideoAddedToITunes += o => Cve_OnVideoAddedToITunes();
 				cve.ParseVideoParams(FilePath);
 			}
 		}
@@ -139,8 +140,8 @@ namespace ConvertAudio
 					if (iTunes == true)
 					{
 						n.InformativeText = ConvertCommon.Properties.Strings.notifyTextiTunes;
-						n.ButtonAction = new ExecuteAction($"{Path.GetFileName(Assembly.GetEntryAssembly().Location)}", $"--notification-action\"{cve.DestVideoPath}\"");
-						n.ToastAction = new ExecuteAction($"{Path.GetFileName(Assembly.GetEntryAssembly().Location)}", $"--notification-toast\"{cve.DestVideoPath}\"");
+						n.ButtonAction = new ExecuteAction($"{Path.GetFileName(Assembly.GetEntryAssembly().Location)}", $"--notification-action \"{cve.DestVideoPath}\"");
+						n.ToastAction = new ExecuteAction($"{Path.GetFileName(Assembly.GetEntryAssembly().Location)}", $"--notification-toast \"{cve.DestVideoPath}\"");
 					}
 					else
 					{

@@ -158,7 +158,6 @@ namespace ConvertAudio
                     sci.PercentValue = file.ConvertStatus;
                     sci.AddOnCancelAction(CloseConversionBtn_Click);
                     sci.closeConversionBtn.CommandParameter = sci;
-                    sci.closeConversionBtn.Click += CloseConversionBtn_Click;
                     sci.MouseDoubleClick += Sci_MouseDoubleClick;
                     sci.menuRemoveFromlist.CommandParameter = sci;
                     sci.menuRemoveFromlist.Click += MenuRemoveFromlist_Click;
@@ -473,7 +472,6 @@ namespace ConvertAudio
             sci.menuRemoveFromlist.Click += MenuRemoveFromlist_Click;
             sci.AddOnCancelAction(CloseConversionBtn_Click);
             sci.closeConversionBtn.CommandParameter = sci;
-            sci.closeConversionBtn.Click += CloseConversionBtn_Click;
             sci.MouseDoubleClick += Sci_MouseDoubleClick;
             sci.menuRemoveAll.CommandParameter = sci;
             sci.menuRemoveAll.Click += MenuRemoveAll_Click;

@@ -25,7 +25,7 @@ namespace ConvertVideo
 	[ToolName("ConvertVideo")]
 	public class ConvertVideoPrefs : ToolPreferences
 	{
-		private static FolderPreferences _folderPrefs = new FolderPreferences(PreferencesOutputFolders.TempVid, Utils.getCurrentToolName());
+		private static FolderPreferences _folderPrefs = new FolderPreferences(PreferencesOutputFolders.ConvertedVideos, Utils.getCurrentToolName());
 		public static FolderPreferences FolderPrefs
 		{
 			get { return _folderPrefs; }
@@ -38,7 +38,7 @@ namespace ConvertVideo
 			get { return (VideoQuality)GetValue(QualityProp); }
 		}
 
-		public static readonly DependencyProperty ContainerProp = DependencyProperty.Register("Container", typeof(VideoOutputContainer), typeof(ConvertVideoPrefs), new UIPropertyMetadata(VideoOutputContainer.MP4fv));
+		public static readonly DependencyProperty ContainerProp = DependencyProperty.Register("Container", typeof(VideoOutputContainer), typeof(ConvertVideoPrefs), new UIPropertyMetadata(VideoOutputContainer.MP4));
 		public VideoOutputContainer Container
 		{
 			set { SetValue(ContainerProp, value); }
@@ -52,7 +52,7 @@ namespace ConvertVideo
 
 		public KnownFolders Location
 		{
-			get { return FolderPrefs.getKnownFolderId(FolderCheckAction.ValidatePath); }
+			get { return FolderPrefs.getKnownFolderId(FolderCheckAction.CheckSilent); }
 		}
 
 		public static readonly DependencyProperty TrayIconPinnedProp = DependencyProperty.Register("TrayIconPinned", typeof(bool), typeof(ConvertVideoPrefs));
@@ -78,11 +78,10 @@ namespace ConvertVideo
 		{
 			get
 			{
-				// With no saved data, a fresh empty list replaces the cache on every read, so
-				// items added to an earlier returned list are lost until SaveAll stores data.
+				// With no saved data, one empty list is kept until SaveAll stores it.
 				if (convertFileData == null)
 				{
-					return _pastConversions = new List<ConversionFile>();
+					return _pastConversions ??= new List<ConversionFile>();
 				}
 
 				if(_pastConversions == null)

@@ -51,15 +51,15 @@ namespace ConvertVideo
 			TaskbarItemProgressState taskState = TaskbarItemProgressState.None;
 			switch (state)
 			{
-				case ConversionsManager.OverallState.Initializing:
+				case ConversionsManager.OverallState.Analyzing:
 					taskState = TaskbarItemProgressState.Indeterminate;
 					break;
 
-				case ConversionsManager.OverallState.Active:
+				case ConversionsManager.OverallState.Converting:
 					taskState = TaskbarItemProgressState.Normal;
 					break;
 
-				case ConversionsManager.OverallState.Error:
+				case ConversionsManager.OverallState.Failed:
 					taskState = TaskbarItemProgressState.Error;
 					break;
 
@@ -99,7 +99,7 @@ namespace ConvertVideo
 		protected override void preparePanels(ToolPanelCollection panels)
 		{
 			var drop = new DropPanel();
-			panels.add(PanelTypes.None, drop, Properties.Strings.tabDropTooltip);
+			panels.add(PanelTypes.Drop, drop, Properties.Strings.tabDropTooltip);
 			// The drop panel height is limited to 300.
 			panels.setPanelMaxHeight(drop, 300);
 
@@ -109,7 +109,7 @@ namespace ConvertVideo
 			panels.add(PanelTypes.Progress, conversions, Properties.Strings.tabProgressTooltip);
 			enableTopPanelButton(PanelTypes.Progress, false);
 			panels.add(PanelTypes.About, new AboutPanel());
-			panels.add(PanelTypes.Prefs, new PrefPanel());
+			panels.add(PanelTypes.Preferences, new PrefPanel());
 			// si la clef de licence n'est pas valide
 			if (!ToolboxCommon.License.LicenseManager.License.IsValid())
 			{
@@ -122,7 +122,7 @@ namespace ConvertVideo
 		{
 			get
 			{
-				return getPanel<DropPanel>(PanelTypes.None);
+				return getPanel<DropPanel>(PanelTypes.Drop);
 			}
 		}
 
@@ -138,7 +138,7 @@ namespace ConvertVideo
 		{
 			get
 			{
-				return getPanel<PrefPanel>(PanelTypes.Prefs);
+				return getPanel<PrefPanel>(PanelTypes.Preferences);
 			}
 		}
 
@@ -199,7 +199,6 @@ namespace ConvertVideo
 
 			sci.AddOnCancelAction(onCloseConversionBtnClick);
 			sci.closeConversionBtn.CommandParameter = sci;
-			sci.closeConversionBtn.Click += onCloseConversionBtnClick;
 
 			sci.MouseDoubleClick += Sci_MouseDoubleClick;
 
@@ -301,7 +300,7 @@ namespace ConvertVideo
 		{
 			enableTopPanelButton(PanelTypes.Progress, false);
 
-			showPanel(PanelTypes.None);
+			showPanel(PanelTypes.Drop);
 		}
 
 		private void onRemoveFromlistClick(object sender, RoutedEventArgs e)
@@ -320,7 +319,7 @@ namespace ConvertVideo
 			VideoOutputContainer targetContainer = 0;
 			if (container != null)
 			{
-				targetContainer = ConvertEngine.GetOutputContainer(container);
+				targetContainer = (VideoOutputContainer)ConvertEngine.GetOutputContainer(container);
 			}
 			else
 			{
@@ -469,7 +468,7 @@ namespace ConvertVideo
 
 				// The file goes to the music library before the item lookup. It is added even when
 				// the progress item is already gone.
-				if (App.Prefs.Location == KnownFolders.Music)
+				if (App.Prefs.Location == KnownFolders.ITunes)
 				{
 					ConvertCommon.iTunes.Instance.addFileToiTunes(grabber);
 				}
@@ -547,7 +546,6 @@ namespace ConvertVideo
 
 				sci.AddOnCancelAction(onCloseConversionBtnClick);
 				sci.closeConversionBtn.CommandParameter = sci;
-				sci.closeConversionBtn.Click += onCloseConversionBtnClick;
 
 				sci.MouseDoubleClick += Sci_MouseDoubleClick;
 
@@ -628,7 +626,7 @@ namespace ConvertVideo
 				{
 					enableTopPanelButton(PanelTypes.Progress, false);
 
-					showPanel(PanelTypes.None);
+					showPanel(PanelTypes.Drop);
 				}
 			}
 			(App.Current as App).sendProgressToAgent(progressPanel.TotalProgress());
@@ -706,7 +704,7 @@ namespace ConvertVideo
 			if (conversions.hasActiveConversion())
 			{
 				if (MsgBox.showModal(StringSubsitution.ReplaceParams(ConvertCommon.Properties.Strings.quitWarningLong),
-					ConvertCommon.Properties.Strings.quitWarningShort, MsgBoxButton.YesNo, MsgBoxImage.Warning) == MsgBoxResult.Yes)
+					ConvertCommon.Properties.Strings.quitWarningShort, MsgBoxButton.YesNo, MsgBoxImage.Warning) == MsgBoxResult.DefaultAction)
 				{
 					conversions.cancelAll();
 				}

@@ -53,12 +53,12 @@ namespace ConvertVideo
 		// Preparation for the saveComboBox
 		public void saveComboPanel_prepare()
 		{
-			// iTunes output is allowed only for MP4fv and HTML5Video; the save combo is rebuilt
-			// afterwards so its choices match.
+			// iTunes output is allowed only for MP4; the save combo is rebuilt afterwards so its
+			// choices match.
 			VideoOutputContainer container = App.Prefs.Container;
 
-			// In the HTML5Video and MP4 cases, iTunes Output is allowed
-			if (container == VideoOutputContainer.MP4fv || container == VideoOutputContainer.HTML5Video)
+			// In the MP4 case, iTunes Output is allowed
+			if (container == VideoOutputContainer.MP4)
 			{
 				App.Prefs.ITunesAllowed = true;
 			}
