@@ -124,6 +124,7 @@ namespace Toolbox.Tests
             Assert.Equal("mov,mp4,m4a,3gp,3g2,mj2", f);
             Assert.Equal("h264,aac", codecs);
             Assert.InRange(duration, 1.9, 2.2);
+            Assert.Equal(100, engine.Percent);
         }
 
         [Fact]
@@ -148,6 +149,111 @@ namespace Toolbox.Tests
             Assert.True(engine.IsFailed);
             Assert.False(engine.IsRunning);
             Assert.False(File.Exists(Path.Combine(_dir, "tone.mp3")));
+        }
+        [Fact]
+        public async Task CancelStopsTheRunningConversionAndLeavesNoFile()
+        {
+            string video = make("long.avi", "-f lavfi -i testsrc=size=1280x720:rate=25:duration=30 -c:v mpeg4");
+            string outDir = Directory.CreateDirectory(Path.Combine(_dir, "out")).FullName;
+            var (engine, failed) = await convert(video, (int)VideoOutputContainer.MP4, true,
+                new ConvertVideoPrefParams(VideoQuality.OriginalQuality, KnownFolders.Other, VideoOutputContainer.MP4, outDir),
+                e => e.OnConversionProgress += (c, percent, size) => { if (percent > 0) c.Cancel(); });
+            Assert.Equal(State.Cancelled, failed);
+            Assert.Equal(State.Cancelled, engine._state);
+            Assert.InRange(engine.Percent, 1, 99);
+            Assert.Empty(Directory.GetFiles(outDir));
+        }
+
+        private static ConvertEngine.StreamParams stream(ConvertEngine.StreamType type, int sid, string codec, int width = 0, int height = 0, int sampleRate = 0, int channels = 0)
+        {
+            return new ConvertEngine.StreamParams { type = type, sid = sid, codec = codec, width = width, height = height, fps_num = 25, fps_den = 1, sample_rate = sampleRate, achannels = channels };
+        }
+
+        private static List<string> args(int container, VideoQuality quality, int bitRate, params ConvertEngine.StreamParams[] streams)
+        {
+            var engine = new ConvertEngine("in.mkv", container, container < 1000);
+            engine._inputParams.duration = 60;
+            engine._inputParams.bit_rate = bitRate;
+            foreach (var s in streams)
+            {
+                engine._inputParams.streams.Add(s);
+                engine._inputParams.streams_num++;
+                if (s.type == ConvertEngine.StreamType.StreamTypeVideo) engine._inputParams.vstreams_num++;
+                if (s.type == ConvertEngine.StreamType.StreamTypeAudio) engine._inputParams.astreams_num++;
+            }
+            return engine.GenerateArgsFromParsedVideo("in.mkv", "out", quality, container);
+        }
+
+        [Theory]
+        // Fits the 1280x720 box by the larger ratio; the bitrate is capped at the quality's.
+        [InlineData("mpeg4", 1920, 1200, VideoQuality.VideoQualityNormalUpTo720, "-s 1152x720 -c:v:0 h264_mf -b:v:0 3000000")]
+        // Already h264 and inside the box: copied.
+        [InlineData("h264", 640, 360, VideoQuality.VideoQualityNormalUpTo720, "-c:v:0 copy")]
+        // Original quality never copies; the size is rounded up to a multiple of 8.
+        [InlineData("h264", 642, 362, VideoQuality.OriginalQuality, "-s 648x368 -c:v:0 h264_mf -b:v:0 5000000")]
+        public void VideoStreamIsScaledIntoTheQualityBoxOrCopied(string codec, int width, int height, VideoQuality quality, string expected)
+        {
+            var list = args((int)VideoOutputContainer.MP4, quality, 5000000, stream(ConvertEngine.StreamType.StreamTypeVideo, 0, codec, width, height));
+            Assert.Equal("-hide_banner -stats -y -i \"in.mkv\" " + expected + " -map 0:0 -an -sn -dn \"out\"", string.Join(" ", list));
+        }
+
+        [Theory]
+        // MP3 is VBR: q 4 up to 129 kb/s, q 2 above; one audio stream only, downmixed to stereo.
+        [InlineData(AudioOutputContainer.MP3, 128000, "-ac:a:0 2 -c:a:0 mp3 -q:a:0 4 -map 0:1")]
+        [InlineData(AudioOutputContainer.MP3, 320000, "-ac:a:0 2 -c:a:0 mp3 -q:a:0 2 -map 0:1")]
+        // The ringtone is 29.99 s of mono at 192k.
+        [InlineData(AudioOutputContainer.M4R, 128000, "-f mp4 -t 29.99 -ac 1 -b:a:0 192k -map 0:1 -f mp4 -t 29.99 -ac 1 -b:a:1 192k -map 0:2")]
+        // Other re-encodes are 192k, resampled to 44100 below it.
+        [InlineData(AudioOutputContainer.OGG, 128000, "-c:a:0 libvorbis -b:a:0 192k -ar 44100 -map 0:1 -c:a:1 libvorbis -b:a:1 192k -ar 44100 -map 0:2")]
+        public void AudioArgumentsFollowTheFormat(AudioOutputContainer container, int bitRate, string expected)
+        {
+            var list = args((int)container, VideoQuality.OriginalQuality, bitRate,
+                stream(ConvertEngine.StreamType.StreamTypeAudio, 1, "ac3", sampleRate: 32000, channels: 6),
+                stream(ConvertEngine.StreamType.StreamTypeAudio, 2, "ac3", sampleRate: 32000, channels: 2));
+            Assert.Equal("-hide_banner -stats -y -i \"in.mkv\" " + expected + " -vn -sn -dn \"out\"", string.Join(" ", list));
+        }
+
+        [Fact]
+        public void OutputContainerComesFromTheExtensionWithOrWithoutDot()
+        {
+            Assert.Equal((int)AudioOutputContainer.MP3, ConvertEngine.GetOutputContainer("mp3"));
+            Assert.Equal((int)VideoOutputContainer.MKV, ConvertEngine.GetOutputContainer(".mkv"));
+            Assert.Equal((int)VideoOutputContainer.MP4, ConvertEngine.GetOutputContainer("xyz"));
+        }
+
+        [Fact]
+        public void OverallProgressIsTheMeanOfConvertingJobsAndConvertingWins()
+        {
+            ((List<ConvertEngine>)typeof(ConversionsManager).GetField("_grabbers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            var manager = new ConversionsManager();
+            var percent = typeof(ConvertEngine).GetField("_percent", BindingFlags.NonPublic | BindingFlags.Instance);
+            ConvertEngine job(State state, int p)
+            {
+                var e = manager.AddGrabber("in.wav", (int)AudioOutputContainer.MP3, false);
+                e._state = state;
+                percent.SetValue(e, p);
+                return e;
+            }
+            double progress = -1;
+            var overall = ConversionsManager.OverallState.None;
+            manager.OverallProgressChanged += (o, p, s) => { progress = p; overall = s; };
+
+            var failed = job(State.Failed, 0);
+            var analyzing = job(State.Analyzing, 0);
+            manager.calcTotalProgress();
+            Assert.True(double.IsNaN(progress));
+            Assert.Equal(ConversionsManager.OverallState.Analyzing, overall);
+            Assert.True(manager.hasActiveConversion());
+
+            var jobs = new List<ConvertEngine> { job(State.Converting, 40), job(State.Converting, 80) };
+            manager.calcTotalProgress();
+            Assert.Equal(0.6, progress, 3);
+            Assert.Equal(ConversionsManager.OverallState.Converting, overall);
+
+            manager.RemoveGrabbers(jobs);
+            manager.RemoveGrabber(analyzing);
+            Assert.False(manager.hasActiveConversion());
+            manager.RemoveGrabber(failed);
         }
     }
 }
