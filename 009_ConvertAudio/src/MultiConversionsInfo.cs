@@ -96,7 +96,7 @@ namespace ConvertAudio
                         MsgBox.showModal(string.Format(Properties.Strings.errNoAudio, curConversion.VideoFile), Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
                         break;
                     case ConvertEngine.ConversionState.Failed:
-                    case ConvertEngine.ConversionState.Cancelled:
+                    case ConvertEngine.ConversionState.Corrupted:
                         MsgBox.showModal(string.Format(Properties.Strings.errFailConversion, curConversion.VideoFile), Properties.Strings.errFailConversionDesc, MsgBoxButton.OK, MsgBoxImage.Warning);
                         break;
                 }
