@@ -113,9 +113,10 @@ namespace ConvertAudio
             TotalFilesTitle = string.Format(Properties.Strings.totalFilesTitle, MultiConversionsInfo.Conversions);
 
             string audioOutputPath = Path.GetDirectoryName(conversions[0].VideoFile)!;
-            // With LastUsed the output goes next to the first source file; otherwise it goes to
-            // the configured folder. Either way a dated subfolder is added.
-            if (App.Prefs.Location != KnownFolders.Original)
+            // With Original (or iTunes, which has no folder) the output goes next to the first
+            // source file; otherwise it goes to the configured folder. Either way a dated
+            // subfolder is added.
+            if (App.Prefs.Location != KnownFolders.Original && App.Prefs.Location != KnownFolders.ITunes)
                 audioOutputPath = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
             FolderPath = Path.Combine(audioOutputPath,
                     Utils.defaultFormatDateTime(Properties.Strings.filePathConvertedAudioFiles, DateTime.Now));
