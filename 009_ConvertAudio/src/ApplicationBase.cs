@@ -44,12 +44,12 @@ namespace ConvertAudio
 
 			performAction(e.Args);
 
-			_agentChannel.SetToolState(ToolStates.Started);
+			_agentChannel.SetToolState(ToolStates.On);
 		}
 
 		protected override void OnExit(ExitEventArgs e)
 		{
-			_agentChannel.SetToolState(ToolStates.Closed);
+			_agentChannel.SetToolState(ToolStates.Off);
 			base.OnExit(e);
 		}
 
@@ -92,7 +92,16 @@ namespace ConvertAudio
 		/// </summary>
 		private void performAction(string[] args)
 		{
-			PanelTypes panelId = PanelTypes.None;
+			// The iTunes notification relaunches the tool: its button plays the file in iTunes,
+			// its toast shows it there.
+			int i = System.Array.IndexOf(args, "--notification-action");
+			if (i >= 0 && i + 1 < args.Length)
+				iTunes.Instance.playFileiniTunes(args[i + 1]);
+			i = System.Array.IndexOf(args, "--notification-toast");
+			if (i >= 0 && i + 1 < args.Length)
+				iTunes.Instance.revealTrack(args[i + 1]);
+
+			PanelTypes panelId = PanelTypes.Undefined;
 			if (args.Contains("--about"))
 			{
 				CEP.log(CEP.ACTION_OPEN_WINDOW, new CEPDictionary() { { "Window", "About" } });
@@ -114,7 +123,7 @@ namespace ConvertAudio
 			MainWnd.restoreAndActivate();
 		}
 
-		private void createMainWindow(PanelTypes panelId = PanelTypes.Automatic)
+		private void createMainWindow(PanelTypes panelId = PanelTypes.Undefined)
 		{
 			if (MainWnd == null)
 			{

@@ -28,8 +28,11 @@ namespace ConvertAudio
         public static readonly DependencyProperty convertFilesProp = DependencyProperty.Register("convertFileData",
            typeof(byte[]), typeof(ConvertAudioPrefs));
 
+        /// <summary>
+        /// iTunes is offered as a location (where it is installed): the window adds results there.
+        /// </summary>
         private static FolderPreferences _folderPrefs =
-            new(PreferencesOutputFolders.OpenInsertFilesFolder, Utils.getCurrentToolName());
+            new(PreferencesOutputFolders.ConvertedAudios, Utils.getCurrentToolName()) { ITunesAllowed = true };
 
 
         public static FolderPreferences FolderPrefs => _folderPrefs;
@@ -40,7 +43,7 @@ namespace ConvertAudio
             set => SetValue(ContainerProp, value);
         }
 
-        public KnownFolders Location => FolderPrefs.getKnownFolderId(FolderCheckAction.ConvertFileFolder);
+        public KnownFolders Location => FolderPrefs.getKnownFolderId(FolderCheckAction.CheckSilent);
         public bool TrayIconPinned
         {
             get => (bool)GetValue(TrayIconPinnedProp);
@@ -57,9 +60,9 @@ namespace ConvertAudio
             get
             {
 
-                // not used before
+                // not used before: one list, kept until the first save stores it
                 if (convertFileData == null)
-                    return _pastConversions = new List<ConversionFile>();
+                    return _pastConversions ??= new List<ConversionFile>();
                 // The stored XML is read only on the first access. Later reads return the cached
                 // list, so changing convertFileData afterwards is not reflected here.
                 if (_pastConversions == null)

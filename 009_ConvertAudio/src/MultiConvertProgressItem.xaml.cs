@@ -113,10 +113,11 @@ namespace ConvertAudio
             TotalFilesTitle = string.Format(Properties.Strings.totalFilesTitle, MultiConversionsInfo.Conversions);
 
             string audioOutputPath = Path.GetDirectoryName(conversions[0].VideoFile)!;
-            // With LastUsed the output goes next to the first source file; otherwise it goes to
-            // the configured folder. Either way a dated subfolder is added.
-            if (App.Prefs.Location != KnownFolders.LastUsed)
-                audioOutputPath = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.UseClipFolder);
+            // With Original (or iTunes, which has no folder) the output goes next to the first
+            // source file; otherwise it goes to the configured folder. Either way a dated
+            // subfolder is added.
+            if (App.Prefs.Location != KnownFolders.Original && App.Prefs.Location != KnownFolders.ITunes)
+                audioOutputPath = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
             FolderPath = Path.Combine(audioOutputPath,
                     Utils.defaultFormatDateTime(Properties.Strings.filePathConvertedAudioFiles, DateTime.Now));
 
@@ -124,7 +125,7 @@ namespace ConvertAudio
             // from it.
             Directory.CreateDirectory(FolderPath);
 
-            thumbnail.Source = Utils.extractIcon(FolderPath);
+            thumbnail.Source = Utils.extractIcon(FolderPath, true);
             foreach (var conversion in conversions)
             {
                 conversion.OnParsingCompleted += Conversion_OnParsingComplete;
@@ -228,7 +229,7 @@ namespace ConvertAudio
             TotalFilesTitle = conversionFile.AudioName;
             FolderPath = conversionFile.AudioPath!;
             IsInvalid = conversionFile.IsInvalid;
-            thumbnail.Source = Utils.extractIcon(FolderPath);
+            thumbnail.Source = Utils.extractIcon(FolderPath, true);
 
             if (conversionFile.IsInvalid)
             {
@@ -249,13 +250,13 @@ namespace ConvertAudio
                 switch (newState)
                 {
                     // Both in-progress states refresh the row the same way.
-                    case ConvertEngine.ConversionState.eConversionInProgress:
+                    case ConvertEngine.ConversionState.Converting:
                         SizeProgress = getSizeProgressText();
                         TotalFilesTitle = string.Format(Properties.Strings.totalFilesTitle, MultiConversionsInfo.Conversions);
                         TotalFileProgress = string.Format(Properties.Strings.totalFilesProgress, MultiConversionsInfo.ReadyConversions, MultiConversionsInfo.Conversions);
                         this.ToolTip = txtAudioName.Text;
                         break;
-                    case ConvertEngine.ConversionState.eStreamConversionInProgress:
+                    case ConvertEngine.ConversionState.Converted:
                         SizeProgress = getSizeProgressText();
                         TotalFilesTitle = string.Format(Properties.Strings.totalFilesTitle, MultiConversionsInfo.Conversions);
                         TotalFileProgress = string.Format(Properties.Strings.totalFilesProgress, MultiConversionsInfo.ReadyConversions, MultiConversionsInfo.Conversions);
@@ -320,7 +321,7 @@ namespace ConvertAudio
                 TotalFileProgress = Strings.parsed;
                 var currLoaction = App.Prefs.Location;
                 var container = conversion.AudioContainerFromExt;
-                var defaultOutputFolder = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.UseClipFolder);
+                var defaultOutputFolder = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
                 conversion.Start(new ConvertAudioPrefParams(currLoaction, container, defaultOutputFolder));
                 EstimateTime = new(DateTime.Now);
                 SizeProgress = EstimateTime.getTimeLeft();
@@ -342,7 +343,7 @@ namespace ConvertAudio
                     MultiConversionsInfo_OnTotalSizeReached();
                 }
                 else
-                    updateProgressPanel(curConversion, ConvertEngine.ConversionState.eStreamConversionInProgress);
+                    updateProgressPanel(curConversion, ConvertEngine.ConversionState.Converted);
             });
         }
         #endregion
@@ -434,8 +435,8 @@ namespace ConvertAudio
                 if (iTunes)
                 {
                     notification.InformativeText = ConvertCommon.Properties.Strings.notifyTextiTunes;
-                    notification.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly()!.Location), $"--notification-action\"{MultiConversionsInfo.FinalPath}\"");
-                    notification.ToastAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly()!.Location), $"--notification-toast\"{MultiConversionsInfo.FinalPath}\"");
+                    notification.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly()!.Location), $"--notification-action \"{MultiConversionsInfo.FinalPath}\"");
+                    notification.ToastAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly()!.Location), $"--notification-toast \"{MultiConversionsInfo.FinalPath}\"");
                 }
                 else
                 {
