@@ -11,7 +11,7 @@ namespace Agent
         {
             // Both keys "AgentTheme.Light" and "AgentTheme.Dark" must exist in the loaded
             // dictionary, or the indexer below throws before any theme is registered.
-            var dic = loadThemesDictionaries<AgentTheme>("pack://application:,,,/TelneMex;component/Themes/Themes.xaml");
+            var dic = loadThemesDictionaries<AgentTheme>("pack://application:,,,/ObvitorToolbox;component/Themes/Themes.xaml");
 
             ThemeForToolKeeper<AgentTheme> themeKeeper = ThemeForToolKeeper<AgentTheme>.Instance;
             themeKeeper.register(Theme.Kinds.Light, dic["AgentTheme.Light"]);

@@ -9,42 +9,18 @@ using System.Diagnostics;
 using System.Security.Principal;
 using ToolboxCommon;
 using ToolboxCommon.License;
-using ToolboxCommon.Storage;
 using System.Threading;
-using System.ServiceModel;
 using System.Windows.Threading;
 using ToolboxCommon.Notifications;
-using ToolboxCommon.Communication.Client;
-using ToolboxCommon.CrashReporter;
 using Agent.Properties;
-using Agent.CEP;
-using Agent.Controls;
-using Agent.Controls.BootCampConverter;
-using Agent.Controls.DirectDownload;
-using Agent.Controls.Forbidden;
-using Agent.Controls.Licenses;
-using Agent.Controls.Preferences;
-using Agent.Controls.TrialLicense;
-using Agent.Controls.TryAndBuy;
-using Agent.Controls.Why;
-using Agent.Interop.RDM;
 using Agent.License.Views;
 using Agent.UI;
-using ToolboxCommon.UI;
 
 
 using Agent.Views;
 using Defines = ToolboxCommon.Defines;
 using System.Windows.Automation.Provider;
-using ToolboxCommon.Storage.Compatibility;
-using ToolboxCommon.Anonymization;
-using ToolboxCommon.UAC;
-using static Agent.CEP.CEPHelper;
-using ServiceMode = StateCommon.ServiceMode;
 
-using CommonObserver = StateCommon.Observer;
-using static ToolboxCommon.ToolsKeeperTypes;
-using static ToolboxCommon.CEPToolboxEvents;
 
 
 namespace Agent
@@ -158,7 +134,7 @@ namespace Agent
         {
         }
 
-        protected override void startWaitForExitHandlers(WaitHandlersType type = WaitHandlersType.UI)
+        protected override void startWaitForExitHandlers(WaitHandlersType type = WaitHandlersType.All)
         {
         }
 
@@ -169,16 +145,17 @@ namespace Agent
             Prefs.ApplicationID = getAppId();
 
             AgentTheme.register();
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/ObvitorToolbox;component/Themes/Themes.xaml") });
 
             // OnStartup runs inside Run(), after OnFirstInstance has already done its upgrade
             // check.
-            var regVersion = UpdaterLogic.getRegLastVersion();
+            var regVersion = UpdaterLogic.getRegLastVersion(ToolsIDs.ToolboxAgent);
             if (regVersion == null)
             {
                 ToolboxCommon.CEP.log("FirstLaunch");
                 IsFirstLaunch = true;
                 regVersion = ToolboxCommon.Utils.getAssemblyVersion();
-                UpdaterLogic.setRegLastVersion(regVersion);
+                UpdaterLogic.setRegLastVersion(ToolsIDs.ToolboxAgent, regVersion);
             }
 
             resetOrUpdateReferralValues(regVersion);
@@ -215,7 +192,7 @@ namespace Agent
                 }
 
                 ShowNotificationAboutCompletedUpdate();
-                UpdaterLogic.setRegLastVersion(asmVersion);
+                UpdaterLogic.setRegLastVersion(ToolsIDs.ToolboxAgent, asmVersion);
                 return true;
             }
 
@@ -283,7 +260,7 @@ namespace Agent
             CEPGrab.init();
             // No stored version means the first launch ever. OnStartup records it, so the upgrade
             // check is skipped here.
-            var regVersion = UpdaterLogic.getRegLastVersion();
+            var regVersion = UpdaterLogic.getRegLastVersion(ToolsIDs.ToolboxAgent);
             if (regVersion != null)
             {
                 LaunchedAfterInstallation = checkIfRecentlyUpdated(regVersion);
@@ -337,7 +314,7 @@ namespace Agent
 
                         if (isInProgram)
                         {
-                            ToolboxCommon.CEP.log("ReferralWindowShown", new CEPDictionary { { "ShownFrom", ReferralShownFrom.LOW_FREE_CHECK.ToString() } });
+                            ToolboxCommon.CEP.log("ReferralWindowShown", new CEPDictionary { { "ShownFrom", ReferralShownFrom.UriSchema.ToString() } });
                             MainWnd.showShareReferralWindow();
                         }
                     }

@@ -65,12 +65,12 @@ namespace Agent
         reply.CanShowIpn = canShowIpns();
       }
 
-      if (packet.Values.HasFlag(GetIpnInfoPacket.RequestValues.AppID))
+      if (packet.Values.HasFlag(GetIpnInfoPacket.RequestValues.AppId))
       {
         reply.AppId = ShellApi.GetCurrentAppID();
       }
 
-      if (packet.Values.HasFlag(GetIpnInfoPacket.RequestValues.IconPath))
+      if (packet.Values.HasFlag(GetIpnInfoPacket.RequestValues.Icon))
       {
         reply.IconPath = Notification.prepareIconInCache("pack://application:,,,/Images/appIcon.ico");
       }
@@ -80,7 +80,7 @@ namespace Agent
         reply.AppName = Properties.Strings.applicationName;
       }
 
-      if(packet.Values.HasFlag(GetIpnInfoPacket.RequestValues.IsTrial))
+      if(packet.Values.HasFlag(GetIpnInfoPacket.RequestValues.IsTrialState))
       {
         reply.IsInTrial = LicenseManager.License.IsTrial();
       }
@@ -282,7 +282,7 @@ namespace Agent
     internal static void onIpnActions(IpnActionsPacket packet)
     {
       IpnActionsPacket.IpnActions actions = packet.Actions;
-      if (actions.HasFlag(IpnActionsPacket.IpnActions.ShowTimed))
+      if (actions.HasFlag(IpnActionsPacket.IpnActions.OpenAgentWindow))
       {
         App.MainWnd.showPanel();
         // Refocuses after 500 ms, once the panel has been shown; MainWnd may be null by then.

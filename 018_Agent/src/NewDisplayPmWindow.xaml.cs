@@ -136,7 +136,7 @@ namespace Agent
 
 		void logoClick(object sender, MouseButtonEventArgs e)
 		{
-			Process.Start(Links.ElratixLogoUrl);
+			Process.Start(Links.ParallelsLogoUrl);
 			e.Handled = true;
 		}
 	}

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Agent.Views.Banner;
+using static Agent.Views.Banner;
 using ToolboxCommon;
 
 namespace Agent

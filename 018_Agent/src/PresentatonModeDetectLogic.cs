@@ -54,7 +54,7 @@ namespace Agent
             // start.
             if (App.isAutoTestWOLicense && App.CommandLineArgs.Contains("--new-monitor-dialog"))
             {
-                var window = new NewDisplayPmWindow(new MonitorInfo() { deviceName = "Test Monitor", edid = "<null>" }, displayRemembered: false);
+                var window = new NewDisplayPmWindow(new MonitorInfo() { deviceName = "Test Monitor", edid = "<null>" }, alreadyRunning: false);
                 window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 window.Show();
                 _presModeWindows.Add(window);

@@ -196,7 +196,7 @@ namespace Agent
                 var ti = ToolsCenter.Tools.FirstOrDefault( x => x.toolID == id );
                 if ( ti == null )
                     continue;
-                if ( ti.State == ToolStates.TS_DOWNLOAD || ti.State == ToolStates.TS_UPDATE )
+                if ( ti.State == ToolStates.Downloading || ti.State == ToolStates.Updating )
                 {
                     // cnt counts the promoted tools, so each goes in after the previous one and
                     // they keep their order.

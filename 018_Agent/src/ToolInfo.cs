@@ -256,7 +256,7 @@ namespace Agent
 		}
 
 		internal bool IsActive {
-			get { return (State == ToolStates.Active) || (State == ToolStates.Opened); }
+			get { return (State == ToolStates.On) || (State == ToolStates.Permanent); }
 		}
 
 		internal ToolStates State {
@@ -271,7 +271,7 @@ namespace Agent
 				if (_state == value)
 					return;
 
-				if (_state == ToolStates.Opened) {
+				if (_state == ToolStates.Permanent) {
 					_imageWorking = null;
 					ToolsCenter.Permanents.remove(this);
 					deletePermanentImage();
@@ -285,17 +285,17 @@ namespace Agent
 					updated |= ToolsProperties.ShowNewLabel;
 				}
 				switch (_state) {
-					case ToolStates.Active:
+					case ToolStates.On:
 						ToolsUtils.addToRecent(this);
 						break;
-					case ToolStates.Opened:
+					case ToolStates.Permanent:
 						ToolsCenter.Permanents.add(this);
 						ToolsUtils.addToRecent(this);
 						// Opened reloads any snapshot saved on disk as the working image; null
 						// falls back to the active and then the plain icon in the Image getter.
 						_imageWorking = loadPermanentImage();
 						break;
-					case ToolStates.None:
+					case ToolStates.Off:
 					default:
 						break;
 				}
@@ -306,8 +306,8 @@ namespace Agent
 		internal ImageSource Image {
 			get {
 				switch (State) {
-					case ToolStates.Active:
-					case ToolStates.Opened:
+					case ToolStates.On:
+					case ToolStates.Permanent:
 						// While running, the working snapshot wins, then the active icon, then the
 						// plain icon; any other state always shows the plain icon.
 						return _imageWorking ?? _imageActive ?? _image;
@@ -319,7 +319,7 @@ namespace Agent
 			// value is kept in memory only.
 			set {
 				_imageWorking = value;
-				if (_state == ToolStates.Opened) {
+				if (_state == ToolStates.Permanent) {
 					savePermanentImage(value);
 				}
 				updateDependencies(ToolsProperties.Image);
@@ -372,9 +372,9 @@ namespace Agent
 		internal bool hasTag(ToolTag tag)
 		{
 			switch (tag) {
-				case ToolTag.ALL:
+				case ToolTag.All:
 					return true;
-				case ToolTag.NEW:
+				case ToolTag.New:
 					return showNewLabel;
 				default:
 					return tags.hasTag(tag);

@@ -45,12 +45,12 @@ namespace Agent
 
 		private void downloadButtonClick(object sender, RoutedEventArgs e)
 		{
-			openLink(Links.ElratixLastInstallerUrl);
+			openLink(Links.ParallelsLastInstallerUrl);
 		}
 
 		private void moreInfoClick(object sender, RoutedEventArgs e)
 		{
-			openLink(Links.ElratixReinstallInfoUrl);
+			openLink(Links.ParallelsReinstallInfoUrl);
 		}
 
 		/// <summary>

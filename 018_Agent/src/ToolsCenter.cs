@@ -15,6 +15,7 @@ using StateCommon;
 using ToolboxCommon;
 using ToolboxCommon.Communication;
 using ToolboxCommon.License;
+using LicenseManager = ToolboxCommon.License.LicenseManager;
 using Strings = Agent.Properties.Strings;
 
 namespace Agent {
@@ -69,7 +70,7 @@ namespace Agent {
 		//================================================
 		internal static void init() {
 			AgentToolInfo = new ToolInfo {toolID = "TelneMex", toolName = Strings.openElratixToolboxWindow};
-			AgentToolInfo.assignSingleImage(new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/TelneMex;component/Images/appIcon.ico")));
+			AgentToolInfo.assignSingleImage(new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/ObvitorToolbox;component/Images/appIcon.ico")));
 
 			loadCachedInfos();
 
@@ -384,10 +385,10 @@ namespace Agent {
 				case Commands.ChangeState:
 					processStateCommand(data as ChangeStatePacket);
 					break;
-				case Commands.ImagePacket:
+				case Commands.ImageData:
 					processImageData(data as ImagePacket);
 					break;
-				case Commands.SendUpdaterInfo:
+				case Commands.Updater:
 					processUpdaterData(data as UpdaterPacket );
 					break;
 				case Commands.GetAgentInfo:
@@ -396,14 +397,14 @@ namespace Agent {
 					return IPNSupport.processGetInfo(data as GetIpnInfoPacket);
 				case Commands.UpdateIpnInfo:
 					return IPNSupport.processStatusChange(data as UpdateIpnInfoPacket);
-				case Commands.IpnHandle:
+				case Commands.IpnActions:
 					return IPNSupport.processIpnActions(data as IpnActionsPacket);
 			}
 			return null;
 		}
 		//================================================
 		private static PacketBase processGetInfo(GetAgentInfoPacket packet) {
-			if(packet.Kind == GetAgentInfoPacket.InfoKind.AgentWindows) {
+			if(packet.Kind == GetAgentInfoPacket.InfoKind.Windows) {
 				AgentWindowsPacket answer = new AgentWindowsPacket();
 				try {
 					// Windows belong to the UI thread, so they are enumerated through the

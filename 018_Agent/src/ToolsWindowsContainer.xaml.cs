@@ -115,7 +115,7 @@ namespace Agent {
             // Button license states are refreshed when the trial was expired before this launch or
             // is expired now. PrevLicStatus then records the current status for the next
             // comparison.
-            if (PrevLicStatus == LicenseStatus.trial_expired || LicenseManager.License.getLicenseStatus() == LicenseStatus.trial_expired) {
+            if (PrevLicStatus == LicenseStatus.InSignedTrialExpired || LicenseManager.License.getLicenseStatus() == LicenseStatus.InSignedTrialExpired) {
                 updateToolsButtonsLicenseStates();
                 PrevLicStatus = LicenseManager.License.getLicenseStatus();
             }
@@ -333,7 +333,7 @@ namespace Agent {
                     // A running tool that is already active gets no entry, which avoids a
                     // redundant state set.
                     if (!t.IsActive) {
-                        toolToUpdate.Add(t, ToolStates.Active);
+                        toolToUpdate.Add(t, ToolStates.On);
                     }
                 }
             }
@@ -375,7 +375,7 @@ namespace Agent {
         }
 
         private void processAction(CustomRunActions.RunAction action, String actionArguments) {
-            if (action == CustomRunActions.RunAction.LaunchTool) {
+            if (action == CustomRunActions.RunAction.RunWithParameters) {
                 ToolsUtils.launchTool(_tool, LaunchType.ByContextMenu, Views.MainView.CurrentView, actionArguments);
             }
         }

@@ -10,7 +10,7 @@ namespace ToolboxCommon
             new string[] { "@OBVITOR_SUPPORT_URL", "supportUrl" },
         };
 
-        static public string ReplaceParams(string msg, params string[] options)
+        static public string ReplaceParams(this string msg, params string[] options)
         {
             msg = ReplaceResxObvitorProdParam(msg);
             if (msg.Contains("@OBVITOR_OPTION"))

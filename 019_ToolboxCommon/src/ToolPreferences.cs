@@ -443,5 +443,17 @@ namespace ToolboxCommon
 			}
 			return false;
 		}
+
+		/// <summary>
+		/// A registry value read as T (as the typed properties store it); null when it was never
+		/// written.
+		/// </summary>
+		public T? getValueTyped<T>(string valueName) where T : struct
+		{
+			object raw = getValueRaw(valueName);
+			if (raw == null)
+				return null;
+			return _typeConverters.TryGetValue(typeof(T), out var convert) ? (T)convert(raw) : (T)Convert.ChangeType(raw, typeof(T));
+		}
 	}
 }

@@ -30,6 +30,13 @@ namespace ToolboxCommon {
         /// Tool is being downloaded or updated by the agent.
         /// </summary>
         Downloading = 4,
-        Updating = 5
+        Updating = 5,
+
+        /// <summary>
+        /// The agent found the tool not running: NotReady when its window was left open (a
+        /// permanent tool), Ready otherwise.
+        /// </summary>
+        NotReady = 6,
+        Ready = 7
     }
 }

@@ -121,5 +121,20 @@ namespace ToolboxCommon {
                 }
             }
         }
+
+        /// <summary>
+        /// Shows text in the block with the placeholder replaced by value in bold.
+        /// </summary>
+        public static void ReplacePlaceholderWithBoldFormat( this TextBlock block, string text, string value, string placeholder ) {
+            block.Inlines.Clear();
+            int index = text.IndexOf( placeholder, StringComparison.Ordinal );
+            if( index < 0 ) {
+                block.Inlines.Add( new System.Windows.Documents.Run( text ) );
+                return;
+            }
+            block.Inlines.Add( new System.Windows.Documents.Run( text.Substring( 0, index ) ) );
+            block.Inlines.Add( new System.Windows.Documents.Bold( new System.Windows.Documents.Run( value ) ) );
+            block.Inlines.Add( new System.Windows.Documents.Run( text.Substring( index + placeholder.Length ) ) );
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Threading;
 using ToolboxCommon;
 using ToolboxCommon.License;
+using Agent.Views;
 
 namespace Agent.License
 {

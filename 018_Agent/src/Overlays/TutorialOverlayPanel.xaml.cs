@@ -230,7 +230,7 @@ namespace Agent.Overlays
 			ToolWideButton origin = null;
 			// Skips the first two list items and takes the first tool whose prefs menu is shown,
 			// so the prefs arrow has something to point at.
-			foreach (var item in (LibraryView.ListController as ToolsButtonsController).Skip(2))
+			foreach (var item in LibraryView.ListController.Skip(2))
 				if (!item.Tool.hidePrefsMenu)
 				{
 					origin = item;

@@ -47,7 +47,7 @@ namespace Agent.Overlays
         {
             var logic = new ToolboxCommon.UpdaterLogic(downloadFilePath);
             // Installs with automatic behavior; the overlay stays open here.
-            logic.installUpdate(UpdateBehavior.Auto);
+            logic.installUpdate(UpdateBehavior.Interactive);
         }
 
         private void btnLaterClicked(object sender, RoutedEventArgs e)

@@ -54,7 +54,7 @@ namespace Agent.SendTechnicalData
 			catch (Exception exc)
 			{
 				Logging.PTLog("Error while copy data to clipboard {0}", exc);
-				MsgBox.showModal(Strings.copyReportError, Strings.reportDetailsTitle, MsgBoxButton.Ok,
+				MsgBox.showModal(Strings.copyReportError, Strings.reportDetailsTitle, MsgBoxButton.OK,
 								 MsgBoxImage.Error);
 			}
 		}
@@ -85,7 +85,7 @@ namespace Agent.SendTechnicalData
 
 		void image_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			Process.Start(Links.ElratixLogoUrl);
+			Process.Start(Links.ParallelsLogoUrl);
 			// Marks the click handled so it does not bubble up to parent elements.
 			e.Handled = true;
 		}

@@ -12,7 +12,7 @@ namespace Agent.ToolSupport
 		internal override string ItemId => "CloseApps";
 		internal override string DlgTitle => Strings.adCloseAppsTitle;
 		internal override string DlgText => Strings.adCloseAppsText;
-		internal override string DlgImgResource => "pack://application:,,,/TelneMex;component/Images/adCloseApps.png";
+		internal override string DlgImgResource => "pack://application:,,,/ObvitorToolbox;component/Images/adCloseApps.png";
 		/// <summary>
 		/// The trial prompt for this tool is set for nine days into the trial.
 		/// </summary>

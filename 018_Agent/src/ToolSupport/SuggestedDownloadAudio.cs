@@ -8,7 +8,7 @@ namespace Agent.ToolSupport
 		internal override string ItemId => "DownloadAudio";
 		internal override string DlgTitle => Strings.adDownloadAudioTitle;
 		internal override string DlgText => Strings.adDownloadAudioText;
-		internal override string DlgImgResource => "pack://application:,,,/TelneMex;component/Images/adDownloadAudio.png";
+		internal override string DlgImgResource => "pack://application:,,,/ObvitorToolbox;component/Images/adDownloadAudio.png";
 		/// <summary>
 		/// The dialog waits three minutes after a media site is detected.
 		/// </summary>

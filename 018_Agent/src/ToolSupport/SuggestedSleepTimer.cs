@@ -8,7 +8,7 @@ namespace Agent.ToolSupport
 		internal override string ItemId => "SleepTimer";
 		internal override string DlgTitle => Strings.adSleepTimerTitle;
 		internal override string DlgText => Strings.adSleepTimerText;
-		internal override string DlgImgResource => "pack://application:,,,/TelneMex;component/Images/adSleepTimer.png";
+		internal override string DlgImgResource => "pack://application:,,,/ObvitorToolbox;component/Images/adSleepTimer.png";
 		/// <summary>
 		/// Choosing "later" postpones the prompt for 30 days.
 		/// </summary>

@@ -14,11 +14,11 @@ namespace Agent.ToolSupport
 {
     class DownloadVideoSuggestionData: SuggestedToolData
     {
-        private bool sendingAsTrial => License.LicenseManager.License.IsValidTrial();
+        private bool sendingAsTrial => ToolboxCommon.License.LicenseManager.License.IsValidTrial();
         internal override string ItemId => "DownloadVideo";
         internal override string DlgTitle => Strings.adDownloadVideoTitle;
         internal override string DlgText => Strings.adDownloadVideoText;
-        internal override string DlgImgResource => "pack://application:,,,/TelneMex;component/Images/adDownloadVideo.png";
+        internal override string DlgImgResource => "pack://application:,,,/ObvitorToolbox;component/Images/adDownloadVideo.png";
         /// <summary>
         /// A valid trial shows the video dialog at once; otherwise it waits three minutes after the
         /// link is copied.
@@ -39,7 +39,7 @@ namespace Agent.ToolSupport
         internal override string ItemId => "HideDesktop";
         internal override string DlgTitle => Strings.adHideDesktopTitle;
         internal override string DlgText => Strings.adHideDesktopCaption;
-        internal override string DlgImgResource => "pack://application:,,,/TelneMex;component/Images/adHideDesktop.png";
+        internal override string DlgImgResource => "pack://application:,,,/ObvitorToolbox;component/Images/adHideDesktop.png";
         /// <summary>
         /// Trial-timed suggestion at 08:00 local, three days after activation; see
         /// determineNextDate.

@@ -97,7 +97,7 @@ namespace Agent.ToolSupport
         internal override string ItemId => "WindowOnTop";
         internal override string DlgTitle => Strings.adWindowOnTopTitle;
         internal override string DlgText => Strings.adWindowOnTopText;
-        internal override string DlgImgResource => "pack://application:,,,/TelneMex;component/Images/adWindowOnTop.png";
+        internal override string DlgImgResource => "pack://application:,,,/ObvitorToolbox;component/Images/adWindowOnTop.png";
         /// <summary>
         /// Trial-timed suggestion at 08:00 local, six days after activation.
         /// </summary>

@@ -21,7 +21,7 @@ namespace Agent.ToolSupport {
 
         internal override string DlgImgResource {
             get {
-                return "pack://application:,,,/TelneMex;component/Images/adUnitConverter.png";
+                return "pack://application:,,,/ObvitorToolbox;component/Images/adUnitConverter.png";
             }
         }
 

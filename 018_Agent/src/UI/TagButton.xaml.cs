@@ -39,7 +39,7 @@ namespace Agent.UI
             Content = title;
             ToolTag = tag;
             // Only the NEW tag starts with its marker shown.
-            IsMarkerVisible = (tag == ToolTag.NEW);
+            IsMarkerVisible = (tag == ToolTag.New);
         }
 
         /// <summary>

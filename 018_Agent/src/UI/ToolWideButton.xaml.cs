@@ -9,7 +9,6 @@ using ToolboxCommon;
 using ToolboxCommon.License;
 using Agent.Properties;
 using Agent.Views;
-using ToolboxCommon.Misc;
 
 
 namespace Agent.UI
@@ -122,8 +121,8 @@ namespace Agent.UI
 
             // The tool is locked only while the license check is in progress and the tool lacks
             // SupportedInLite. Locked tools are dimmed to 30% opacity.
-            if (LicenseManager.License.getLicenseStatus() == LicenseStatus.cantReportLmCheckInProgress)
-                isLocked = (Tool.licenseApplyInfo & LicenseApplyInfo.SupportedInLite) != LicenseApplyInfo.SupportedInLite;
+            if (LicenseManager.License.getLicenseStatus() == LicenseStatus.Unknown)
+                isLocked = (Tool.licenseApplyInfo & LicenseApplyInfoFlags.SupportedInLite) != LicenseApplyInfoFlags.SupportedInLite;
 
             Opacity = isLocked ? 0.3 : 1.0;
         }
@@ -139,8 +138,8 @@ namespace Agent.UI
             // When a tool drops its New label while the NEW filter is active, the filter is
             // applied again so the tool is hidden.
             IsNewVisible = tool.showNewLabel;
-            if (!IsNewVisible && LibraryView.CurrentTag == ToolTag.NEW)
-                LibraryView.filterByTag(ToolTag.NEW);
+            if (!IsNewVisible && LibraryView.CurrentTag == ToolTag.New)
+                LibraryView.filterByTag(ToolTag.New);
             updateLicenseState();
             updateControlsState();
             // The controller runs last, after the button shows the new values, so a rename sorts

@@ -302,9 +302,9 @@ namespace Agent.UI
 			bool isNonMatching = false;
 			// Fading only happens once the licence is validated; any other status shows the tile
 			// at full opacity.
-			if (LicenseManager.License.getLicenseStatus() == LicenseStatus.Validated)
+			if (LicenseManager.License.getLicenseStatus() == LicenseStatus.Activated)
 			{
-				isNonMatching = !Tool.licenseApplyInfo.HasFlag(LicenseApplyInfo.License16);
+				isNonMatching = !Tool.licenseApplyInfo.HasFlag(LicenseApplyInfoFlags.License16);
 			}
 			Opacity = (isNonMatching ? 0.3 : 1.0);
 		}

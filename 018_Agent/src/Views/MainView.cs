@@ -12,6 +12,7 @@ using Agent.Overlays;
 using Agent.UI;
 using ToolboxCommon;
 using ToolboxCommon.License;
+using LicenseManager = ToolboxCommon.License.LicenseManager;
 
 namespace Agent.Views
 {

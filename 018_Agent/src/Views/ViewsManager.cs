@@ -9,6 +9,7 @@ using Agent.Properties;
 using ToolboxCommon;
 using ToolboxCommon.License;
 using ToolboxCommon.Properties;
+using Strings = ToolboxCommon.Properties.Strings;
 
 namespace Agent.Views
 {

@@ -10,7 +10,8 @@ namespace ToolboxCommon.Communication {
             IpnReceived = 1,
             IpnShown    = 1 << 1,
             IpnClicked  = 1 << 2,
-            SwpError    = 1 << 3
+            SwpError    = 1 << 3,
+            Count       = 1 << 4
         }
 
         public UpdateIpnInfoPacket() : base(Commands.UpdateIpnInfo) {

@@ -10,7 +10,9 @@ namespace ToolboxCommon.License {
         None = 0,
         WorkAfterAnonymousTrialExpired = 1,
         WorkAfterSignedTrialExpired = 2,
-        WorkAfterLicenseExpired = 4
+        WorkAfterLicenseExpired = 4,
+        SupportedInLite = 8,
+        License16 = 16
     }
 
     /// <summary>

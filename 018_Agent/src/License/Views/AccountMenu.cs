@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Agent.Properties;
-using Agent.SettingsTypes;
 using ToolboxCommon;
-using ToolboxCommon.ObjectModel;
 using ToolboxCommon.License;
 using Agent.ToolSupport;
 

@@ -8,13 +8,10 @@ using ToolboxCommon;
 using Agent;
 using Agent.Views;
 using Agent.License;
-using ToolboxCommon.Colorizer;
 using System.Threading;
 using System.Text.RegularExpressions;
 using Agent.License.Views;
 using CleanDriveCommon;
-using ToolboxCommon.Web;
-using Agent.Web;
 
 namespace Agent.License.Views
 {

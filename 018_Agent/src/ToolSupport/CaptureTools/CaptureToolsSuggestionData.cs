@@ -26,7 +26,7 @@ namespace Agent.ToolSupport.CaptureTools {
 
         internal override string DlgImgResource {
             get {
-                return "pack://application:,,,/TelneMex;component/Images/adCaptureTools.png";
+                return "pack://application:,,,/ObvitorToolbox;component/Images/adCaptureTools.png";
             }
         }
     }
