@@ -430,9 +430,9 @@ namespace Agent
                 else if (args.Contains(Defines.AgentSearchForToolsPrm))
                 {
                     MainWnd.showPanel(true);
-                    if (ViewsManager.CurrentPanelType != LicensePanels.Dashboard)
+                    if (ViewsManager.CurrentPanelType != LicensePanels.General)
                     {
-                        ViewsManager.switchPanel(LicensePanels.Dashboard, false);
+                        ViewsManager.switchPanel(LicensePanels.General, false);
                     }
 
                     ToolboxCommon.CEP.log("SearchForTool");
@@ -496,7 +496,7 @@ namespace Agent
                 if (LicenseApplyInfo.isRunFromTestWithAutoLicense(args))
                 {
                     MainWnd.updateLicensePanels();
-                    ViewsManager.switchPanel(LicensePanels.Dashboard, false);
+                    ViewsManager.switchPanel(LicensePanels.General, false);
                 }
             }
         }

@@ -43,6 +43,12 @@ namespace Agent
 			InitializeComponent();
 
 			_showCEPLogs.IsChecked = CEP.Prefs.SendCEPLogs;
+			_showSuggestions.IsChecked = !App.Prefs.DoNotShowSuggestions;
+		}
+
+		private void showSuggestionsChanged(object sender, RoutedEventArgs e)
+		{
+			App.Prefs.DoNotShowSuggestions = _showSuggestions.IsChecked != true;
 		}
 
 		internal override bool isBannerSupported(BannerTypes type) { return false; }

@@ -404,6 +404,23 @@ namespace Agent
 
 		#endregion
 
+		/// <summary>
+		/// Typing anywhere in the tools' view searches; arrows and Return go to the list shown.
+		/// </summary>
+		protected override void OnTextInput(TextCompositionEventArgs e)
+		{
+			base.OnTextInput(e);
+			if (ViewsManager.CurrentPanel == normalAgentFace)
+				MainView.Instance.onTextInput(e);
+		}
+
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			base.OnKeyDown(e);
+			if (ViewsManager.CurrentPanel == normalAgentFace)
+				MainView.Instance.onKeyDown(e);
+		}
+
 		private void overlayMouseDown(object sender, MouseButtonEventArgs e)
 		{
 			Overlay.onOverlayClick(e);

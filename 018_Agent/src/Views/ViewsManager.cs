@@ -207,7 +207,7 @@ namespace Agent.Views
 					if (view != null)
 						view.activateOnSwitch = true;
 					else if (CurrentPanel is TrialOverPanel)
-						switchPanel(LicensePanels.NormalState);
+						switchPanel(LicensePanels.General);
 				}
 			);
 		}
@@ -269,7 +269,7 @@ namespace Agent.Views
             // and heartbeat checks.
             if (LicenseManager.License.IsLicenseForPDVirtualMachine())
             {
-                return switchPanel(LicensePanels.NormalState, forceNoAnimation);
+                return switchPanel(LicensePanels.General, forceNoAnimation);
             }
 
             if (!LicenseManager.License.IsValid())
@@ -297,7 +297,7 @@ namespace Agent.Views
 			// On heartbeat failure the current panel stays and is returned as is.
 			if (Heartbeat.LastResult.IsSuccess())
 			{
-				switchPanel(LicensePanels.NormalState, forceNoAnimation);
+				switchPanel(LicensePanels.General, forceNoAnimation);
 			}
 
 			return CurrentPanel;
@@ -407,34 +407,46 @@ namespace Agent.Views
 		}
 
 		/// <summary>
-		/// NormalState reuses the main window's single instance; every other type gets a fresh
+		/// General (the normal face) reuses the main window's single instance; every other type gets a fresh
 		/// panel. Unknown types return null.
 		/// </summary>
 		private static ViewPanel createPanel(LicensePanels panelType)
 		{
 			switch (panelType)
 			{
-				case LicensePanels.NormalState:
+				// The other names the agent's callers give these panels open the same panel.
+				case LicensePanels.General:
+				case LicensePanels.Welcome:
 					return App.MainWnd.normalAgentFace;
 				case LicensePanels.AboutPanel:
+				case LicensePanels.InfoPanel:
 					return new AboutPanel();
 				case LicensePanels.SubscriptionsList:
+				case LicensePanels.MyObvitorPanel:
 					return new SubscriptionsListPanel();
 				case LicensePanels.SignInPanel:
+				case LicensePanels.SignInNeeded:
+				case LicensePanels.SignInFromExpiredTrial:
+				case LicensePanels.IsWasLicense:
 					return new SignInPanel();
 
                 case LicensePanels.ActivatePanel:
+                case LicensePanels.EnterLicensePanel:
+                case LicensePanels.ProductKeyPanel:
                     return new ActivatePanel();
 
                 case LicensePanels.RegisterFromReferral:
 					return new RegisterFromReferral();
 				case LicensePanels.ExpiredPanel:
+				case LicensePanels.UpgradePanel:
+				case LicensePanels.LicenseView:
 					return new ExpiredPanel();
 				case LicensePanels.TimeToBuy:
 					return new TimeToBuyPanel();
 				case LicensePanels.ConfirmAccountPanel:
 					return new ConfirmAccountPanel();
 				case LicensePanels.TrialOver:
+				case LicensePanels.TrialExpiry:
 					return new TrialOverPanel(false);
 				case LicensePanels.TrialIsOverCantBuy:
 					return new TrialOverPanel(true);

@@ -38,12 +38,12 @@ namespace Agent.License.Views
         private void continueButton_Click(object sender, RoutedEventArgs e)
         {
             // The false argument's meaning lies in ViewsManager.switchPanel.
-            ViewsManager.switchPanel(LicensePanels.DESKTOP_HOME_PANEL, false);
+            ViewsManager.switchPanel(LicensePanels.General, false);
         }
 
         /// <summary>
-        /// Identifies this panel as ACCOUNT_PANEL to the panel switcher.
+        /// Identifies this panel to the panel switcher by the type it is created for.
         /// </summary>
-        public override LicensePanels PanelType => LicensePanels.ACCOUNT_PANEL;
+        public override LicensePanels PanelType => LicensePanels.ConfirmAccountPanel;
     }
 }
