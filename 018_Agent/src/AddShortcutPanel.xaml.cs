@@ -360,6 +360,8 @@ namespace Agent
         }
         private void                onLoaded(object sender, RoutedEventArgs e)
         {
+            // The tools are read after the main view (and this panel) is built.
+            prepareToolsBox();
             // The argument may be set after construction, so the selection is applied again once
             // loaded.
             if (Argument != null)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -88,11 +89,43 @@ namespace Agent
 			else
 				showPanel(true);
 
+			handleFirstInstanceArgs(App.CommandLineArgs);
+
 			if (App.Prefs.TutorialShown < 1)
 				Overlay.showBanner(OverlayPanels.PresentationView);
 			else if (App.IsUpgradedVersion)
 				Overlay.showBanner(OverlayPanels.WhatsNewView);
 			UIHelpers.performActionByArgs(App.CommandLineArgs.ToArray());
+		}
+
+		/// <summary>
+		/// The agent started by a tool (it was not running) gets the requests a running agent gets
+		/// from a second instance: a renew error, the preferences, about, the account, a licence
+		/// or reinstall check, the tools' search.
+		/// </summary>
+		private void handleFirstInstanceArgs(IList<string> args)
+		{
+			var renewError = App.checkRenewError();
+			if (renewError.IsFailed())
+				ViewsManager.showRenewError(renewError);
+			else if (args.Contains(Defines.AgentShowPrefenecesParam))
+				showPrerencesPanel();
+			else if (args.Contains(Defines.AgentShowAboutParam))
+				showAbout(true);
+			else if (args.Contains(Defines.AgentShowAccountLicenses))
+			{
+				showAccountLicensesPanel();
+				showPanel(true);
+			}
+			else if (args.Contains(Defines.AgentCheckLicenseParam))
+				checkLicenseAndShowPanel(true);
+			else if (args.Contains(Defines.AgentCheckReinstallParam))
+				checkReinstallNeeded();
+			else if (args.Contains(Defines.AgentSearchForToolsPrm))
+			{
+				showPanel(true);
+				MainView.showSearchBar();
+			}
 		}
 
 		private IntPtr wndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
