@@ -30,7 +30,7 @@ namespace Agent
             if (modifiers.HasFlag(ModifierKeys.Alt)) parts.Add("Alt");
             if (modifiers.HasFlag(ModifierKeys.Shift)) parts.Add("Shift");
             if (modifiers.HasFlag(ModifierKeys.Windows)) parts.Add("Win");
-            if (key != Key.None) parts.Add(new KeyConverter().ConvertToString(key));
+            if (key != Key.None) parts.Add(key.ToString());
             return string.Join(" + ", parts);
         }
     }
