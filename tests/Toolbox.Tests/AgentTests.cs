@@ -1,11 +1,15 @@
+using System;
+using System.Reflection;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Agent;
+using Agent.SendTechnicalData;
 using Xunit;
 
 namespace Toolbox.Tests
 {
-    // Most agent rules sit in classes that hold WPF images (ToolInfo) or reach App, a WPF Application,
-    // which Mono cannot load; these are the ones that run here.
+    // Most agent rules sit in classes that hold WPF images (ToolInfo), reach App (a WPF Application) or
+    // build ToolPreferences, which Mono cannot load; these are the ones that run here.
     public class AgentTests
     {
         [Fact]
@@ -34,5 +38,42 @@ namespace Toolbox.Tests
             Assert.Equal("Ctrl + Alt + Shift + F5", Shortcut.getHotKeyString(ModifierKeys.Control | ModifierKeys.Alt | ModifierKeys.Shift, Key.F5));
             Assert.Equal("Ctrl + Win", Shortcut.getHotKeyString(ModifierKeys.Control | ModifierKeys.Windows, Key.None));
         }
+
+        static object callPrivate(Type type, string method) =>
+            type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+        static T field<T>(Type type, string name) =>
+            (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+
+        [Fact]
+        public void RegularUpdateCheckKeepsItsTimeOfDayAndComesBackDaily()
+        {
+            var due = DateTime.Now - TimeSpan.FromDays(2) + TimeSpan.FromHours(3);
+            typeof(UpdaterCheck).GetField("_nextCheckTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, due);
+            var before = DateTime.Now;
+            callPrivate(typeof(UpdaterCheck), "onRegularUpdateTimerTick");
+            var after = DateTime.Now;
+            var next = field<DateTime>(typeof(UpdaterCheck), "_nextCheckTime");
+            Assert.Equal(due.TimeOfDay, next.TimeOfDay);
+            Assert.InRange(next - before, TimeSpan.Zero, TimeSpan.FromDays(1));
+            var timer = field<DispatcherTimer>(typeof(UpdaterCheck), "_regularUpdateTimer");
+            Assert.InRange(timer.Interval, next - after, next - before);
+            timer.Stop();
+        }
+
+
+        [Theory]
+        [InlineData("status=OK id=7F3A-22", true, "7F3A-22")]
+        [InlineData("status=OK 91", true, "91")]
+        [InlineData("status=ERROR bad file", false, "status=ERROR bad file")]
+        [InlineData(null, false, "")]
+        public void ReportUploadAnswerGivesTheReportId(string answer, bool ok, string message)
+        {
+            var result = ProblemReport.parseAnswer(answer);
+            Assert.Equal(ok, result.IsSuccess);
+            Assert.Equal(message, result.Message);
+        }
+
     }
 }
