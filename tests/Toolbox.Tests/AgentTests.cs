@@ -74,6 +74,5 @@ namespace Toolbox.Tests
             Assert.Equal(ok, result.IsSuccess);
             Assert.Equal(message, result.Message);
         }
-
     }
 }
