@@ -380,8 +380,12 @@ namespace Agent
 			var wnd = new ReportMainWindow();
 			wnd.ActionFinished += (result, rep) =>
 			{
-				if (result == ReportPrepareResult.Completed)
+				if (result != ReportPrepareResult.Completed)
+					return;
+				if (rep.Result.IsSuccess)
 					new ReportFinalWindow().showReportResults(rep);
+				else
+					ToolboxCommon.Controls.MsgBox.showModal(rep.Result.Message, Properties.Strings.toolName, ToolboxCommon.Controls.MsgBoxButton.OK, ToolboxCommon.Controls.MsgBoxImage.Error);
 			};
 			wnd.sendReport(report, "", App.Prefs.ProblemReportSendScreenshot);
 		}
