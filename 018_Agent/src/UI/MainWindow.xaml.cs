@@ -43,15 +43,15 @@ namespace Agent
 			ToolsCenter.init();
 			ViewsManager.init();
 			Loaded += onLoaded;
-			Deactivated += (s, e) => { if (App.Prefs.IconPlacement == AgentPreferences.IconPlacements.InTrayOnly) hidePanel(true); };
 		}
 
 		/// <summary>
-		/// The working area of the primary screen in device-independent units.
+		/// The working area of the primary screen in device pixels (the DWM transitions' units).
 		/// </summary>
 		internal static Rect getScaledWorkingRect()
 		{
-			return SystemParameters.WorkArea;
+			var area = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
+			return new Rect(area.X, area.Y, area.Width, area.Height);
 		}
 
 		protected override void OnSourceInitialized(EventArgs e)
@@ -145,7 +145,7 @@ namespace Agent
 		/// </summary>
 		internal void showPanel(bool forceNoAnimation = false)
 		{
-			Rect work = getScaledWorkingRect();
+			Rect work = SystemParameters.WorkArea;
 			Left = work.Right - Width;
 			Top = work.Bottom - Height;
 			if (WindowState == WindowState.Minimized)
@@ -155,6 +155,8 @@ namespace Agent
 			Show();
 			if (!wasShown && !forceNoAnimation)
 				WindowTweaks.showWindowAnimated(Handle, WindowTweaks.AnimationTargets.ToTop);
+			else if (WindowTweaks.isCloakedWindow(Handle))
+				WindowTweaks.uncloakWindow(Handle); // hidden with the animation, which cloaks it
 			MainView.selectAppropriateViewOnShow();
 			ViewsManager.onAgentPanelShown();
 			ToolSupportCenter.panelShow();
