@@ -74,5 +74,17 @@ namespace Toolbox.Tests
             Assert.Equal(ok, result.IsSuccess);
             Assert.Equal(message, result.Message);
         }
+
+        [Theory]
+        [InlineData("cap ar", true)]
+        [InlineData("area", true)]
+        [InlineData("rea", false)]
+        [InlineData("capture video", false)]
+        public void SearchWordsMustEachStartAWord(string search, bool found)
+        {
+            // SearchEngine's match rule (the tool list itself holds WPF images, so it is checked alone).
+            var match = typeof(Agent.Search.SearchEngine).GetMethod("checkSearchWordsOnArray", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal(found, match.Invoke(null, new object[] { search.Split(' '), new[] { "capture", "area" } }));
+        }
     }
 }
