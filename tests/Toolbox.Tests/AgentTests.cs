@@ -4,12 +4,13 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Agent;
 using Agent.SendTechnicalData;
+using ToolboxCommon;
 using Xunit;
 
 namespace Toolbox.Tests
 {
-    // Most agent rules sit in classes that hold WPF images (ToolInfo), reach App (a WPF Application) or
-    // build ToolPreferences, which Mono cannot load; these are the ones that run here.
+    // Most agent rules reach App (a WPF Application) or build ToolPreferences or License.Result, which
+    // need PresentationFramework, missing under Mono; these are the ones that run here.
     public class AgentTests
     {
         [Fact]
@@ -85,6 +86,36 @@ namespace Toolbox.Tests
             // SearchEngine's match rule (the tool list itself holds WPF images, so it is checked alone).
             var match = typeof(Agent.Search.SearchEngine).GetMethod("checkSearchWordsOnArray", BindingFlags.NonPublic | BindingFlags.Static);
             Assert.Equal(found, match.Invoke(null, new object[] { search.Split(' '), new[] { "capture", "area" } }));
+        }
+
+        [Fact]
+        public void ToolUpdateComparesWordListsAsSetsAndRunActionsByName()
+        {
+            // ToolInfo's image fields resolve through the ImageSource stand-in of DownloaderTests.
+            var tool = new ToolInfo { toolID = "T", keywords = new[] { "a", "b" }, runAction = CustomRunActions.RunAction.MousePos };
+            var words = new ToolInfo.CompareStringsList();
+            Assert.False(words.compareAndSet(tool, new ToolInfoWrap { keywords = new[] { "b", "a" } }, "Keywords"));
+            Assert.True(words.compareAndSet(tool, new ToolInfoWrap { keywords = new[] { "a", "c" } }, "Keywords"));
+            Assert.Equal(new[] { "a", "c" }, tool.keywords);
+            Assert.True(words.compareAndSet(tool, new ToolInfoWrap { keywords = null }, "Keywords"));
+            Assert.Null(tool.keywords);
+
+            var actions = new ToolInfo.CompareRunActions();
+            Assert.False(actions.compareAndSet(tool, new ToolInfoWrap { runAction = "MousePos" }, "RunAction"));
+            Assert.True(actions.compareAndSet(tool, new ToolInfoWrap { runAction = "unknown" }, "RunAction"));
+            Assert.Equal(CustomRunActions.RunAction.None, tool.runAction);
+        }
+
+        [Fact]
+        public void LibraryTagFilterUsesTheToolsTagsAndItsNewLabel()
+        {
+            var tool = new ToolInfo { tags = new ToolsTags("Files;Utilities"), showNewLabel = true };
+            Assert.True(tool.hasTag(ToolTag.All));
+            Assert.True(tool.hasTag(ToolTag.Files));
+            Assert.False(tool.hasTag(ToolTag.Video));
+            Assert.True(tool.hasTag(ToolTag.New));
+            tool.showNewLabel = false;
+            Assert.False(tool.hasTag(ToolTag.New));
         }
     }
 }
