@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Agent.Views.Banner;
+using static Agent.Views.Banner;
 using ToolboxCommon;
 
 namespace Agent
@@ -43,6 +43,12 @@ namespace Agent
 			InitializeComponent();
 
 			_showCEPLogs.IsChecked = CEP.Prefs.SendCEPLogs;
+			_showSuggestions.IsChecked = !App.Prefs.DoNotShowSuggestions;
+		}
+
+		private void showSuggestionsChanged(object sender, RoutedEventArgs e)
+		{
+			App.Prefs.DoNotShowSuggestions = _showSuggestions.IsChecked != true;
 		}
 
 		internal override bool isBannerSupported(BannerTypes type) { return false; }

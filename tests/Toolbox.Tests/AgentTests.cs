@@ -1,0 +1,121 @@
+using System;
+using System.Reflection;
+using System.Windows.Input;
+using System.Windows.Threading;
+using Agent;
+using Agent.SendTechnicalData;
+using ToolboxCommon;
+using Xunit;
+
+namespace Toolbox.Tests
+{
+    // Most agent rules reach App (a WPF Application) or build ToolPreferences or License.Result, which
+    // need PresentationFramework, missing under Mono; these are the ones that run here.
+    public class AgentTests
+    {
+        [Fact]
+        public void ShortcutsStoreReadsAndWritesTheJsonForm()
+        {
+            var list = Shortcuts.load("[{\"K\":44,\"M\":6,\"T\":\"CaptureArea\"},{\"K\":45,\"T\":\"TelneMex\"},{\"M\":2,\"T\":\"NoKey\"},{\"K\":46}]");
+            Assert.Equal(2, list.Count);
+            Assert.Equal("CaptureArea", list[0].toolID);
+            Assert.Equal(Key.A, list[0].key);
+            Assert.Equal(ModifierKeys.Control | ModifierKeys.Shift, list[0].modifier);
+            Assert.Equal(ModifierKeys.None, list[1].modifier);
+            Assert.Equal(-1, list[0].id);
+
+            var again = Shortcuts.load(Shortcuts.serialize(list));
+            Assert.Equal(list[0].key, again[0].key);
+            Assert.Equal(list[0].modifier, again[0].modifier);
+            Assert.Equal(list[1].toolID, again[1].toolID);
+
+            Assert.Empty(Shortcuts.load("not json"));
+            Assert.Empty(Shortcuts.load(null));
+        }
+
+        [Fact]
+        public void HotKeyTextListsModifiersThenKey()
+        {
+            Assert.Equal("Ctrl + Alt + Shift + F5", Shortcut.getHotKeyString(ModifierKeys.Control | ModifierKeys.Alt | ModifierKeys.Shift, Key.F5));
+            Assert.Equal("Ctrl + Win", Shortcut.getHotKeyString(ModifierKeys.Control | ModifierKeys.Windows, Key.None));
+        }
+
+        static object callPrivate(Type type, string method) =>
+            type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+        static T field<T>(Type type, string name) =>
+            (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+
+        [Fact]
+        public void RegularUpdateCheckKeepsItsTimeOfDayAndComesBackDaily()
+        {
+            var due = DateTime.Now - TimeSpan.FromDays(2) + TimeSpan.FromHours(3);
+            typeof(UpdaterCheck).GetField("_nextCheckTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, due);
+            var before = DateTime.Now;
+            callPrivate(typeof(UpdaterCheck), "onRegularUpdateTimerTick");
+            var after = DateTime.Now;
+            var next = field<DateTime>(typeof(UpdaterCheck), "_nextCheckTime");
+            Assert.Equal(due.TimeOfDay, next.TimeOfDay);
+            Assert.InRange(next - before, TimeSpan.Zero, TimeSpan.FromDays(1));
+            var timer = field<DispatcherTimer>(typeof(UpdaterCheck), "_regularUpdateTimer");
+            Assert.InRange(timer.Interval, next - after, next - before);
+            timer.Stop();
+        }
+
+
+        [Theory]
+        [InlineData("status=OK id=7F3A-22", true, "7F3A-22")]
+        [InlineData("status=OK 91", true, "91")]
+        [InlineData("status=ERROR bad file", false, "status=ERROR bad file")]
+        [InlineData(null, false, "")]
+        public void ReportUploadAnswerGivesTheReportId(string answer, bool ok, string message)
+        {
+            var result = ProblemReport.parseAnswer(answer);
+            Assert.Equal(ok, result.IsSuccess);
+            Assert.Equal(message, result.Message);
+        }
+
+        [Theory]
+        [InlineData("cap ar", true)]
+        [InlineData("area", true)]
+        [InlineData("rea", false)]
+        [InlineData("capture video", false)]
+        public void SearchWordsMustEachStartAWord(string search, bool found)
+        {
+            // SearchEngine's match rule (the tool list itself holds WPF images, so it is checked alone).
+            var match = typeof(Agent.Search.SearchEngine).GetMethod("checkSearchWordsOnArray", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal(found, match.Invoke(null, new object[] { search.Split(' '), new[] { "capture", "area" } }));
+        }
+
+        [Fact]
+        public void ToolUpdateComparesWordListsAsSetsAndRunActionsByName()
+        {
+            // ToolInfo's image fields resolve through the ImageSource stand-in of DownloaderTests.
+            var tool = new ToolInfo { toolID = "T", keywords = new[] { "a", "b" }, runAction = CustomRunActions.RunAction.MousePos };
+            var words = new ToolInfo.CompareStringsList();
+            Assert.False(words.compareAndSet(tool, new ToolInfoWrap { keywords = new[] { "b", "a" } }, "Keywords"));
+            Assert.True(words.compareAndSet(tool, new ToolInfoWrap { keywords = new[] { "a", "c" } }, "Keywords"));
+            Assert.Equal(new[] { "a", "c" }, tool.keywords);
+            Assert.True(words.compareAndSet(tool, new ToolInfoWrap { keywords = null }, "Keywords"));
+            Assert.Null(tool.keywords);
+
+            var actions = new ToolInfo.CompareRunActions();
+            Assert.False(actions.compareAndSet(tool, new ToolInfoWrap { runAction = "MousePos" }, "RunAction"));
+            Assert.True(actions.compareAndSet(tool, new ToolInfoWrap { runAction = "unknown" }, "RunAction"));
+            Assert.Equal(CustomRunActions.RunAction.None, tool.runAction);
+        }
+
+        [Fact]
+        public void LibraryTagFilterUsesTheToolsTagsAndItsNewLabel()
+        {
+            var tool = new ToolInfo { tags = new ToolsTags("Files;Utilities"), showNewLabel = true };
+            Assert.True(tool.hasTag(ToolTag.All));
+            Assert.True(tool.hasTag(ToolTag.Files));
+            Assert.False(tool.hasTag(ToolTag.Video));
+            Assert.True(tool.hasTag(ToolTag.New));
+            tool.showNewLabel = false;
+            Assert.False(tool.hasTag(ToolTag.New));
+        }
+    }
+}
