@@ -21,7 +21,6 @@ namespace EncryptFiles {
 		public EncryptPanel() {
 			InitializeComponent();
 			filesPanel.Files = _files;
-			filesPanel.Title = Strings.toolName;
 		}
 
 		/// <summary>
@@ -56,7 +55,7 @@ namespace EncryptFiles {
 		}
 
 		private void updateEncryptButton() {
-			btnFiles.Content = string.Format(Strings.filesCount, _files.Count);
+			btnFiles.Content = filesPanel.Title = string.Format(Strings.filesCount, _files.Count);
 			btnEncrypt.IsEnabled = _files.Count > 0 && pwdToEncrypt.Password.Length > 0;
 		}
 
