@@ -136,7 +136,7 @@ namespace Agent
 
 		void logoClick(object sender, MouseButtonEventArgs e)
 		{
-			Process.Start(Links.ParallelsLogoUrl);
+			Process.Start(Links.ElratixLogoUrl);
 			e.Handled = true;
 		}
 	}

@@ -45,12 +45,12 @@ namespace Agent
 
 		private void downloadButtonClick(object sender, RoutedEventArgs e)
 		{
-			openLink(Links.ParallelsLastInstallerUrl);
+			openLink(Links.ElratixLastInstallerUrl);
 		}
 
 		private void moreInfoClick(object sender, RoutedEventArgs e)
 		{
-			openLink(Links.ParallelsReinstallInfoUrl);
+			openLink(Links.ElratixReinstallInfoUrl);
 		}
 
 		/// <summary>

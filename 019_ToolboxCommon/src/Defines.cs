@@ -46,13 +46,13 @@ namespace ToolboxCommon
         public static readonly string RestoreAccountAddress =
             "https://account.vendor.example/#/restore";
 
-        public static readonly string ParallelsLogoUrl =
+        public static readonly string ElratixLogoUrl =
             "https://www.vendor.example/toolbox_redirect_vendor_logo";
 
-        public static readonly string ParallelsLastInstallerUrl = 
+        public static readonly string ElratixLastInstallerUrl = 
             "https://www.vendor.example/directdownload/toolbox-windows/";
 
-        public static readonly string ParallelsReinstallInfoUrl =
+        public static readonly string ElratixReinstallInfoUrl =
             "http://kb.vendor.example/en/124341";
 
         public static readonly string PacksLearnMoreUrl =

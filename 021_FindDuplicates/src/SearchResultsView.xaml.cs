@@ -90,7 +90,7 @@ namespace FindDuplicates {
     ////-----------------------------------------------------------
     private void logoMouseDown(object sender, MouseButtonEventArgs e) {
       if (e.LeftButton == MouseButtonState.Pressed) {
-				System.Diagnostics.Process.Start(Links.ParallelsLogoUrl);
+				System.Diagnostics.Process.Start(Links.ElratixLogoUrl);
 				e.Handled = true;
 			}
 		}

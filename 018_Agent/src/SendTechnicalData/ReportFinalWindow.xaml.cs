@@ -85,7 +85,7 @@ namespace Agent.SendTechnicalData
 
 		void image_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			Process.Start(Links.ParallelsLogoUrl);
+			Process.Start(Links.ElratixLogoUrl);
 			// Marks the click handled so it does not bubble up to parent elements.
 			e.Handled = true;
 		}
