@@ -41,7 +41,9 @@ namespace BreakTime
             Scheduler.OnWorkHoursFinished += () => MainWnd?.onWorkHoursFinished();
             Scheduler.OnWorkDurationOver += BreakNotifications.TimeForBreak;
 
-            handleArgs(e.Args);
+            // The agent restarts a tracking tool at login with --to-restore: it tracks without a window.
+            if (!isRestoreRestart)
+                handleArgs(e.Args);
             // Tracking left on at the last exit goes on at start.
             if (Prefs.IsTracking)
                 Scheduler.startWorkTracking();
