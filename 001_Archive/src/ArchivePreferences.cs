@@ -15,7 +15,7 @@ namespace Archive
         {
             get
             {
-                return new FolderPreferences(PreferencesOutputFolders.ExtractTo,
+                return new FolderPreferences(PreferencesOutputFolders.ArchivedFiles,
                     ToolboxCommon.Utils.getCurrentToolName());
             }
         }

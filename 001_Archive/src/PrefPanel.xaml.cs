@@ -15,6 +15,7 @@ namespace Archive
         {
             InitializeComponent();
 
+            saveComboPanel.FolderPrefs = ArchivePreferences.FolderPrefs;
             saveComboPanel?.prepareComboBox();
             selection_changed(); //update path label
             saveComboPanel.SelectionChanged += new Action(this.selection_changed);
@@ -26,7 +27,7 @@ namespace Archive
         private void selection_changed()
         {            
             // The folder description is shown only when a custom path is chosen.
-            if (ArchivePreferences.FolderPrefs.getKnownFolderId(FolderCheckAction.None) == KnownFolders.SpecifiedPath)
+            if (ArchivePreferences.FolderPrefs.getKnownFolderId(FolderCheckAction.None) == KnownFolders.Other)
                 selectFolderDescription.Visibility = Visibility.Visible;
             else 
                 selectFolderDescription.Visibility = Visibility.Collapsed;

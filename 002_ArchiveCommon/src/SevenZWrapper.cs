@@ -370,8 +370,10 @@ namespace ArchiveCommon
                 // that prompts with no line ending are seen as they arrive.
                 StreamReader outputReader = new StreamReader(SevenZProcess.StandardOutput.BaseStream, Encoding.UTF8);
                 // If 7-Zip exited before this task started, its whole output is already buffered.
-                // It is parsed in one pass instead of char by char.
-                if (!IsCanceled && SevenZProcess.HasExited)
+                // It is parsed in one pass instead of char by char. IsFinished tells so: reading
+                // HasExited here would raise Exited on this task, and its handler waits for this
+                // task.
+                if (!IsCanceled && IsFinished)
                 {
                     string output = outputReader.ReadToEnd();
                     CheckErrors(output);
@@ -396,8 +398,9 @@ namespace ArchiveCommon
                         {
                             // The password prompt ends without '\r', so it is handled as soon as
                             // its text is complete. With -bsp1, progress lines are redrawn with
-                            // '\r', which is why '\r' closes a line here.
-                            if(HandlePasswordQuestion(line) || ch == '\r')
+                            // '\r', which is why '\r' closes a line here; so does '\n', the only
+                            // line end of 7-Zip's output outside Windows.
+                            if(HandlePasswordQuestion(line) || ch == '\r' || ch == '\n')
                             {
                                 if(LookForProgressInOutput(line, validateOnly) == false)
                                     IsFinished = true;
@@ -413,9 +416,10 @@ namespace ArchiveCommon
                 }
 
                 // Capacity stays nonzero once any character was added, even after Clear. So the
-                // trailing partial line is checked whenever any output was read.
+                // trailing partial line is checked whenever any output was read, with the rest of
+                // the output, part of which this reader may already hold in its buffer.
                 if (IsFinished && output_Line.Capacity != 0)
-                    CheckErrors(new string(output_Line.ToArray()));
+                    CheckErrors(new string(output_Line.ToArray()) + outputReader.ReadToEnd());
             }
             catch(Exception ex)
             {
@@ -476,7 +480,8 @@ namespace ArchiveCommon
             {
                 WasWrongPass = true;
             }
-            else if (outputLine.Contains("Can not open the file as archive"))
+            // Newer 7-Zip versions spell it "Cannot open the file as archive".
+            else if (outputLine.Contains("Can not open the file as archive") || outputLine.Contains("Cannot open the file as archive"))
             {
                 NotAnArchive = true;
             }
