@@ -353,9 +353,11 @@ namespace ArchiveCommon
             SevenZProcess.StartInfo.StandardOutputEncoding = Encoding.UTF8;
 
             SevenZProcess.EnableRaisingEvents = true;
-            // Exited fires on a thread-pool thread, not on the UI thread. That is why every
-            // UI-facing event below is marshalled through Utils.execInDispatcher.
-            SevenZProcess.Exited += new EventHandler((sender, e) =>{ OnProcessFinished(SevenZProcess.ExitCode); });
+            // Exited is handled on a thread-pool thread, not on the UI thread. That is why every
+            // UI-facing event below is marshalled through Utils.execInDispatcher. HasExited and
+            // WaitForExit raise Exited on the thread that calls them (the UI thread in IsRunning
+            // and Cancel), and the handler waits for the reader, which may wait for the UI thread.
+            SevenZProcess.Exited += new EventHandler((sender, e) =>{ Task.Run(() => OnProcessFinished(SevenZProcess.ExitCode)); });
             SevenZProcess.Start();
 
             //start reading process output
