@@ -66,10 +66,11 @@ namespace Archive
         }
 
         /// <summary>
-        /// --about and --prefs open their panels. Existing paths are the files: with
-        /// "--target=&lt;archive path&gt;" they are archived at once to that path, and the tool closes
-        /// when done unless the user activates its window; with "--select-target=&lt;folder&gt;" they
-        /// are archived into that folder; otherwise they are added to the list.
+        /// --about and --prefs open their panels. Existing paths are the files: with an argument
+        /// "--target&lt;archive path&gt;" (the prefix, then the path) they are archived at once to that
+        /// path, and the tool closes when done unless the user activates its window; with
+        /// "--select-target&lt;folder&gt;" they are archived into that folder; otherwise they are added
+        /// to the list.
         /// </summary>
         private void handleArgs(string[] args)
         {
@@ -84,14 +85,14 @@ namespace Archive
                 string[] files = SevenZWrapper.GetFilesFromArgs(args);
                 string target = argValue(args, SevenZWrapper.TARGET_ARG_PREFIX);
                 string folder = argValue(args, SevenZWrapper.SELECT_TARGET_ARG_PREFIX);
-                if (files.Length > 0 && target != null)
+                if (files.Length > 0 && !string.IsNullOrEmpty(target))
                 {
                     MainWnd.runArchivation(files, target, false);
                     MainWnd.ShowActivated = false;
                     MainWnd.Show();
                     return;
                 }
-                if (files.Length > 0 && folder != null)
+                if (files.Length > 0 && !string.IsNullOrEmpty(folder))
                     MainWnd.runArchivationToFolder(files, folder);
                 else
                 {
@@ -106,7 +107,7 @@ namespace Archive
 
         private static string argValue(string[] args, string prefix)
         {
-            return args.FirstOrDefault(x => x.StartsWith(prefix + "="))?.Substring(prefix.Length + 1).Trim('"');
+            return args.FirstOrDefault(x => x.StartsWith(prefix))?.Substring(prefix.Length).Trim('"');
         }
 
         /// <summary>
