@@ -54,7 +54,10 @@ namespace EncryptFiles {
 		}
 
 		internal void Cancel() {
-			_wrapper.Cancel();
+			// A job that has ended keeps its result (the window may close in the second before the
+			// result panel shows); SevenZWrapper.Cancel would delete it.
+			if (_wrapper.IsRunning())
+				_wrapper.Cancel();
 			OnCancelled?.Invoke(_wrapper);
 		}
 
