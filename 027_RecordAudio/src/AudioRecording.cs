@@ -28,20 +28,25 @@ namespace RecordAudio
 
         public AudioRecording(CapturEndPoint source, string path, int bitRate, FormatOutput format, RecordPanel panel)
         {
-            if ((source.DevType & AudioSourceType.ComputerMask) != 0)
-                _captures.Add(new WasapiLoopbackCapture());
+            // The microphone comes first when it records: it delivers sound all the time, while
+            // the loopback delivers none while the computer is silent.
             if ((source.DevType & AudioSourceType.DefaultMicrophone) != 0)
                 _captures.Add(new WasapiCapture());
+            if ((source.DevType & AudioSourceType.ComputerMask) != 0)
+                _captures.Add(new WasapiLoopbackCapture());
 
             var inputs = new List<ISampleProvider>();
             foreach (var capture in _captures)
             {
-                var buffer = new BufferedWaveProvider(capture.WaveFormat) { DiscardOnBufferOverflow = true, ReadFully = false };
+                // Read in full (silence where a source has nothing yet), or the mixer drops it.
+                var buffer = new BufferedWaveProvider(capture.WaveFormat) { DiscardOnBufferOverflow = true, ReadFully = true };
                 _buffers.Add(buffer);
                 ISampleProvider input = buffer.ToSampleProvider();
                 // A second source is brought to the first one's channels and rate, so they mix.
                 if (inputs.Count > 0 && input.WaveFormat.Channels == 1 && inputs[0].WaveFormat.Channels == 2)
                     input = new MonoToStereoSampleProvider(input);
+                if (inputs.Count > 0 && input.WaveFormat.Channels == 2 && inputs[0].WaveFormat.Channels == 1)
+                    input = new StereoToMonoSampleProvider(input);
                 if (inputs.Count > 0 && input.WaveFormat.SampleRate != inputs[0].WaveFormat.SampleRate)
                     input = new WdlResamplingSampleProvider(input, inputs[0].WaveFormat.SampleRate);
                 inputs.Add(input);
@@ -77,10 +82,13 @@ namespace RecordAudio
         {
             lock (_lock)
             {
+                // As much as the first source has buffered, in the output's format.
+                int left = _buffers[0].BufferedBytes / _buffers[0].WaveFormat.BlockAlign * _output.WaveFormat.BlockAlign;
                 int read;
                 short peak = 0;
-                while (_buffers[0].BufferedBytes > 0 && (read = _output.Read(_chunk, 0, _chunk.Length)) > 0)
+                while (left > 0 && (read = _output.Read(_chunk, 0, Math.Min(left, _chunk.Length))) > 0)
                 {
+                    left -= read;
                     _writer.Write(_chunk, 0, read);
                     for (int i = 0; i + 1 < read; i += 2)
                         peak = Math.Max(peak, Math.Abs((short)(_chunk[i] | (_chunk[i + 1] << 8))));
