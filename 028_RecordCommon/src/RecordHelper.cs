@@ -31,13 +31,18 @@ namespace RecordCommon
         public bool IsInPostProcess { get; private set; }
         public bool DelayCounterVisible { get; private set; }
 
+        /// <summary>The sound sources to choose from; a sound recorder has no "no sound".</summary>
         public List<CapturEndPoint> AudioSources { get; } = new[] { AudioSourceType.NoAudio, AudioSourceType.ComputerAudio, AudioSourceType.DefaultMicrophone, AudioSourceType.ComputerAndDefaultMicrophone }
+            .Where(t => t != AudioSourceType.NoAudio || RecordApplication.ToolType != RecordType.Audio)
             .Select(CapturEndPoint.fromDevType).ToList();
 
-        /// <summary>The saved sound source, as one of AudioSources.</summary>
+        /// <summary>
+        /// The saved sound source, as one of AudioSources; none saved is "no sound", or for a sound
+        /// recorder the default microphone.
+        /// </summary>
         public CapturEndPoint AudioSource
         {
-            get => RecordApplication.Prefs.getAudioSource(AudioSources);
+            get => RecordApplication.Prefs.getAudioSource(AudioSources) ?? AudioSources.Find(x => x.DevType == AudioSourceType.DefaultMicrophone);
             set => RecordApplication.Prefs.setAudioSource(value);
         }
 
