@@ -34,10 +34,15 @@ namespace RecordAudio
             sendBlinkToAgent(blink);
         }
 
-        /// <summary>The panel's button starts or stops a recording, as a launch of the tool does.</summary>
+        /// <summary>
+        /// The panel's button starts or stops a recording, as a launch of the tool does; its lists
+        /// choose the saved format and quality.
+        /// </summary>
         protected internal override FrameworkElement createMainPanel()
         {
-            _panel = new RecordPanel();
+            _panel = new RecordPanel() { DataContext = AudioPrefs };
+            _panel._formatCombo.ItemsSource = Enum.GetValues(typeof(FormatOutput));
+            _panel._qualityCombo.ItemsSource = Enum.GetValues(typeof(SoundQuality));
             _panel._recordBtn.Click += (s, e) => mainLogic(new string[0]);
             return _panel;
         }
