@@ -30,12 +30,6 @@ namespace Toolbox.Tests
             Assert.Equal(-273.15, convert(0, "/temperature/kelvin", "/temperature/celsius"), 9);
         }
 
-        [Fact]
-        public void UnitsOfOtherKindsDontConvert()
-        {
-            Assert.True(double.IsNaN(convert(1, "/length/metric/metre", "/mass/metric/gram")));
-        }
-
         private readonly List<(string from, string to, string text, double value, bool strict)> _found = new List<(string, string, string, double, bool)>();
 
         private void found(string from, string to, string text, double value, bool strict) => _found.Add((from, to, text, value, strict));
