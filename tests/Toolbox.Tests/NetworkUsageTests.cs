@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Diagnostics;
+using System.Threading;
 using NetworkUsage;
+using ToolboxCommon;
+using ToolboxCommon.Communication;
 using Xunit;
 
 namespace Toolbox.Tests
@@ -105,6 +109,39 @@ namespace Toolbox.Tests
             send.Invoke(null, new[] { cmd("Tick") });
             send.Invoke(null, new[] { cmd("ExportData") });
             Assert.Equal(cmd("ExportData"), take.GetValue(null));
+        }
+    }
+
+    /// <summary>
+    /// The speed image goes to the agent each second on the UI thread: without the agent, only
+    /// the first send waits out the connect timeout, and sending starts again once it listens.
+    /// </summary>
+    [Collection("Agent pipe")]
+    public class NetworkUsageAgentChannelTests
+    {
+        [Fact]
+        public void WithoutTheAgent_SendsReturnAtOnce_UntilItListens()
+        {
+            var channel = new Client(new ToolIdentity("NetworkUsage"));
+            Assert.Null(channel.sendCommand(new ChangeStatePacket(ToolStates.On)));
+            var sw = Stopwatch.StartNew();
+            Assert.Null(channel.sendCommand(new ChangeStatePacket(ToolStates.On)));
+            Assert.True(sw.ElapsedMilliseconds < 500);
+
+            var server = new Server();
+            server.DataReceived += p => new ActivatePacket(true);
+            server.run();
+            try
+            {
+                PacketBase answer = null;
+                for (var i = 0; i < 50 && answer == null; i++, Thread.Sleep(100))
+                    answer = channel.sendCommand(new ChangeStatePacket(ToolStates.On));
+                Assert.IsType<ActivatePacket>(answer);
+            }
+            finally
+            {
+                server.stop();
+            }
         }
     }
 }

@@ -41,6 +41,8 @@ namespace ToolboxCommon.Communication {
         /// </summary>
         public PacketBase sendCommand(PacketBase packet) {
             packet.ToolId = _identity;
+            if (_agentAway)
+                return null;
             try {
                 using (var pipe = new NamedPipeClientStream(".", _channelName, PipeDirection.InOut)) {
                     pipe.Connect(ConnectTimeoutMs);
@@ -54,6 +56,8 @@ namespace ToolboxCommon.Communication {
             }
             catch (Exception e) {
                 Logging.PTLog("Failed to send {0} to agent: {1}", packet.Command, e.Message);
+                if (e is TimeoutException)
+                    waitForAgent();
                 return null;
             }
         }
@@ -76,6 +80,31 @@ namespace ToolboxCommon.Communication {
             }
             catch (Exception e) {
                 Logging.PTLog("Failed to wait for {0}: {1}", name, e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Set while the agent's pipe is not there: nothing is sent, so that a tool's frequent
+        /// packets (a speed or progress image each second, on the UI thread) do not each wait out
+        /// the connect timeout.
+        /// </summary>
+        private volatile bool _agentAway;
+
+        /// <summary>
+        /// The agent's Server raises the agent-alive event once its pipe listens (if a tool made
+        /// the event); sending starts again then. Reset as the exit events are.
+        /// </summary>
+        private void waitForAgent() {
+            try {
+                var evn = new EventWaitHandle(false, EventResetMode.ManualReset, Server.AgentAliveEventName);
+                _agentAway = true;
+                ThreadPool.RegisterWaitForSingleObject(evn, (state, timedOut) => {
+                    evn.Reset();
+                    _agentAway = false;
+                }, null, Timeout.Infinite, true);
+            }
+            catch (Exception e) {
+                Logging.PTLog("Failed to wait for {0}: {1}", Server.AgentAliveEventName, e.Message);
             }
         }
     }
