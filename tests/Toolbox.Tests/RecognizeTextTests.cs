@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -10,21 +11,27 @@ namespace Toolbox.Tests
 {
     public class RecognizeTextTests : IDisposable
     {
-        // The packs live under the user's local application data, as the downloader fixes them;
-        // the test uses the Korean vertical pack's name and removes only what it wrote.
-        readonly string _pack = Path.Combine(LanguageDownloader.LowQLanguagePath, "kor_vert.traineddata");
-        readonly bool _hadPack;
+        // The downloader fixes the packs' folders under the user's local application data; the
+        // tests point them at a folder of their own and set them back after.
+        static readonly FieldInfo LowQ = typeof(LanguageDownloader).GetField(nameof(LanguageDownloader.LowQLanguagePath));
+        static readonly FieldInfo HighQ = typeof(LanguageDownloader).GetField(nameof(LanguageDownloader.HighQLanguagePath));
+        readonly object _lowQ = LowQ.GetValue(null), _highQ = HighQ.GetValue(null);
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "RecognizeTextTest_" + Guid.NewGuid().ToString("N"));
+        readonly string _pack;
 
         public RecognizeTextTests()
         {
-            _hadPack = File.Exists(_pack);
+            LowQ.SetValue(null, Path.Combine(_dir, "Trained data"));
+            HighQ.SetValue(null, Path.Combine(_dir, "tessdata_best"));
             Directory.CreateDirectory(LanguageDownloader.LowQLanguagePath);
+            _pack = Path.Combine(LanguageDownloader.LowQLanguagePath, "kor_vert.traineddata");
         }
 
         public void Dispose()
         {
-            if (!_hadPack && File.Exists(_pack))
-                File.Delete(_pack);
+            LowQ.SetValue(null, _lowQ);
+            HighQ.SetValue(null, _highQ);
+            Directory.Delete(_dir, true);
         }
 
         [Fact]
@@ -38,8 +45,6 @@ namespace Toolbox.Tests
         [Fact]
         public void PackCounts_OnlyWhenNonEmpty_InTheFolderOfItsQuality()
         {
-            if (_hadPack)
-                return;
             var dl = new LanguageDownloader(RecognizeLanguage.KoreanVert, false);
             Assert.False(dl.DoesLanguagedTrainedDataExist(RecognizeLanguage.KoreanVert));
             File.WriteAllBytes(_pack, new byte[0]);
@@ -48,7 +53,20 @@ namespace Toolbox.Tests
             Assert.True(dl.DoesLanguagedTrainedDataExist(RecognizeLanguage.KoreanVert));
             dl.UseHighQuality = true;
             Assert.Equal(LanguageDownloader.HighQLanguagePath, dl.LanguagePath);
-            Assert.Equal(File.Exists(Path.Combine(LanguageDownloader.HighQLanguagePath, "kor_vert.traineddata")), dl.DoesLanguagedTrainedDataExist(RecognizeLanguage.KoreanVert));
+            Assert.False(dl.DoesLanguagedTrainedDataExist(RecognizeLanguage.KoreanVert));
+        }
+
+        [Fact]
+        public void CancelledDownload_DeletesThePackItWrote()
+        {
+            File.WriteAllBytes(_pack, new byte[] { 1 });
+            var dl = new LanguageDownloader(RecognizeLanguage.KoreanVert, false);
+            var done = false;
+            dl.OnLanguageTrainDataDownloaded += () => done = true;
+            typeof(LanguageDownloader).GetMethod("Wc_DownloadFileCompleted", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(dl, new object[] { null, new AsyncCompletedEventArgs(null, true, null) });
+            Assert.False(File.Exists(_pack));
+            Assert.False(done);
         }
 
         [Fact]
