@@ -94,6 +94,17 @@ namespace Toolbox.Tests
         }
 
         [Fact]
+        public void SpeedText_ForTheAgentIcon_DropsTheDecimals()
+        {
+            // speedToString reads NUApp.Prefs (a WPF application); the whole-value rule that the
+            // agent's icon uses runs here.
+            var whole = typeof(Observer).Assembly.GetType("NetworkUsage.SpeedViewManager").GetMethod("getWholeValue", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal("12 MB/s", whole.Invoke(null, new object[] { "12.34 MB/s" }));
+            Assert.Equal("0 kbit/s", whole.Invoke(null, new object[] { "0.0 kbit/s" }));
+            Assert.Equal("KB/s", whole.Invoke(null, new object[] { "KB/s" }));
+        }
+
+        [Fact]
         public void Commands_TickDoesNotReplaceAPendingReset()
         {
             var t = typeof(Observer);
