@@ -41,9 +41,7 @@ namespace BreakTime
             Scheduler.OnWorkHoursFinished += () => MainWnd?.onWorkHoursFinished();
             Scheduler.OnWorkDurationOver += BreakNotifications.TimeForBreak;
 
-            // The agent restarts a tracking tool at login with --to-restore: it tracks without a window.
-            if (!isRestoreRestart)
-                handleArgs(e.Args);
+            handleArgs(e.Args);
             // Tracking left on at the last exit goes on at start.
             if (Prefs.IsTracking)
                 Scheduler.startWorkTracking();
@@ -103,6 +101,11 @@ namespace BreakTime
             }
             else
                 MainWnd.showPanel(panel);
+            // The agent restarts a tracking tool at login with --to-restore: it tracks with its
+            // window made, so that the tool lives on between breaks and closes on the agent's
+            // request, but not shown.
+            if (isRestoreRestart)
+                return;
             MainWnd.Show();
             MainWnd.restoreAndActivate();
         }

@@ -36,6 +36,10 @@ namespace BreakTime
 
                 openWindow();
             }
+            // Do-not-disturb or presentation mode passes the break over: the next work period
+            // starts, as after a skip.
+            else if (notifState != NotificationState.Started)
+                Scheduler.restartWorkDurationTimer();
         }
 
         public static void stopTimers()

@@ -161,8 +161,9 @@ namespace BreakTime
             if (DateTime.UtcNow>=EndWorkTime && _active)
             {                
                 _idleBreakTimeCounted = false;
-                OnWorkDurationOver?.Invoke();
+                // Stopped first: a break passed over by do-not-disturb starts the timer again.
                 WorkTrackingTimer.Stop();
+                OnWorkDurationOver?.Invoke();
             }
         }
 
