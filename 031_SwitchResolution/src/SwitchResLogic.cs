@@ -826,7 +826,7 @@ namespace SwitchResolution
 				// Carries the pre-change mode to the process that the button starts. Base64 leaves
 				// no spaces or quotes from the JSON, so the payload passes as a single
 				// command-line argument.
-				var serializeObj = new { DevId = _lastMonitor.devId, Resolution = _lastRes.toRegString() };
+				var serializeObj = new { DevId = _lastMonitor.devId, Resolution = _lastRes.toRegString(), Orientation = _lastRes.Mode.dmDisplayOrientation.ToString() };
 				JavaScriptSerializer serializer = new JavaScriptSerializer();
 				string jsonString = serializer.Serialize(serializeObj);
 				var data64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonString));
@@ -999,6 +999,15 @@ namespace SwitchResolution
 				{
 					if (monitor.devId != devId)
 						continue;
+					// A rotation is turned back from the current mode, as the rotation menu turns it.
+					var current = monitor.Resolutions.FirstOrDefault(x => x.isCurrent);
+					if (dict.TryGetValue("Orientation", out var orientation) && current != null && int.Parse(orientation) != current.Mode.dmDisplayOrientation)
+					{
+						_lastMonitor = monitor;
+						_lastRes = current;
+						changeRotation(monitor, int.Parse(orientation));
+						return;
+					}
 					foreach (var res in monitor.Resolutions)
 					{
 						if (res.toRegString() == resString)
