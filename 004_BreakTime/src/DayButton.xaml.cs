@@ -39,7 +39,9 @@ namespace BreakTime {
             DataContext = _this;
         }
         private void _this_Click(object sender, RoutedEventArgs e) {
-            OnDaySelected?.Invoke(this);
+            // Throws if no handler is attached, so every DayButton needs a subscriber before it
+            // can be clicked.
+            OnDaySelected(this);
         }
     }
 }
