@@ -42,9 +42,12 @@ namespace BreakTime
             Scheduler.OnWorkDurationOver += BreakNotifications.TimeForBreak;
 
             handleArgs(e.Args);
-            // Tracking left on at the last exit goes on at start.
+            // Tracking left on at the last exit goes on at start; else the next scheduled start,
+            // armed when Scheduler is first touched, waits for the user.
             if (Prefs.IsTracking)
                 Scheduler.startWorkTracking();
+            else
+                Scheduler.WorkScheduleTimer.Stop();
             _toolChannel.SetToolState(ToolStates.On);
         }
 
@@ -81,6 +84,25 @@ namespace BreakTime
         }
 
         /// <summary>
+        /// Tracking started outside the work schedule waits for its next start, as at the tool's start.
+        /// </summary>
+        private static void startTracking()
+        {
+            Scheduler.startWorkTracking();
+            if (Prefs.UseWorkSchedule && Scheduler.IsOutsideSchedule)
+                Scheduler.startNextWorkSchedule();
+        }
+
+        /// <summary>
+        /// Stopped tracking stays stopped: the next scheduled start is dropped too.
+        /// </summary>
+        private static void stopTracking()
+        {
+            Scheduler.switchOffWorkTracking();
+            Scheduler.WorkScheduleTimer.Stop();
+        }
+
+        /// <summary>
         /// --about and --prefs open their panels; otherwise the break panel. The window is made
         /// once; closing it ends the tool, and with it the tracking.
         /// </summary>
@@ -94,8 +116,8 @@ namespace BreakTime
             if (MainWnd == null)
             {
                 MainWnd = new MainWindow(panel);
-                MainWnd.OnTrackingStarted += Scheduler.startWorkTracking;
-                MainWnd.OnTrackingStopped += Scheduler.switchOffWorkTracking;
+                MainWnd.OnTrackingStarted += startTracking;
+                MainWnd.OnTrackingStopped += stopTracking;
                 MainWnd.Closed += (s, e) => MainWnd = null;
                 MainWindow = MainWnd;
             }
