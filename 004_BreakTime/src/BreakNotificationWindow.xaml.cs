@@ -73,7 +73,7 @@ namespace BreakTime {
 		private double _width;
 
 		/// <summary>
-		/// When true, the action button reports MarkAsCompleted instead of ActionButton1.
+		/// When true, the action button reports MarkAsCompleted instead of ActionButton.
 		/// </summary>
 		public bool IsCompleted = false;
 
@@ -233,7 +233,7 @@ namespace BreakTime {
 		}
 		
 		private void btnActionButtonTitle_ButtonPressed() {
-			if (Clicked != null) Clicked.Invoke(IsCompleted ? ClickType.MarkAsCompleted : ClickType.ActionButton1);
+			if (Clicked != null) Clicked.Invoke(IsCompleted ? ClickType.MarkAsCompleted : ClickType.ActionButton);
 		}
 		private void Window_SourceInitialized(object sender, EventArgs e) {
 			WindowTweaks.enableWindowBlur(this);

@@ -56,8 +56,8 @@ namespace BreakTime
     }
 
     /// <summary>
-    /// What a break window reports: the toast's split button reports ActionButton1 (the same as
-    /// ActionButton, a snooze) or MarkAsCompleted on a completed notice.
+    /// What a break window reports: the toast's split button reports ActionButton (a snooze) or
+    /// MarkAsCompleted on a completed notice.
     /// </summary>
     public enum ClickType
     {
@@ -65,8 +65,7 @@ namespace BreakTime
         ActionButton,
         OtherButton,
         DoneButton,
-        MarkAsCompleted,
-        ActionButton1 = ActionButton
+        MarkAsCompleted
     }
 
     /// <summary>

@@ -41,12 +41,5 @@ namespace Toolbox.Tests
                          .Concat(Enum.GetValues(typeof(SnoozeDuration)).Cast<Enum>()))
                 Assert.False(string.IsNullOrEmpty(Strings.ResourceManager.GetString(preset.ToString())), preset.ToString());
         }
-
-        // The toast's snooze button reports ActionButton1, which the break handler takes as a snooze.
-        [Fact]
-        public void ToastSnoozeIsTheActionButton()
-        {
-            Assert.Equal(ClickType.ActionButton, ClickType.ActionButton1);
-        }
     }
 }
