@@ -426,6 +426,12 @@ namespace Agent
                 else if (args.Contains(Defines.AgentShowRenewErrorParam))
                 {
                     ToolboxCommon.CEP.log("ShowToolboxClicked", CEPEvents.ShowToolboxSecondLaunch, CEPEvents.SecondLaunchRenewError);
+
+                    var error = checkRenewError(args);
+                    if (error.IsFailed())
+                    {
+                        ViewsManager.showRenewError(error);
+                    }
                 }
                 else if (args.Contains(Defines.AgentSearchForToolsPrm))
                 {
@@ -468,14 +474,6 @@ namespace Agent
                         if (toolInIndex < args.Length - 1)
                         {
                             MainWnd.showForbiddenToolPanel(args[toolInIndex + 1], true);
-                        }
-                    }
-                    else
-                    {
-                        var error = checkRenewError(args);
-                        if (error.IsFailed())
-                        {
-                            ViewsManager.showRenewError(error);
                         }
                     }
 

@@ -101,7 +101,7 @@ namespace Agent
 		/// <summary>
 		/// The agent started by a tool (it was not running) gets the requests a running agent gets
 		/// from a second instance: a renew error, the preferences, about, the account, a licence
-		/// or reinstall check, the tools' search.
+		/// or reinstall check, the tools' search, a tool that may not start.
 		/// </summary>
 		private void handleFirstInstanceArgs(IList<string> args)
 		{
@@ -125,6 +125,12 @@ namespace Agent
 			{
 				showPanel(true);
 				MainView.showSearchBar();
+			}
+			else if (args.Contains(Defines.AgentToolForbiddenParam))
+			{
+				// 019's Utils.checkIsToolForbidden starts the agent so; the tool's ID follows the flag.
+				int index = args.IndexOf(Defines.AgentToolForbiddenParam);
+				showForbiddenToolPanel(index < args.Count - 1 ? args[index + 1] : null, false);
 			}
 		}
 
