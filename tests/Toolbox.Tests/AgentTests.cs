@@ -1,5 +1,8 @@
 using System;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Agent;
@@ -9,8 +12,10 @@ using Xunit;
 
 namespace Toolbox.Tests
 {
-    // Most agent rules reach App (a WPF Application) or build ToolPreferences or License.Result, which
-    // need PresentationFramework, missing under Mono; these are the ones that run here.
+    // Most agent rules reach App, whose static AgentPreferences loads itself through
+    // DependencyPropertyDescriptor, which Mono's WindowsBase does not implement: ToolsCenter (the tools,
+    // their cache, the recents), search's filtering, the launch, App's and EntryPoint's handling of
+    // the arguments. These are the ones that run here.
     public class AgentTests
     {
         [Fact]
@@ -117,5 +122,71 @@ namespace Toolbox.Tests
             tool.showNewLabel = false;
             Assert.False(tool.hasTag(ToolTag.New));
         }
+
+        [Fact]
+        public void FavouritesKeepEachToolOnceInTheOrderTheUserGives()
+        {
+            // AgentPreferences loads itself from the registry through WPF; here it is a bare
+            // dependency object holding the stored value, which StorableToolsList reads and writes.
+            var prefs = (AgentPreferences)FormatterServices.GetUninitializedObject(typeof(AgentPreferences));
+            typeof(DependencyObject).GetConstructor(Type.EmptyTypes).Invoke(prefs, null);
+            prefs.FavoriteTools = "A;B;A";
+            var favs = new StorableToolsList(prefs, AgentPreferences.FavoriteToolsProp);
+            ToolInfo a = new ToolInfo { toolID = "A" }, b = new ToolInfo { toolID = "B" }, c = new ToolInfo { toolID = "C" };
+
+            Assert.True(favs.hasTool(b));
+            Assert.False(favs.add(a));
+            Assert.True(favs.add(c));
+            Assert.Equal("A;B;C", prefs.FavoriteTools);
+            favs.insertBefore(c, a);
+            Assert.Equal("C;A;B", prefs.FavoriteTools);
+            favs.insertBefore(c, null);
+            Assert.Equal("A;B;C", prefs.FavoriteTools);
+            Assert.True(favs.remove(b));
+            Assert.False(favs.remove(b));
+            Assert.Equal("A;C", prefs.FavoriteTools);
+        }
+
+        class InstanceApp : ISingleInstanceApp
+        {
+            internal string[] FirstArgs, SecondArgs;
+            internal readonly ManualResetEvent Started = new ManualResetEvent(false), GotSecond = new ManualResetEvent(false), Quit = new ManualResetEvent(false);
+            public void OnFirstInstance(string[] args) { FirstArgs = args; Started.Set(); Quit.WaitOne(10000); }
+            public void OnSecondInstance(string[] args) { SecondArgs = args; GotSecond.Set(); }
+        }
+
+        // SingleInstance asks whether its app is a ToolboxApplication, a WPF Application: under Mono
+        // PresentationFramework resolves to the empty stand-in below (set when the assembly loads,
+        // as DownloaderTests does for PresentationCore).
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void resolveApplicationType()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) => e.Name.StartsWith("PresentationFramework,") ? typeof(AgentTests).Assembly : null;
+        }
+
+        [Fact]
+        public void ASecondStartHandsItsArgumentsToTheRunningAgent()
+        {
+            // EntryPoint.start runs SingleInstance so; the running agent's OnSecondInstance gets them.
+            var id = Guid.NewGuid().ToString("B");
+            var running = new InstanceApp();
+            var first = new Thread(() => new SingleInstance(running, id).Run(new[] { "--silent" }));
+            first.Start();
+            Assert.True(running.Started.WaitOne(10000));
+            var second = new InstanceApp();
+            new SingleInstance(second, id).Run(new[] { "--show-renew-error", "42" });
+            Assert.True(running.GotSecond.WaitOne(10000));
+            Assert.Equal(new[] { "--show-renew-error", "42" }, running.SecondArgs);
+            Assert.Equal(new[] { "--silent" }, running.FirstArgs);
+            Assert.Null(second.FirstArgs);
+            running.Quit.Set();
+            first.Join();
+        }
     }
+}
+
+namespace System.Windows
+{
+    /// <summary>Stands in for PresentationFramework's type under Mono (see AgentTests).</summary>
+    public class Application { }
 }
