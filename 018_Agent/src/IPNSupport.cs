@@ -99,7 +99,7 @@ namespace Agent
     {
       Logging.LOGEXT($"IPN state received: {packet.Details}, Count={packet.Count}, Id={packet.Id}, NextDate={packet.NeedRecheck}, Error={packet.Error}");
       UpdateIpnInfoPacket.InfoDetails details = packet.Details;
-      if (details.HasFlag(UpdateIpnInfoPacket.InfoDetails.Count))
+      if (details.HasFlag(UpdateIpnInfoPacket.InfoDetails.IpnReceived))
       {
         // A negative count leaves the schedule unchanged.
         if (packet.Count >= 0)

@@ -10,8 +10,7 @@ namespace ToolboxCommon.Communication {
             IpnReceived = 1,
             IpnShown    = 1 << 1,
             IpnClicked  = 1 << 2,
-            SwpError    = 1 << 3,
-            Count       = 1 << 4
+            SwpError    = 1 << 3
         }
 
         public UpdateIpnInfoPacket() : base(Commands.UpdateIpnInfo) {
