@@ -1,16 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Agent;
 using Agent.SendTechnicalData;
+using Microsoft.Win32;
 using ToolboxCommon;
 using Xunit;
 
 namespace Toolbox.Tests
 {
     // Most agent rules reach App (a WPF Application) or build ToolPreferences or License.Result, which
-    // need PresentationFramework, missing under Mono; these are the ones that run here.
+    // need PresentationFramework, missing under Mono; these are the ones that run here. Out of reach so:
+    // the suggestion pacing and next dates (ToolSupportCenter holds a SuggestionDialog; LicenseManager
+    // builds its preferences), the IPN schedule (IPNSupport's preferences), the what's-new and updater
+    // JSON (read inside their UserControls) and presentation mode's display memory (App.CommonPrefs).
     public class AgentTests
     {
         [Fact]
@@ -61,6 +67,65 @@ namespace Toolbox.Tests
             var timer = field<DispatcherTimer>(typeof(UpdaterCheck), "_regularUpdateTimer");
             Assert.InRange(timer.Interval, next - after, next - before);
             timer.Stop();
+        }
+
+        [Fact]
+        public void UpdateCheckIntervalIsTheMachinesInitialDelayWhenSet()
+        {
+            var key = System.IO.Path.Combine(CommonDefines.ToolsRegPath, CommonDefines.ToolsRegSubPath, "Updater");
+            using (var updater = Registry.LocalMachine.CreateSubKey(key))
+                updater.SetValue("initial-delay", 90);
+            try
+            {
+                callPrivate(typeof(UpdaterCheck), "onRegularUpdateTimerTick");
+                var timer = field<DispatcherTimer>(typeof(UpdaterCheck), "_regularUpdateTimer");
+                Assert.Equal(TimeSpan.FromSeconds(90), timer.Interval);
+                timer.Stop();
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKey(key, false);
+            }
+        }
+
+        /// <summary>
+        /// CEP's preferences held in memory: their constructor reaches WPF's Application, and their
+        /// setter a dispatcher call that Mono lacks. Made without a constructor call.
+        /// </summary>
+        class CepPrefsInMemory : CEPPreferences
+        {
+            Dictionary<System.Windows.DependencyProperty, object> _values;
+            Dictionary<System.Windows.DependencyProperty, object> Values => _values ?? (_values = new Dictionary<System.Windows.DependencyProperty, object>());
+            public override object GetValueAsync(System.Windows.DependencyProperty dp) => Values.TryGetValue(dp, out var v) ? v : dp.DefaultMetadata.DefaultValue;
+            public override void SetValueAsync(System.Windows.DependencyProperty dp, object value) => Values[dp] = value;
+        }
+
+        [Fact]
+        public void UsageReportDueDateStaysOnlyWithinFourDays()
+        {
+            var cepPrefs = typeof(CEP).GetProperty("Prefs");
+            var saved = CEP.Prefs;
+            try
+            {
+                var now = DateTime.UtcNow;
+                foreach (var (stored, kept) in new[] { (now.AddDays(1), true), (now.AddDays(10), false), (now.AddDays(-1), false) })
+                {
+                    var prefs = (CepPrefsInMemory)FormatterServices.GetUninitializedObject(typeof(CepPrefsInMemory));
+                    prefs.SendCEPLogs = false;
+                    prefs.CEPSyncDate = stored;
+                    cepPrefs.SetValue(null, prefs);
+                    // With reporting off nothing is packed or sent; the due date still moves on.
+                    CEPGrab.sendCEP(false);
+                    if (kept)
+                        Assert.Equal(stored, prefs.CEPSyncDate);
+                    else
+                        Assert.InRange(prefs.CEPSyncDate - now, TimeSpan.FromDays(4), TimeSpan.FromDays(4) + TimeSpan.FromMinutes(1));
+                }
+            }
+            finally
+            {
+                cepPrefs.SetValue(null, saved);
+            }
         }
 
 
