@@ -6,8 +6,9 @@ using ToolboxCommon;
 namespace Agent.ToolSupport.CaptureTools
 {
 	/// <summary>
-	/// Watches the folders where screenshots land (the toolbox's screenshots folder, the Desktop
-	/// and Pictures\Screenshots) and reports each new image file.
+	/// Watches the folders where screenshots taken by other means land (the Desktop and
+	/// Pictures\Screenshots; the capture tools' own folder is left out, their use ends the
+	/// suggestion) and reports each new image file.
 	/// </summary>
 	internal class ScreenshotsObserver
 	{
@@ -19,14 +20,6 @@ namespace Agent.ToolSupport.CaptureTools
 		internal static IEnumerable<string> getFolders()
 		{
 			var folders = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-			try
-			{
-				folders.Add(new FolderPreferences(PreferencesOutputFolders.Screenshots, "CaptureArea").getFolderPath());
-			}
-			catch (Exception ex)
-			{
-				Logging.PTLogExt("[CaptureAds] No screenshots folder: " + ex.Message);
-			}
 			folders.Add(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 			folders.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "Screenshots"));
 			folders.RemoveWhere(x => string.IsNullOrEmpty(x) || !Directory.Exists(x));
