@@ -28,11 +28,8 @@ namespace ConvertAudio
         public static readonly DependencyProperty convertFilesProp = DependencyProperty.Register("convertFileData",
            typeof(byte[]), typeof(ConvertAudioPrefs));
 
-        /// <summary>
-        /// iTunes is offered as a location (where it is installed): the window adds results there.
-        /// </summary>
         private static FolderPreferences _folderPrefs =
-            new(PreferencesOutputFolders.ConvertedAudios, Utils.getCurrentToolName()) { ITunesAllowed = true };
+            new(PreferencesOutputFolders.ConvertedAudios, Utils.getCurrentToolName());
 
 
         public static FolderPreferences FolderPrefs => _folderPrefs;

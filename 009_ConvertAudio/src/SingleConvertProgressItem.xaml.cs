@@ -191,7 +191,7 @@ namespace ConvertAudio
 						PercentValue = ConvertCommon.Properties.Strings.parsed;
 						KnownFolders location = (KnownFolders)App.Prefs.Location;
 						AudioOutputContainer type = cve.AudioContainerFromExt;
-						string folderPath = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.CheckSilent);
+						string folderPath = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.Create);
 						cve.Start(new ConvertAudioPrefParams(location, type, folderPath));
 						EstTime = new EstimateTime(DateTime.Now);
 						TimerValue = EstTime.getTimeLeft();
