@@ -303,14 +303,15 @@ namespace Toolbox.Tests
         {
             var partial = Path.Combine(_dir, "partial.m4a");
             File.WriteAllBytes(partial, new byte[100]);
-            var kept = new MediaInfo { url = "http://127.0.0.1/kept", title = "kept", audioCurrentPosition = 100 };
-            var lost = new MediaInfo { url = "http://127.0.0.1/lost", title = "lost", audioCurrentPosition = 100 };
+            // Audio items, saved as the tools save them: the partial file is the audio one.
+            var kept = new MediaInfo { url = "http://127.0.0.1/kept", title = "kept", audioCurrentPosition = 100, audioPartialFile = partial };
+            var lost = new MediaInfo { url = "http://127.0.0.1/lost", title = "lost", audioCurrentPosition = 100, audioPartialFile = Path.Combine(_dir, "gone.m4a") };
             new MediaGrabber(kept, false, false);
             new MediaGrabber(lost, false, false);
             var saved = new JavaScriptSerializer().Serialize(new List<DownloadFile>
             {
-                Helpers.getDownloadFile(kept, partial),
-                Helpers.getDownloadFile(lost, Path.Combine(_dir, "gone.m4a"))
+                Helpers.getDownloadFile(kept, kept.partialFile),
+                Helpers.getDownloadFile(lost, lost.partialFile)
             });
 
             var scheduler = new PendingDLScheduler();

@@ -70,15 +70,16 @@ namespace DownloaderCommon
             PlaylistLoaded?.Invoke(dlFiles);
         }
         /// <summary>
-        /// When the target file no longer exists both video and audio positions drop to zero so the
-        /// download restarts from the start; the entry then leaves the pending list. Any exception
-        /// is only logged, and the entry stays pending for the next tick.
+        /// When the target file (an audio download has only its audio file) no longer exists both
+        /// video and audio positions drop to zero so the download restarts from the start; the
+        /// entry then leaves the pending list. Any exception is only logged, and the entry stays
+        /// pending for the next tick.
         /// </summary>
         public void CheckDownloadPosition(DownloadFile x)
         {
             try
             {
-                var exist = File.Exists(x.TargetPath);
+                var exist = File.Exists(x.TargetPath ?? x.AudioPath);
                 x.CurrentVideoPosition = exist ? x.CurrentVideoPosition : 0;
                 x.CurrentAudioPosition = exist ? x.CurrentAudioPosition : 0;
                 PendingDownloads.Remove(x);
