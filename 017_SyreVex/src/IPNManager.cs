@@ -35,7 +35,9 @@ namespace SyreVex
 				return;
 			}
 
-			var report = new UpdateIpnInfoPacket { Details = UpdateIpnInfoPacket.InfoDetails.IpnReceived };
+			// The agent takes the count (and the recheck date) only with the Count flag; a count of -1
+			// (a failed check) leaves its schedule as it was.
+			var report = new UpdateIpnInfoPacket { Details = UpdateIpnInfoPacket.InfoDetails.IpnReceived | UpdateIpnInfoPacket.InfoDetails.Count };
 			try {
 				string json;
 				using (var client = new ToolboxWebClient(DownloadTimeoutMs)) {
