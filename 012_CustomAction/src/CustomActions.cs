@@ -834,7 +834,7 @@ namespace CustomAction
 
         private static void performSendCepLogs(bool sendCepLogs)
         {
-            string regPath = string.Format(@"HKEY_CURRENT_USER\{0}\PrlToolboxAgent", CommonDefines.ToolsRegPath);
+            string regPath = string.Format(@"HKEY_CURRENT_USER\{0}\{1}\PrlToolboxAgent", CommonDefines.ToolsRegPath, CommonDefines.ToolsRegSubPath);
             if (!sendCepLogs)
             {
                 bool needSendLastCep = true;

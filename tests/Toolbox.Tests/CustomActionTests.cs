@@ -22,12 +22,13 @@ namespace Toolbox.Tests
         }
 
         // The opt-out asks for the last report when logs were on before it: the old value is read before it is overwritten.
+        // It is written where CEP's preferences read it.
         [Theory]
         [InlineData(1, 1)]
         [InlineData(0, null)]
         public void SendCepLogsOff_SetsSendLastCEPOnlyWhenLogsWereOn(int before, object expectedLastCep)
         {
-            string path = CommonDefines.ToolsRegPath + @"\PrlToolboxAgent";
+            string path = new CEPPreferences().FullRegKeyName;
             Registry.CurrentUser.DeleteSubKeyTree(path, false);
             Registry.SetValue(@"HKEY_CURRENT_USER\" + path, "SendCEPLogs", before, RegistryValueKind.DWord);
             typeof(CustomActions).GetMethod("performSendCepLogs", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { false });
