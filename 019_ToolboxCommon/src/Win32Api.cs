@@ -259,7 +259,7 @@ namespace ToolboxCommon
         public static extern bool EnumDisplaySettings(string deviceName, int modeNum, ref DEVMODE devMode);
 
         [DllImport("user32.dll")]
-        static extern int GetSystemMetrics(int nIndex);
+        internal static extern int GetSystemMetrics(int nIndex);
 
         /// <summary>
         /// Number of display monitors on the desktop (SM_CMONITORS).

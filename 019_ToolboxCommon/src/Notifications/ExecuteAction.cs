@@ -51,7 +51,7 @@ namespace ToolboxCommon.Notifications {
 
         public override void execute() {
             try {
-                Process.Start( "explorer.exe", $"/select,\"{_fileName}\"" );
+                Utils.showFileInExplorer( _fileName );
             }
             catch( Exception ex ) {
                 Logging.LOG( $"OpenInFolderAction error: {ex}" );
