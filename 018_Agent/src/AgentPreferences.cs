@@ -294,7 +294,7 @@ namespace Agent
                 // A null link path means there is no startup location, so nothing is created.
                 if (linkPath != null)
                 {
-                    ToolsCenter.createShortcutForFile(linkPath, Assembly.GetEntryAssembly().Location,
+                    ShellApi.CreateShortcut(Assembly.GetEntryAssembly().Location, linkPath,
                         Defines.AgentSilentStartParam, Properties.Strings.prefsStartupLinkDescription);
                 }
             }

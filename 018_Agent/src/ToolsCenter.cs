@@ -285,7 +285,7 @@ namespace Agent {
 							//remove
 							File.Delete(lnk);
 							if(bCreate) {
-								createShortcutForFile(Path.Combine(shortcutFolderPath, lnkName), tool.installPath, "", tool.description);//recreate
+								ShellApi.CreateShortcut(tool.installPath, Path.Combine(shortcutFolderPath, lnkName), "", tool.description);//recreate
 								relevantList.Add(tool);
 							}
 						} else {
@@ -321,7 +321,7 @@ namespace Agent {
 					lnkName = Path.Combine(shortcutFolderPath, lnkName);
 					// An existing file of this name is left alone rather than overwritten.
 					if(!File.Exists(lnkName)) {//don't create if exist file
-						createShortcutForFile(lnkName, info.installPath, "", info.description);
+						ShellApi.CreateShortcut(info.installPath, lnkName, "", info.description);
 					}
 				}
 			}
