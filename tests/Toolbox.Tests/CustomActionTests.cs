@@ -22,13 +22,13 @@ namespace Toolbox.Tests
         }
 
         // The opt-out asks for the last report when logs were on before it: the old value is read before it is overwritten.
-        // It is written where CEP's preferences read it.
+        // It is written where CEPPreferences (ToolPreferences of "PrlToolboxAgent") reads it.
         [Theory]
         [InlineData(1, 1)]
         [InlineData(0, null)]
         public void SendCepLogsOff_SetsSendLastCEPOnlyWhenLogsWereOn(int before, object expectedLastCep)
         {
-            string path = new CEPPreferences().FullRegKeyName;
+            string path = CommonDefines.ToolsRegPath + @"\" + CommonDefines.ToolsRegSubPath + @"\PrlToolboxAgent";
             Registry.CurrentUser.DeleteSubKeyTree(path, false);
             Registry.SetValue(@"HKEY_CURRENT_USER\" + path, "SendCEPLogs", before, RegistryValueKind.DWord);
             typeof(CustomActions).GetMethod("performSendCepLogs", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { false });

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using System.Web.Script.Serialization;
 using Microsoft.Win32;
@@ -95,6 +96,38 @@ namespace Toolbox.Tests
                 Registry.CurrentUser.CreateSubKey(balloons).DeleteValue("EnableBalloonTips", false);
             }
             Assert.True(NotificationsManager.IsNotificationsEnabled);
+        }
+
+        [Fact]
+        public void IpnCheckReadsTheListAndReportsItsCountAndRecheckDateToTheAgent()
+        {
+            var received = new List<PacketBase>();
+            var server = new Server();
+            server.DataReceived += p => { lock (received) received.Add(p); return p is GetIpnInfoPacket ? new IpnInfoValuesPacket { CanShowIpn = true } : (PacketBase)new EmptyPacket(); };
+            string past = App.dateToString(DateTime.Now.AddDays(-1)), future = App.dateToString(DateTime.Now.AddDays(1));
+            var list = Path.GetTempFileName();
+            File.WriteAllText(list, "[{\"id\":9031,\"interval\":[\"" + past + "\",\"" + past + "\"]},{\"id\":9032,\"interval\":[\"" + future + "\"]},"
+                + "{\"id\":9033,\"interval\":[\"" + past + "\",\"" + future + "\"]}]");
+            var url = typeof(Links).GetField(nameof(Links.IpnListUrl));
+            var oldUrl = url.GetValue(null);
+            url.SetValue(null, new Uri(list).AbsoluteUri);
+            server.run();
+            try
+            {
+                // The one due now was clicked before, so nothing is shown.
+                IPNNotification.storeState(9033, IPNNotification.States.Action);
+                App.handleArgs(new[] { NotificationDefines.CmdLineArgs.CheckIPN });
+                var report = Assert.IsType<UpdateIpnInfoPacket>(received[received.Count - 1]);
+                Assert.True(report.Details.HasFlag(UpdateIpnInfoPacket.InfoDetails.Count));
+                Assert.Equal(3, report.Count);
+                Assert.Equal(App.parseDate(future, out DateTime start) ? start.ToUniversalTime() : default, report.NeedRecheck.ToUniversalTime(), TimeSpan.FromSeconds(1));
+            }
+            finally
+            {
+                server.stop();
+                url.SetValue(null, oldUrl);
+                File.Delete(list);
+            }
         }
 
         [Fact]
