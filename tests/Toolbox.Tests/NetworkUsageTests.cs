@@ -151,7 +151,7 @@ namespace Toolbox.Tests
             }
             finally
             {
-                server.stop();
+                SyreVexTests.StopAndWait(server);
             }
         }
     }

@@ -29,6 +29,20 @@ namespace Toolbox.Tests
 
         static IPNNotification.States StateOf(long id) => Ipn(id).getStoredState().State;
 
+        // Under Mono the accept that a stopped server's last pipe instance still waits in takes one more connection, which the
+        // next test's client would reach: it is given empty ones until none is taken.
+        internal static void StopAndWait(Server server)
+        {
+            server.stop();
+            ((Thread)typeof(Server).GetField("_mainThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server)).Join(5000);
+            for (int i = 0; i < 10; i++)
+                using (var pipe = new System.IO.Pipes.NamedPipeClientStream(".", CommonDefines.DefaultCommChannel.addSidToName(), System.IO.Pipes.PipeDirection.InOut))
+                {
+                    try { pipe.Connect(100); }
+                    catch (TimeoutException) { return; }
+                }
+        }
+
         [Fact]
         public void ToolToastIsReadBackByTheManagerAndItsClickRunsTheAction()
         {
@@ -92,7 +106,7 @@ namespace Toolbox.Tests
             }
             finally
             {
-                server.stop();
+                StopAndWait(server);
                 Registry.CurrentUser.CreateSubKey(balloons).DeleteValue("EnableBalloonTips", false);
             }
             Assert.True(NotificationsManager.IsNotificationsEnabled);
@@ -124,7 +138,7 @@ namespace Toolbox.Tests
             }
             finally
             {
-                server.stop();
+                StopAndWait(server);
                 url.SetValue(null, oldUrl);
                 File.Delete(list);
             }

@@ -32,7 +32,7 @@ namespace Toolbox.Tests
             }
             finally
             {
-                server.stop();
+                SyreVexTests.StopAndWait(server);
             }
         }
 
