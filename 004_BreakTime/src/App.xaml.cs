@@ -41,12 +41,13 @@ namespace BreakTime
             Scheduler.OnWorkHoursFinished += () => MainWnd?.onWorkHoursFinished();
             Scheduler.OnWorkDurationOver += BreakNotifications.TimeForBreak;
 
-            // The agent restarts a tracking tool at login with --to-restore: it tracks without a window.
-            if (!isRestoreRestart)
-                handleArgs(e.Args);
-            // Tracking left on at the last exit goes on at start.
+            handleArgs(e.Args);
+            // Tracking left on at the last exit goes on at start; else the next scheduled start,
+            // armed when Scheduler is first touched, waits for the user.
             if (Prefs.IsTracking)
                 Scheduler.startWorkTracking();
+            else
+                Scheduler.WorkScheduleTimer.Stop();
             _toolChannel.SetToolState(ToolStates.On);
         }
 
@@ -83,6 +84,25 @@ namespace BreakTime
         }
 
         /// <summary>
+        /// Tracking started outside the work schedule waits for its next start, as at the tool's start.
+        /// </summary>
+        private static void startTracking()
+        {
+            Scheduler.startWorkTracking();
+            if (Prefs.UseWorkSchedule && Scheduler.IsOutsideSchedule)
+                Scheduler.startNextWorkSchedule();
+        }
+
+        /// <summary>
+        /// Stopped tracking stays stopped: the next scheduled start is dropped too.
+        /// </summary>
+        private static void stopTracking()
+        {
+            Scheduler.switchOffWorkTracking();
+            Scheduler.WorkScheduleTimer.Stop();
+        }
+
+        /// <summary>
         /// --about and --prefs open their panels; otherwise the break panel. The window is made
         /// once; closing it ends the tool, and with it the tracking.
         /// </summary>
@@ -96,13 +116,18 @@ namespace BreakTime
             if (MainWnd == null)
             {
                 MainWnd = new MainWindow(panel);
-                MainWnd.OnTrackingStarted += Scheduler.startWorkTracking;
-                MainWnd.OnTrackingStopped += Scheduler.switchOffWorkTracking;
+                MainWnd.OnTrackingStarted += startTracking;
+                MainWnd.OnTrackingStopped += stopTracking;
                 MainWnd.Closed += (s, e) => MainWnd = null;
                 MainWindow = MainWnd;
             }
             else
                 MainWnd.showPanel(panel);
+            // The agent restarts a tracking tool at login with --to-restore: it tracks with its
+            // window made, so that the tool lives on between breaks and closes on the agent's
+            // request, but not shown.
+            if (isRestoreRestart)
+                return;
             MainWnd.Show();
             MainWnd.restoreAndActivate();
         }

@@ -1,16 +1,27 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Agent;
 using Agent.SendTechnicalData;
+using Microsoft.Win32;
 using ToolboxCommon;
 using Xunit;
 
 namespace Toolbox.Tests
 {
-    // Most agent rules reach App (a WPF Application) or build ToolPreferences or License.Result, which
-    // need PresentationFramework, missing under Mono; these are the ones that run here.
+    // Most agent rules reach App, whose static AgentPreferences loads itself through
+    // DependencyPropertyDescriptor, which Mono's WindowsBase does not implement, or build ToolPreferences or
+    // License.Result, which need PresentationFramework: ToolsCenter (the tools, their cache, the recents),
+    // search's filtering, the launch, App's and EntryPoint's handling of the arguments, the suggestion
+    // pacing and next dates (ToolSupportCenter holds a SuggestionDialog; LicenseManager builds its
+    // preferences), the IPN schedule (IPNSupport's preferences), the what's-new and updater JSON (read
+    // inside their UserControls) and presentation mode's display memory (App.CommonPrefs). These are the
+    // ones that run here.
     public class AgentTests
     {
         [Fact]
@@ -61,6 +72,65 @@ namespace Toolbox.Tests
             var timer = field<DispatcherTimer>(typeof(UpdaterCheck), "_regularUpdateTimer");
             Assert.InRange(timer.Interval, next - after, next - before);
             timer.Stop();
+        }
+
+        [Fact]
+        public void UpdateCheckIntervalIsTheMachinesInitialDelayWhenSet()
+        {
+            var key = System.IO.Path.Combine(CommonDefines.ToolsRegPath, CommonDefines.ToolsRegSubPath, "Updater");
+            using (var updater = Registry.LocalMachine.CreateSubKey(key))
+                updater.SetValue("initial-delay", 90);
+            try
+            {
+                callPrivate(typeof(UpdaterCheck), "onRegularUpdateTimerTick");
+                var timer = field<DispatcherTimer>(typeof(UpdaterCheck), "_regularUpdateTimer");
+                Assert.Equal(TimeSpan.FromSeconds(90), timer.Interval);
+                timer.Stop();
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKey(key, false);
+            }
+        }
+
+        /// <summary>
+        /// CEP's preferences held in memory: their constructor reaches WPF's Application, and their
+        /// setter a dispatcher call that Mono lacks. Made without a constructor call.
+        /// </summary>
+        class CepPrefsInMemory : CEPPreferences
+        {
+            Dictionary<System.Windows.DependencyProperty, object> _values;
+            Dictionary<System.Windows.DependencyProperty, object> Values => _values ?? (_values = new Dictionary<System.Windows.DependencyProperty, object>());
+            public override object GetValueAsync(System.Windows.DependencyProperty dp) => Values.TryGetValue(dp, out var v) ? v : dp.DefaultMetadata.DefaultValue;
+            public override void SetValueAsync(System.Windows.DependencyProperty dp, object value) => Values[dp] = value;
+        }
+
+        [Fact]
+        public void UsageReportDueDateStaysOnlyWithinFourDays()
+        {
+            var cepPrefs = typeof(CEP).GetProperty("Prefs");
+            var saved = CEP.Prefs;
+            try
+            {
+                var now = DateTime.UtcNow;
+                foreach (var (stored, kept) in new[] { (now.AddDays(1), true), (now.AddDays(10), false), (now.AddDays(-1), false) })
+                {
+                    var prefs = (CepPrefsInMemory)FormatterServices.GetUninitializedObject(typeof(CepPrefsInMemory));
+                    prefs.SendCEPLogs = false;
+                    prefs.CEPSyncDate = stored;
+                    cepPrefs.SetValue(null, prefs);
+                    // With reporting off nothing is packed or sent; the due date still moves on.
+                    CEPGrab.sendCEP(false);
+                    if (kept)
+                        Assert.Equal(stored, prefs.CEPSyncDate);
+                    else
+                        Assert.InRange(prefs.CEPSyncDate - now, TimeSpan.FromDays(4), TimeSpan.FromDays(4) + TimeSpan.FromMinutes(1));
+                }
+            }
+            finally
+            {
+                cepPrefs.SetValue(null, saved);
+            }
         }
 
 
@@ -117,5 +187,71 @@ namespace Toolbox.Tests
             tool.showNewLabel = false;
             Assert.False(tool.hasTag(ToolTag.New));
         }
+
+        [Fact]
+        public void FavouritesKeepEachToolOnceInTheOrderTheUserGives()
+        {
+            // AgentPreferences loads itself from the registry through WPF; here it is a bare
+            // dependency object holding the stored value, which StorableToolsList reads and writes.
+            var prefs = (AgentPreferences)FormatterServices.GetUninitializedObject(typeof(AgentPreferences));
+            typeof(DependencyObject).GetConstructor(Type.EmptyTypes).Invoke(prefs, null);
+            prefs.FavoriteTools = "A;B;A";
+            var favs = new StorableToolsList(prefs, AgentPreferences.FavoriteToolsProp);
+            ToolInfo a = new ToolInfo { toolID = "A" }, b = new ToolInfo { toolID = "B" }, c = new ToolInfo { toolID = "C" };
+
+            Assert.True(favs.hasTool(b));
+            Assert.False(favs.add(a));
+            Assert.True(favs.add(c));
+            Assert.Equal("A;B;C", prefs.FavoriteTools);
+            favs.insertBefore(c, a);
+            Assert.Equal("C;A;B", prefs.FavoriteTools);
+            favs.insertBefore(c, null);
+            Assert.Equal("A;B;C", prefs.FavoriteTools);
+            Assert.True(favs.remove(b));
+            Assert.False(favs.remove(b));
+            Assert.Equal("A;C", prefs.FavoriteTools);
+        }
+
+        class InstanceApp : ISingleInstanceApp
+        {
+            internal string[] FirstArgs, SecondArgs;
+            internal readonly ManualResetEvent Started = new ManualResetEvent(false), GotSecond = new ManualResetEvent(false), Quit = new ManualResetEvent(false);
+            public void OnFirstInstance(string[] args) { FirstArgs = args; Started.Set(); Quit.WaitOne(10000); }
+            public void OnSecondInstance(string[] args) { SecondArgs = args; GotSecond.Set(); }
+        }
+
+        // SingleInstance asks whether its app is a ToolboxApplication, a WPF Application: under Mono
+        // PresentationFramework resolves to the empty stand-in below (set when the assembly loads,
+        // as DownloaderTests does for PresentationCore).
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void resolveApplicationType()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) => e.Name.StartsWith("PresentationFramework,") ? typeof(AgentTests).Assembly : null;
+        }
+
+        [Fact]
+        public void ASecondStartHandsItsArgumentsToTheRunningAgent()
+        {
+            // EntryPoint.start runs SingleInstance so; the running agent's OnSecondInstance gets them.
+            var id = Guid.NewGuid().ToString("B");
+            var running = new InstanceApp();
+            var first = new Thread(() => new SingleInstance(running, id).Run(new[] { "--silent" }));
+            first.Start();
+            Assert.True(running.Started.WaitOne(10000));
+            var second = new InstanceApp();
+            new SingleInstance(second, id).Run(new[] { "--show-renew-error", "42" });
+            Assert.True(running.GotSecond.WaitOne(10000));
+            Assert.Equal(new[] { "--show-renew-error", "42" }, running.SecondArgs);
+            Assert.Equal(new[] { "--silent" }, running.FirstArgs);
+            Assert.Null(second.FirstArgs);
+            running.Quit.Set();
+            first.Join();
+        }
     }
+}
+
+namespace System.Windows
+{
+    /// <summary>Stands in for PresentationFramework's type under Mono (see AgentTests).</summary>
+    public class Application { }
 }
