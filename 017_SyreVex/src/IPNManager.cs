@@ -35,9 +35,7 @@ namespace SyreVex
 				return;
 			}
 
-			// The agent takes the count (and the recheck date) only with the Count flag; a count of -1
-			// (a failed check) leaves its schedule as it was.
-			var report = new UpdateIpnInfoPacket { Details = UpdateIpnInfoPacket.InfoDetails.IpnReceived | UpdateIpnInfoPacket.InfoDetails.Count };
+			var report = new UpdateIpnInfoPacket { Details = UpdateIpnInfoPacket.InfoDetails.IpnReceived };
 			try {
 				string json;
 				using (var client = new ToolboxWebClient(DownloadTimeoutMs)) {

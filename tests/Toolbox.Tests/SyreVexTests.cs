@@ -132,7 +132,7 @@ namespace Toolbox.Tests
                 IPNNotification.storeState(9033, IPNNotification.States.Action);
                 App.handleArgs(new[] { NotificationDefines.CmdLineArgs.CheckIPN });
                 var report = Assert.IsType<UpdateIpnInfoPacket>(received[received.Count - 1]);
-                Assert.True(report.Details.HasFlag(UpdateIpnInfoPacket.InfoDetails.Count));
+                Assert.True(report.Details.HasFlag(UpdateIpnInfoPacket.InfoDetails.IpnReceived));
                 Assert.Equal(3, report.Count);
                 Assert.Equal(App.parseDate(future, out DateTime start) ? start.ToUniversalTime() : default, report.NeedRecheck.ToUniversalTime(), TimeSpan.FromSeconds(1));
             }
