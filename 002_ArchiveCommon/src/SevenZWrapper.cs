@@ -400,9 +400,9 @@ namespace ArchiveCommon
                         {
                             // The password prompt ends without '\r', so it is handled as soon as
                             // its text is complete. With -bsp1, progress lines are redrawn with
-                            // '\r', which is why '\r' closes a line here; so does '\n', the only
-                            // line end of 7-Zip's output outside Windows.
-                            if(HandlePasswordQuestion(line) || ch == '\r' || ch == '\n')
+                            // '\r', which is why '\r' closes a line here; so do '\n' and '\b',
+                            // with which 7-Zip ends and redraws its lines outside Windows.
+                            if(HandlePasswordQuestion(line) || ch == '\r' || ch == '\n' || ch == '\b')
                             {
                                 if(LookForProgressInOutput(line, validateOnly) == false)
                                     IsFinished = true;
@@ -439,9 +439,9 @@ namespace ArchiveCommon
                 return true;
             }
 
-            // Matches 7-Zip progress such as "45% 12 + docs\a.txt". Group 1 gives 45, and group 3
-            // gives "docs\a.txt" as the current file.
-            var regex = new Regex(@"(\d+)%([\s\d]*\s[+-=U]*\s([\w\W]+))");
+            // Matches 7-Zip progress such as "45% 12 + docs\a.txt\r". Group 1 gives 45, and group 3
+            // gives "docs\a.txt" as the current file, without the line's end.
+            var regex = new Regex(@"(\d+)%([\s\d]*\s[+-=U]*\s([^\r\n\b]+))");
             foreach (Match match in regex.Matches(outputLine))
             {
                 if (match.Groups.Count == 4)

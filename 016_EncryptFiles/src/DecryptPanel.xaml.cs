@@ -55,7 +55,7 @@ namespace EncryptFiles {
 			_passwordError.Visibility = Visibility.Hidden;
 
 			// Decrypt stays disabled until at least one character is typed; any edit also clears a
-			// previous wrong-password message.
+			// previous error message.
 			btnDecrypt.IsEnabled = pwdToDecrypt.Password.Length > 0;
 			switchButtonstates(btnDecrypt.IsEnabled);
 		}
@@ -79,7 +79,9 @@ namespace EncryptFiles {
 			var resultPath = SevenZWrapper.GenerateOutputPathForDecrypt(PboxzPath, null);
 			Encryptor.SetResultPath(resultPath);
 
-			Encryptor.OnWrongPassword += Encryptor_OnWrongPassword;
+			Encryptor.OnWrongPassword += w => Encryptor_OnFailed(ArchiveCommon.Properties.Strings.incorrectPassword);
+			Encryptor.OnNotAnArchive += w => Encryptor_OnFailed(ArchiveCommon.Properties.Strings.notAnArchiveMsg);
+			Encryptor.OnCannotAccess += w => Encryptor_OnFailed(Strings.errFileCannotAccess);
 			Encryptor.OnValidationCompleted += Encryptor_OnValidationCompleted;
 			// One check at a time: the button (and Return) wait for its answer.
 			btnDecrypt.IsEnabled = false;
@@ -100,8 +102,9 @@ namespace EncryptFiles {
 			});
 		}
 
-		private void Encryptor_OnWrongPassword(SevenZWrapper obj) {
+		private void Encryptor_OnFailed(string text) {
 			ToolboxCommon.Utils.execInDispatcher(() => {
+				_passwordError.Text = text;
 				_passwordError.Visibility = Visibility.Visible;
 				spinnerLoad.Visibility = Visibility.Hidden;
 				btnDecrypt.IsEnabled = true;

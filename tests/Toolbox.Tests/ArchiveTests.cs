@@ -157,6 +157,15 @@ namespace Toolbox.Tests
             Assert.Equal(ArchiveCommon.Properties.Strings.notAnArchiveMsg, args.getStatusText(target, null));
             Assert.False(SevenZWrapper.Exists(target));
 
+            // The password check (EncryptFiles' decrypt panel) is told so too, and never validates.
+            var validator = wrapper(target);
+            bool validatorTold = false, validated = false;
+            validator.OnNotAnArchive += w => validatorTold = true;
+            validator.OnValidationCompleted += () => validated = true;
+            Assert.Equal(Status.NotAnArchive, run(validator, w => w.ValidatePassword(text, "pw")).Status);
+            Assert.True(validatorTold);
+            Assert.False(validated);
+
             // A folder is not handed to 7-Zip at all.
             var folderArgs = run(wrapper(Path.Combine(_dir, "x")), w => w.Unarchive(_dir));
             Assert.Equal(-1, folderArgs.ExitCode);
@@ -186,6 +195,29 @@ namespace Toolbox.Tests
             Assert.Equal(Status.Canceled, decryptor.GetFinishStatus());
             Assert.False(finished);
             Assert.False(SevenZWrapper.Exists(target));
+        }
+
+        [Fact]
+        public void CancelOfAMultiFileDecryptDeletesTheFileBeingWritten()
+        {
+            var paths = new[] { file("a.txt", "first"), file("b.txt", "second"), file("big.bin", "") };
+            using (var big = File.OpenWrite(paths[2]))
+                big.SetLength(1L << 30);
+            string container = SevenZWrapper.GenerateOutputPathForEncrypt(paths);
+            run(wrapper(container), w => w.Encrypt(paths, "pw"));
+
+            string target = SevenZWrapper.GenerateOutputPathForDecrypt(container);
+            var decryptor = wrapper(target);
+            var writingBig = new TaskCompletionSource<bool>();
+            decryptor.ProgressChanged += p => { if (p.currentFile?.StartsWith("big.bin") == true) writingBig.TrySetResult(true); };
+            decryptor.Decrypt(container, "pw");
+            Assert.True(writingBig.Task.Wait(60000), "no progress on big.bin");
+
+            decryptor.Cancel();
+
+            // The files done stay; the partly written one goes.
+            Assert.True(File.Exists(Path.Combine(target, "b.txt")));
+            Assert.False(File.Exists(Path.Combine(target, "big.bin")));
         }
 
         [Fact]
