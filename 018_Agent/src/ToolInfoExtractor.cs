@@ -143,7 +143,7 @@ namespace Agent
 
 		private static string[] splitList(object value)
 		{
-			return (value as string)?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim()).ToArray();
+			return (value as string)?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim()).ToArray() ?? new string[0];
 		}
 	}
 }

@@ -159,6 +159,15 @@ namespace Toolbox.Tests
         }
 
         [Fact]
+        public void AToolInfoWithoutKeywordsGivesSearchAnEmptyList()
+        {
+            // SearchEngine joins a tool's keyword lists as they are: a missing list must be an empty one.
+            var split = typeof(ToolInfoExtractor).GetMethod("splitList", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Empty((string[])split.Invoke(null, new object[] { null }));
+            Assert.Equal(new[] { "zip", "7z" }, split.Invoke(null, new object[] { "zip; 7z;" }));
+        }
+
+        [Fact]
         public void ToolUpdateComparesWordListsAsSetsAndRunActionsByName()
         {
             // ToolInfo's image fields resolve through the ImageSource stand-in of DownloaderTests.

@@ -17,7 +17,8 @@ namespace Agent
 
 	/// <summary>
 	/// Shows one overlay panel at a time over the main window's content (MainWindow.overlayGrid).
-	/// The add-shortcut panel lives in the main view itself and is only made visible.
+	/// The add-shortcut panel lives in the main view itself and is only made visible; over Preferences,
+	/// where the main view isn't shown, a new one goes on the overlay grid.
 	/// </summary>
 	internal static class Overlay
 	{
@@ -50,7 +51,7 @@ namespace Agent
 			switch (type)
 			{
 				case OverlayPanels.AddShortcutView:
-					return MainView.Instance.addshortcut;
+					return ViewsManager.CurrentPanel is PreferencesPanel ? new AddShortcutPanel() : MainView.Instance.addshortcut;
 				case OverlayPanels.TutorialView:
 					return new TutorialOverlayPanel();
 				case OverlayPanels.PresentationView:

@@ -140,6 +140,14 @@ namespace Agent.Views
 					});
 				}
 			}
+			else if (ToolboxCommon.LicenseViews.LicenseViewManager.isSocialConfirmError(result.LicenseResult))
+			{
+				// The account waits for its e-mail confirmation: shown as the tools' LicenseViewManager shows it.
+				bool fb = result.SocialService == SocialServices.Facebook;
+				var confirmPanel = switchPanel(LicensePanels.ConfirmAccountPanel) as ConfirmAccountPanel;
+				confirmPanel.setTitle(fb ? Strings.license_signIn_fb : Strings.license_signIn_google);
+				confirmPanel.setErrorText(fb ? Strings.license_fbAccConfirm : Strings.license_googleAccConfirm);
+			}
 			else
 			{
 				var view = CurrentPanel as IAuthHandlerView;

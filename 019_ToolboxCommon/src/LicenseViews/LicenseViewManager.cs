@@ -973,7 +973,7 @@ namespace ToolboxCommon.LicenseViews
 			}
 		}
 
-		private bool isSocialConfirmError(Result result)
+		public static bool isSocialConfirmError(Result result)
 		{
 			// These two messages mean the social account needs email confirmation. They lead to
 			// ConfirmAccountPanel rather than a sign-in error.
