@@ -341,6 +341,12 @@ namespace ArchiveCommon
             Logging.PTLogExt("Executed 7z with: " + Regex.Replace(args, @"(?<=^|\s)-p(""[^""]*""|\S*)", "-p***"));
             ErrorLine = "";
             IsCanceled = false;
+            IsFinished = false;
+            WaitPassword = false;
+            WasWrongPass = false;
+            NotAnArchive = false;
+            CannotAccess = false;
+            WarningMessages.Clear();
 
             SevenZProcess = new Process();
             SevenZProcess.StartInfo.FileName = SevenZPath;
@@ -368,9 +374,9 @@ namespace ArchiveCommon
         {
             try
             {
-                // The raw stream is read as UTF-8 to match -sccutf-8, one character at a time, so
+                // Stdout is read as UTF-8 to match -sccutf-8, one character at a time, so
                 // that prompts with no line ending are seen as they arrive.
-                StreamReader outputReader = new StreamReader(SevenZProcess.StandardOutput.BaseStream, Encoding.UTF8);
+                StreamReader outputReader = SevenZProcess.StandardOutput;
                 // If 7-Zip exited before this task started, its whole output is already buffered.
                 // It is parsed in one pass instead of char by char. IsFinished tells so: reading
                 // HasExited here would raise Exited on this task, and its handler waits for this
@@ -379,8 +385,6 @@ namespace ArchiveCommon
                 {
                     string output = outputReader.ReadToEnd();
                     CheckErrors(output);
-                    if (WasWrongPass)
-                        OnWrongPassword.Invoke(this);
                     return;
                 }
 
@@ -435,7 +439,6 @@ namespace ArchiveCommon
 
             if (WasWrongPass)
             {
-                OnWrongPassword?.Invoke(this);
                 return true;
             }
 
@@ -456,7 +459,7 @@ namespace ArchiveCommon
                     {
                         // CurrentWorkFileName is set on the dispatcher thread. DeleteResultFiles
                         // uses it to remove the partly written file after a cancel.
-                        CurrentWorkFileName = match.Groups[3].Value;
+                        CurrentWorkFileName = match.Groups[3].Value.TrimEnd('\r', '\n');
                         ProgressChanged?.Invoke(new ProgressEventArgs(int.Parse(match.Groups[1].Value), CurrentWorkFileName));
                     });
                     return true;
@@ -520,6 +523,7 @@ namespace ArchiveCommon
             if (IsCanceled || SevenZProcess == null || SevenZProcess.HasExited)
                 return;
 
+            WaitPassword = false;
             SevenZProcess.StandardInput.WriteLine(password);
         }
 
@@ -962,6 +966,9 @@ namespace ArchiveCommon
 
                 resultPath = string.IsNullOrEmpty(resultPath) ? leftParts[i] : resultPath + Path.DirectorySeparatorChar + leftParts[i];
             }
+
+            if (resultPath.EndsWith(":"))
+                resultPath += Path.DirectorySeparatorChar;
 
             return isUncPath ? NET_PREFIX + resultPath : resultPath;
         }
