@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 
 using ToolboxCommon;
@@ -165,7 +166,7 @@ namespace BreakTime
         public void SetTimeValue(DependencyProperty propName, string selTime)
         {
             TimeDayHelper.ParseTime(selTime, out var time);
-            var storedTime = new DateTime(time.Ticks).ToString("HH:mm");
+            var storedTime = new DateTime(time.Ticks).ToString("HH:mm", CultureInfo.InvariantCulture);
             SetValue(propName, storedTime);
         }
 
