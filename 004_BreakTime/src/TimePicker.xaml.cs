@@ -53,7 +53,7 @@ namespace BreakTime
             {
                 DateTime date = DateTime.Today;
                 date = date.AddMinutes(30 * min);
-                return date.ToString(ItemStringFormat);
+                return date.ToString(ItemStringFormat, System.Globalization.CultureInfo.InvariantCulture);
             }
             ).ToList();
         }
@@ -90,7 +90,7 @@ namespace BreakTime
             var ret = ValidateTime(time, out DateTime timeDate);
             // When parsing fails, timeDate is DateTime.MinValue, so the text falls back to
             // "00:00".
-            outTime = timeDate.ToString(System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.ShortTimePattern);
+            outTime = timeDate.ToString(System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.ShortTimePattern, System.Globalization.CultureInfo.InvariantCulture);
             return ret;
         }
 
