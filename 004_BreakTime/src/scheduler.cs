@@ -169,9 +169,9 @@ namespace BreakTime
 
         private static DateTime? GetNextTrackingDate()
         {
-            // Checks today and the six following days; a start already past today is skipped, so
-            // the result is null if no selected day remains within the week.
-            for (int dayOffset = 0; dayOffset<7; dayOffset++)
+            // Checks today and the seven following days; a start already past today is skipped, so
+            // the same weekday next week is still found.
+            for (int dayOffset = 0; dayOffset<=7; dayOffset++)
             {
                 DateTime trackingDate = DateTime.UtcNow;
 
