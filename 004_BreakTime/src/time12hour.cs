@@ -30,7 +30,7 @@ namespace BreakTime
                 string timeFormat = CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.ToLower();
                 // A single h pattern gets one more character, so the length fits two-digit hours;
                 // e.g. "h:mm tt" has 7 characters and gives 8.
-                return timeFormat.Count(t => t=='h')>1 ? timeFormat.Length+1 : timeFormat.Length;
+                return timeFormat.Count(t => t=='h')==1 ? timeFormat.Length+1 : timeFormat.Length;
             }
         }
         /// <summary>
