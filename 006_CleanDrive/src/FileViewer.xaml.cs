@@ -36,8 +36,16 @@ namespace CleanDrive
 
 		private void onBtnLocationClick(object sender, RoutedEventArgs e)
 		{
-			// Throws if the item no longer exists on disk.
-			var attr = File.GetAttributes(_file.Name);
+			// An item no longer on disk is ignored.
+			FileAttributes attr;
+			try
+			{
+				attr = File.GetAttributes(_file.Name);
+			}
+			catch (IOException)
+			{
+				return;
+			}
 			// Folders open directly through the shell; files open their containing folder with the
 			// file selected.
 			if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
