@@ -11,6 +11,7 @@ namespace CleanDriveCommon
     {
         List<CalculatedFolder> itemsToClean = new List<CalculatedFolder>();
         int count = 0;
+        readonly object servedLock = new object();
         public event Action<List<CalculatedFolder>> AllCompleted;
         public CalculateCleanAllLogic()
         {
@@ -45,8 +46,8 @@ namespace CleanDriveCommon
         }
 
         /// <summary>
-        /// Runs on each calculator's worker thread; the served flags are read and written without a
-        /// lock.
+        /// Runs on each calculator's worker thread; the served flags are read and written under
+        /// servedLock.
         /// </summary>
         void _cleanerBase_CalculationFinished(CalculatedFolder item, CalculateBase calcBase)
         {
@@ -54,12 +55,17 @@ namespace CleanDriveCommon
             // finds the same item as the one passed in.
             CalculatedFolder tmp = itemsToClean.Where(x => x._cleanerBase == calcBase).FirstOrDefault();
             item.disksStoredOn = tmp._cleanerBase.StoredDisks;
-            item.served  = true;
+            bool allServed;
+            lock (servedLock)
+            {
+                item.served  = true;
 
-            // Completion is the point where no item is left unserved, so AllCompleted fires on
-            // whichever calculator finishes last.
-            int exec = itemsToClean.Count(x => !x.served);
-            if (exec <= 0)
+                // Completion is the point where no item is left unserved, so AllCompleted fires on
+                // whichever calculator finishes last.
+                int exec = itemsToClean.Count(x => !x.served);
+                allServed = exec <= 0;
+            }
+            if (allServed)
             {
                 if (AllCompleted != null)
                     AllCompleted(itemsToClean);
