@@ -511,8 +511,9 @@ namespace ConvertAudio
             string extension = System.IO.Path.GetExtension(AudioSource);
             // Launches only when Windows has an executable or shell command for the extension, so
             // Process.Start does not fail on an unassociated type. A folder has no extension, so
-            // the lookup is made with an empty string.
-            if (string.IsNullOrEmpty(Win32Api.AssocQueryString(Win32Api.AssocStr.ExecutableName, extension))
+            // the lookup is made only for single files.
+            if (sender is SingleConvertProgressItem
+                && string.IsNullOrEmpty(Win32Api.AssocQueryString(Win32Api.AssocStr.ExecutableName, extension))
                 && string.IsNullOrEmpty(Win32Api.AssocQueryString(Win32Api.AssocStr.Command, extension)))
             {
                 // No executable/shell assoc command
