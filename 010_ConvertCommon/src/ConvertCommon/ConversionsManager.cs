@@ -58,7 +58,7 @@ namespace ConvertCommon
 
         /// <summary>
         /// Progress is the mean of the percents of converting jobs, scaled to 0..1: jobs at 40 and
-        /// 80 give 120 / 200 = 0.6. With no converting job, count is 0 and the division gives NaN.
+        /// 80 give 120 / 200 = 0.6. With no converting job, count is 0 and progress is reported as 0.
         /// </summary>
         public void calcTotalProgress()
         {
@@ -86,7 +86,7 @@ namespace ConvertCommon
             // Converting wins over Analyzing and Failed whenever at least one job is converting;
             // otherwise the last matching job in list order decides.
             if(count > 0) { state = OverallState.Converting; }
-            OverallProgressChanged?.Invoke(this, ((double)totalPercent) / (100 * count), state);
+            OverallProgressChanged?.Invoke(this, count > 0 ? ((double)totalPercent) / (100 * count) : 0, state);
         }
 
         public bool hasActiveConversion()
