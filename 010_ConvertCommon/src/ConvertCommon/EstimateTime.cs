@@ -48,7 +48,9 @@ namespace ConvertCommon
 		public void setEstimate(int progressValue)
 		{
 			// Linear estimate: 30 s elapsed at 25 percent gives 30 * 75 / 25 = 90 s left. A
-			// progressValue of 0 divides by zero.
+			// progressValue of 0 gives no estimate yet.
+			if (progressValue == 0)
+				return;
 			RemainTime = TimeSpan.FromSeconds( (DateTime.Now - StartConvertingTime).TotalSeconds * (100 - progressValue) / progressValue );
 			// Each new estimate restarts the countdown from zero ticks.
 			tick = 0;
