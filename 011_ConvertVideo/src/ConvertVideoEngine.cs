@@ -286,6 +286,8 @@ namespace ConvertVideo
                         {
                             Logging.PTLog( Strings.errHomeVideoiTunes, ex.Data);
                             e.Result = ex;
+                            if (_state != ConversionState.Cancelled)
+                                setState(ConversionState.Failed);
                             return;
                         }
                     }
@@ -312,6 +314,10 @@ namespace ConvertVideo
             {
                 e.Result = ex;
                 Logging.PTLog(Strings.errHomeVideoiTunes,ex.Data);
+                if (_state != ConversionState.Cancelled)
+                {
+                    setState(ConversionState.Failed);
+                }
                 return;
             }
         }
@@ -513,6 +519,7 @@ namespace ConvertVideo
             catch (Exception ex1)
             {
                 Logging.PTLog("An error occurred while parsing data from video",ex1);
+                setParsingState(ConversionState.Failed);
             }
         }
         #endregion
@@ -569,6 +576,10 @@ namespace ConvertVideo
 
                 ffmpegProcess.BeginErrorReadLine();
                 ffmpegProcess.WaitForExit();
+                if (ffmpegProcess.ExitCode != 0 && _state == ConversionState.Converting)
+                {
+                    setState(ConversionState.Failed);
+                }
             }
             catch
             {
