@@ -76,12 +76,13 @@ namespace DownloadVideo
             if (_dlProcess != null)
             {
                 CancelAsync();
+                this.isCanceled = false;
             }
 
             DateTime startTime = DateTime.Now;
             // The time check happens only before each attempt, so one long run can go well past 30
             // seconds.
-            for (int attemptIdx = 0; attemptIdx < MAX_ATTEMPTS_COUNT && DateTime.Now - startTime < MAX_ATTEMPTS_TIME; ++attemptIdx)
+            for (int attemptIdx = 0; attemptIdx < MAX_ATTEMPTS_COUNT && DateTime.Now - startTime < MAX_ATTEMPTS_TIME && !isCanceled; ++attemptIdx)
             {
                 _dlProcess = new Process();
                 _dlProcess.StartInfo.FileName = DownloaderCommon.Downloader.YouTube.YouTubeDLExePath;
@@ -106,7 +107,9 @@ namespace DownloadVideo
                 try
                 {
                     // CancelAsync can set _dlProcess to null while WaitForExit is pending, so a
-                    // cancelled run breaks out of nothing and simply retries or ends.
+                    // cancelled run ends the loop here.
+                    if (isCanceled)
+                        break;
                     if (_dlProcess != null)
                     {
                         var exitCode = _dlProcess.ExitCode;
@@ -132,7 +135,7 @@ namespace DownloadVideo
 
                     // Incomplete download is raised only on the final attempt and only for this
                     // page-fetch error text; other failures end silently.
-                    if (attemptIdx == MAX_ATTEMPTS_COUNT - 1 && _processOutput.Contains("Unable to download webpage"))
+                    if ((attemptIdx == MAX_ATTEMPTS_COUNT - 1 || DateTime.Now - startTime >= MAX_ATTEMPTS_TIME) && _processOutput.Contains("Unable to download webpage"))
                     {
                         raiseIncompleteDownload(_info);
                     }
@@ -191,11 +194,11 @@ namespace DownloadVideo
                 return;
 
             s = "";
-            // A finished line has only four tokens, so the size then sits at index 3 instead of 4.
+            // The size sits at index 3, right after the percentage and the word "of".
             if (splitted.Length == 4 && splitted[1] == "100%")
                 s = splitted[3];
             else
-                s = splitted[4];
+                s = splitted[3];
             string numPart = "";
             // Takes the leading digits and dots, leaving the unit suffix in s; a "~" estimate
             // prefix leaves numPart empty and the line is skipped.
