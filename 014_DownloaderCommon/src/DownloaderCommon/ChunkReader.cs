@@ -98,7 +98,10 @@ namespace DownloaderCommon
                     HttpWebResponse hwr = we.Response as HttpWebResponse;
                     // A 416 reply means the start is past the end of the file and is reported as
                     // finished, not as an error.
-                    if (hwr != null && hwr.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
+                    bool pastEnd = hwr != null && hwr.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable;
+                    if (we.Response != null)
+                        we.Response.Close();
+                    if (pastEnd)
                     {
                         if (Finished != null)
                             Finished(this, true, _cancelToken);
