@@ -528,6 +528,7 @@ namespace DownloaderCommon
             try
             {
                 string name = Utils.GetUniqueFileName(chosenFormat);
+                bool encoded = false;
                 using (var decoder = CodecFactory.Instance.GetCodec(Info.targetPath))
                 {
                     // The output is always MP3 whatever chosenFormat is. Bitrate is abr in kbit/s
@@ -537,6 +538,7 @@ namespace DownloaderCommon
                         try
                         {
                             MediaFoundationEncoder.EncodeWholeSource(_encoder, decoder);
+                            encoded = true;
                         }
                         catch (Exception ex)
                         {
@@ -549,9 +551,9 @@ namespace DownloaderCommon
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
                 GC.WaitForFullGCComplete();
-                // The original download is replaced only when the encoder produced an output.
+                // The original download is replaced only when the encoder produced a complete output.
                 // Otherwise the downloaded copy stays at the target path.
-                if (File.Exists(name))
+                if (encoded && File.Exists(name))
                 {
                     FileUtils.safeDelete(Info.targetPath);
                     prepareTargetName(Path.GetDirectoryName(Info.targetPath), "." + chosenFormat, false);
@@ -772,8 +774,9 @@ namespace DownloaderCommon
                     proc.WaitForExit();
                     // The target name is released before the file is replaced, so a later item may
                     // reuse this name.
-                    _usedFileNames.Remove(Info.targetPath.ToLower());
-                    if (!string.IsNullOrEmpty(tempOutputFile))
+                    lock (_usedFileNames)
+                        _usedFileNames.Remove(Info.targetPath.ToLower());
+                    if (proc.ExitCode == 0 && File.Exists(tempOutputFile))
                     {
                         FileUtils.safeDelete(Info.targetPath);
                         File.Copy(tempOutputFile, Info.targetPath);
@@ -896,9 +899,10 @@ namespace DownloaderCommon
                         ex = new Exception(Strings.errVideoAudioMergeFailed);
                     }
                 }
-                // Temp streams are deleted only after a successful merge set Finished. A failed
-                // merge keeps them so the Merging-state retry in startDownloader can reuse them.
-                if (Info.grabber.State == DownloadState.Finished && Info.grabber.State != DownloadState.Pending)
+                // Temp streams are deleted only after a successful merge (which sets Finished, or
+                // leaves Merging when subtitles are on). A failed merge keeps them so the
+                // Merging-state retry in startDownloader can reuse them.
+                if ((Info.grabber.State == DownloadState.Finished || DownloadSubtitles && ex == null && !_cancelled && Info.grabber.State == DownloadState.Merging) && Info.grabber.State != DownloadState.Pending)
                 {
                     FileUtils.safeDelete(videoPath);
                     FileUtils.safeDelete(audioTmpPath);
@@ -1219,7 +1223,8 @@ namespace DownloaderCommon
                     // download total so the UI shows the final file size.
                     res = _mergeProcess?.ExitCode == 0;
                     _mergeProcess = null;
-                    _usedFileNames.Remove(Info.targetPath.ToLower());
+                    lock (_usedFileNames)
+                        _usedFileNames.Remove(Info.targetPath.ToLower());
                     if (res)
                     {
                         try
@@ -1641,19 +1646,22 @@ namespace DownloaderCommon
                 {
                     string path = Path.Combine(downloadPath, targetFile);
                     int counter = 1;
-                    // Suffixes " (1)", " (2)", … are added until the name clashes with no existing
-                    // file, with no names already handed out in this process (case-insensitive),
-                    // and, for non-playlist items, with no folder of the same stem. Subtitles are
-                    // later moved into such a folder, so the folder name must be free too.
-                    while (File.Exists(Info.targetPath) || !Info.isItemInPlaylist && Directory.Exists(path) || _usedFileNames.Contains(Info.targetPath.ToLower()))
+                    lock (_usedFileNames)
                     {
-                        String newName = String.Format("{0} ({1}){2}", targetFile, counter, fileExt);
-                        Info.targetPath = Path.Combine(downloadPath, newName);
-                        path = Path.Combine(downloadPath, Path.GetFileNameWithoutExtension(Info.targetPath));
-                        counter++;
+                        // Suffixes " (1)", " (2)", … are added until the name clashes with no existing
+                        // file, with no names already handed out in this process (case-insensitive),
+                        // and, for non-playlist items, with no folder of the same stem. Subtitles are
+                        // later moved into such a folder, so the folder name must be free too.
+                        while (File.Exists(Info.targetPath) || !Info.isItemInPlaylist && Directory.Exists(path) || _usedFileNames.Contains(Info.targetPath.ToLower()))
+                        {
+                            String newName = String.Format("{0} ({1}){2}", targetFile, counter, fileExt);
+                            Info.targetPath = Path.Combine(downloadPath, newName);
+                            path = Path.Combine(downloadPath, Path.GetFileNameWithoutExtension(Info.targetPath));
+                            counter++;
+                        }
+                        Info.targetFileName = Path.GetFileName(Info.targetPath);
+                        _usedFileNames.Add(Info.targetPath.ToLower());
                     }
-                    Info.targetFileName = Path.GetFileName(Info.targetPath);
-                    _usedFileNames.Add(Info.targetPath.ToLower());
                 }
             }
             else
@@ -1666,7 +1674,8 @@ namespace DownloaderCommon
                     counter++;
                 }
                 Info.targetFileName = Path.GetFileName(Info.targetPath);
-                _usedFileNames.Add(Info.targetPath.ToLower());
+                lock (_usedFileNames)
+                    _usedFileNames.Add(Info.targetPath.ToLower());
             }
         }
 
@@ -2281,7 +2290,8 @@ namespace DownloaderCommon
                 // it is reported as failed instead.
                 if (Info.finishedCount == Info.items.Count)
                 {
-                    _usedFileNames.Remove(Info.targetPath.ToLower());
+                    lock (_usedFileNames)
+                        _usedFileNames.Remove(Info.targetPath.ToLower());
                     if (Info.items.Count == 0)
                     {
                         if (State != DownloadState.DownloadFailed && !_cancelled)
