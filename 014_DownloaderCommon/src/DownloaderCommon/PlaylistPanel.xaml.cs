@@ -138,11 +138,11 @@ namespace DownloaderCommon
                 if (null != SwitchToPreviousPanel) SwitchToPreviousPanel();
             }
             if (null != PlaylistCancelled) PlaylistCancelled();
-            // Ticked entries are not cancelled here; only unticked ones are, before the panel is
-            // emptied.
+            // Ticked entries are kept only once their download has started; all other entries
+            // are cancelled before the panel is emptied.
             foreach (PlaylistItem item in _videosPanel.Children)
             {
-                if (item.IsChecked) continue;
+                if (item.IsChecked && null == _playListGrabber) continue;
                 item.Cancel();
             }
             _videosPanel.Children.Clear();
