@@ -354,6 +354,8 @@ namespace DownloaderCommon
 					break;
 					
 				case DownloadState.Merging:
+					if (this.Grabber == null)
+						return;
 					var tmpValue = System.IO.Path.GetFileNameWithoutExtension(Grabber.targetPath);
 					VideoFileName = Grabber.Info.isPlaylist ? string.Format(DownloaderCommon.Properties.Strings.playlistText,tmpValue) : tmpValue;
 					this.ToolTip = VideoFileName;
@@ -415,10 +417,17 @@ namespace DownloaderCommon
 		{
 			if (File.Exists(TargetPath) || Directory.Exists(TargetPath))
 			{
-				var proc = new Process();
-	    		proc.StartInfo = new ProcessStartInfo(TargetPath);
-				proc.StartInfo.UseShellExecute = true;
-	    		proc.Start();
+				try
+				{
+					var proc = new Process();
+	    			proc.StartInfo = new ProcessStartInfo(TargetPath);
+					proc.StartInfo.UseShellExecute = true;
+	    			proc.Start();
+				}
+				catch (Exception ex)
+				{
+					Logging.PTLog("Cannot launch {0}: {1}",TargetPath,ex);
+				}
 			}
 		}	
 		
