@@ -32,7 +32,7 @@ namespace DownloaderCommon
                 {
                     using (MemoryStream BlobStream = new MemoryStream(Blob, false))
                     {
-                        PngBitmapDecoder enc = new PngBitmapDecoder(BlobStream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                        PngBitmapDecoder enc = new PngBitmapDecoder(BlobStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                         if (enc.Frames.Count > 0)
                         {
                             Thumbnail = enc.Frames[0];
