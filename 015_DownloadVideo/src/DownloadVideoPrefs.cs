@@ -138,10 +138,10 @@ namespace DownloadVideo
             App.execInDispatcher(() =>
             {
                 var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-                // A null cache writes null, so a list that was never touched this session replaces
-                // whatever was stored before.
-                PendingDownloadsData = _pendingDownloads == null ? null : serializer.Serialize(_pendingDownloads);
-                PlaylistsPendingData = _pendingPlaylists == null ? null : serializer.Serialize(_pendingPlaylists);
+                // A null cache keeps the stored data, so a list that was never touched this session
+                // is saved as it was before.
+                PendingDownloadsData = _pendingDownloads == null ? PendingDownloadsData : serializer.Serialize(_pendingDownloads);
+                PlaylistsPendingData = _pendingPlaylists == null ? PlaylistsPendingData : serializer.Serialize(_pendingPlaylists);
             }, false);
         }
 
