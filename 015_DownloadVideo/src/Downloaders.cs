@@ -86,7 +86,10 @@ namespace DownloadVideo
             // stall the child process before it exits.
             _dlProcess.BeginOutputReadLine();
             _dlProcess.BeginErrorReadLine();
-            _dlProcess.WaitForExit();
+            var process = _dlProcess;
+            process.WaitForExit();
+            if (process.ExitCode != 0)
+                throw new IOException(string.Format("The downloader exited with code {0}.", process.ExitCode));
         }
 
         void dlProcessOutputDataReceived(object sender, DataReceivedEventArgs e)
