@@ -210,9 +210,10 @@ namespace DownloadVideo
 			try
 			{
 				await _merger.DownloadVideoAudioTaskAsync(videoURL, audioURL, videoFmt, audioFmt, neeedAudioConvertion, _pageURL, proto, ext, targetPath, _usedConvertOptions);
-				// Succeeding sets the state back to the analysis result, which follows
-				// StateFinished when the completion handler has already run.
-				setState(videoInfoState);
+				// Succeeding sets the state to the analysis result unless the completion handler
+				// has already set StateFinished.
+				if (_state != State.StateFinished)
+					setState(videoInfoState);
 			}
 			catch (Exception ex)
 			{
@@ -636,7 +637,6 @@ namespace DownloadVideo
 			catch (Exception exc)
 			{
 				ex = exc;
-				setState(State.StateAnalyzingFailed);
 				return State.StateAnalyzingFailed;
 			}
 		}
