@@ -93,10 +93,9 @@ namespace DownloadVideo
             if (active > 0)
                 state = OverallState.Downloading;
 
-            // With no active grabber the figure is 0 / 0, which in double arithmetic is NaN, not
-            // 0.
+            // With no active grabber there is no figure to divide, so 0 is reported.
             if (OverallProgressChanged != null)
-                OverallProgressChanged(this, (double)progress / (double)(100 * active), state);
+                OverallProgressChanged(this, active > 0 ? (double)progress / (double)(100 * active) : 0.0, state);
         }
 
         public bool hasActiveDownloads()
