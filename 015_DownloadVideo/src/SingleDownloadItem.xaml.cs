@@ -76,6 +76,7 @@ namespace DownloadVideo
             ToolTip = dlFile.IsInvalid ? dlFile.DownloadStatus : dlFile.VideoName;
             VideoDomain = dlFile.VideoDomain;
             VideoUrl = dlFile.DownloadURL;
+            TargetPath = dlFile.TargetPath;
             PercentValue = dlFile.DownloadStatus;
             IsInvalid = dlFile.IsInvalid;
             // A grabber is created for a restored entry only so that Id and the shared members
