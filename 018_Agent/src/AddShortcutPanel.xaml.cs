@@ -327,7 +327,11 @@ namespace Agent
         private void                saveShortcutInfoAndClose()
         {
             killTimer();
-            setOrEditShortcut();
+            if (!setOrEditShortcut() && _errorText.Visibility == Visibility.Visible)
+            {
+                increaseHeightForError();
+                return;
+            }
             closeClicked();
         }
         private void                increaseHeightForError()
