@@ -263,6 +263,7 @@ namespace Agent
             var regVersion = UpdaterLogic.getRegLastVersion(ToolsIDs.ToolboxAgent);
             if (regVersion != null)
             {
+                resetOrUpdateReferralValues(regVersion);
                 LaunchedAfterInstallation = checkIfRecentlyUpdated(regVersion);
                 if (LaunchedAfterInstallation)
                 {
