@@ -20,6 +20,7 @@ namespace Agent
                     using (var stream = new MemoryStream(data))
                     {
                         img.BeginInit();
+                        img.CacheOption = BitmapCacheOption.OnLoad;
                         img.StreamSource = stream;
                         img.EndInit();
                         img.Freeze();
