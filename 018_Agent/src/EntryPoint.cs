@@ -68,7 +68,7 @@ namespace Agent
                 {
                     var cp = System.Diagnostics.Process.GetCurrentProcess();
                     var path = cp.MainModule.FileName;
-                    var p = Process.GetProcessesByName(cp.ProcessName).FirstOrDefault( x => x != cp && x.MainModule.FileName == path );
+                    var p = Process.GetProcessesByName(cp.ProcessName).FirstOrDefault( x => x.Id != cp.Id && x.MainModule.FileName == path );
                     p?.WaitForExit( 5000 );
                     return;
                 }
