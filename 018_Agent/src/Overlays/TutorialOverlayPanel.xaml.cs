@@ -252,8 +252,8 @@ namespace Agent.Overlays
 			//  - clone and stlylize widget
 			TagButton hb = null;
 			// Picks the first tag button on a lower row than the first one, which shows how tags
-			// wrap. It falls back to child 2, which assumes at least three children.
-			var origin0 = LibraryView.Instance._tagsPanel.Children[0].TranslatePoint(new Point(0, 0), LibraryView.Instance._tagsPanel);
+			// wrap. It falls back to child 2 when there are at least three children.
+			var origin0 = LibraryView.Instance._tagsPanel.Children.Count > 0 ? LibraryView.Instance._tagsPanel.Children[0].TranslatePoint(new Point(0, 0), LibraryView.Instance._tagsPanel) : new Point();
 			foreach (var item in LibraryView.Instance._tagsPanel.Children)
 			{
 				var btn = item as TagButton;
@@ -267,14 +267,17 @@ namespace Agent.Overlays
 				}
 			}
 
-			if (hb == null)
+			if (hb == null && LibraryView.Instance._tagsPanel.Children.Count > 2)
 			{
 				hb = LibraryView.Instance._tagsPanel.Children[2] as TagButton;
 			}
 
-			var clnHb = UIHelpers.cloneUIElement<TagButton>(hb);
-			clnHb.IsHighlighted = true;
-			setupImpostor(clnHb, hb);
+			if (hb != null)
+			{
+				var clnHb = UIHelpers.cloneUIElement<TagButton>(hb);
+				clnHb.IsHighlighted = true;
+				setupImpostor(clnHb, hb);
+			}
 
 			//Library button hightlight:
 			//  - clone and stlylize widget
