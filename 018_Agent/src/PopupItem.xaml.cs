@@ -20,7 +20,7 @@ namespace Agent
 			set { SetValue(ActionTypeProp, value); }
 		}
 
-		public static DependencyProperty ActionTypeProp = DependencyProperty.Register("ActionType", typeof(ActionTypes), typeof(PopupItem), new PropertyMetadata(null));
+		public static DependencyProperty ActionTypeProp = DependencyProperty.Register("ActionType", typeof(ActionTypes), typeof(PopupItem), new PropertyMetadata(default(ActionTypes)));
 
 		public PopupItem()
 		{
