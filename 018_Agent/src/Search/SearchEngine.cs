@@ -68,7 +68,7 @@ namespace Agent.Search
 
                         if (nontranslatedKeywordsWords != null)
 						{
-                            keywordsWords = keywordsWords.Concat(nontranslatedKeywordsWords).ToArray();
+                            keywordsWords = (keywordsWords ?? Enumerable.Empty<string>()).Concat(nontranslatedKeywordsWords).ToArray();
                         }
 					}
 
