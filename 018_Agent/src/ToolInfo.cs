@@ -362,7 +362,12 @@ namespace Agent
 			var snaphot = getPermanentImageName();
 			if (System.IO.File.Exists(snaphot)) {
 				try {
-					return new BitmapImage(new Uri(snaphot));
+					var bi = new BitmapImage();
+					bi.BeginInit();
+					bi.CacheOption = BitmapCacheOption.OnLoad;
+					bi.UriSource = new Uri(snaphot);
+					bi.EndInit();
+					return bi;
 				} catch {
 				}
 			}
