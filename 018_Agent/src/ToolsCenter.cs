@@ -45,7 +45,7 @@ namespace Agent {
 		internal static string UpdaterInfo { get; private set; }
 
 		internal static bool HasTools => _tools.Count != 0;
-		internal static IEnumerable<ToolInfo> Tools => _tools;
+		internal static IEnumerable<ToolInfo> Tools { get { lock(_tools) { return _tools.ToList(); } } }
 		internal static StorableToolsList Favs { get; }
 		internal static StorableToolsList Permanents { get; }
 		internal static RecentsList Recents { get; }
@@ -355,7 +355,10 @@ namespace Agent {
 			// Running a tool records it in the executed list; this clears its "new" label at once
 			// without waiting for a reload.
 			if(e.PropertyName == CommonPreferences.executedToolsProp.Name ) {
-				List<ToolInfo> cur_tools = new List<ToolInfo>(_tools.Where(x=>x.showNewLabel));
+				List<ToolInfo> cur_tools;
+				lock(_tools) {
+					cur_tools = new List<ToolInfo>(_tools.Where(x=>x.showNewLabel));
+				}
 				if(cur_tools.Count > 0) {
 					IEnumerable<string> rnTls = Agent.App.CommonPrefs.ExecutedToolsList;
 					foreach(ToolInfo info in cur_tools) {
@@ -425,7 +428,7 @@ namespace Agent {
 		}
 		//================================================
 		private static void processImageData(ImagePacket imagePacket) {
-			ToolInfo tool = _tools.FirstOrDefault(x=>x.toolID == imagePacket.ToolId.toolName);
+			ToolInfo tool = Tools.FirstOrDefault(x=>x.toolID == imagePacket.ToolId.toolName);
 			if(null != tool) {
 				Utils.execInDispatcher(()=>ToolsUtils.updateToolIcon(tool, imagePacket.Image));
 			}
@@ -443,7 +446,7 @@ namespace Agent {
 		}
 		//================================================
 		private static void processStateCommand(ChangeStatePacket changeStatePacket) {
-			ToolInfo tool = _tools.FirstOrDefault(x=>x.toolID == changeStatePacket.ToolId.toolName);
+			ToolInfo tool = Tools.FirstOrDefault(x=>x.toolID == changeStatePacket.ToolId.toolName);
 			// Identical states are ignored unless the packet is forced, which avoids needless UI
 			// updates.
 			if(null != tool && (tool.State != changeStatePacket.State || changeStatePacket.Forced))
@@ -573,7 +576,10 @@ namespace Agent {
 			string[] modules = Directory.GetFiles(ToolInfoExtractor.InstallLocation, "*.exe");
 			// Every cached tool ID starts as a removal candidate and is struck off when its
 			// executable is found.
-			List<string> toCheck = _tools.ConvertAll(x => x.toolID);
+			List<string> toCheck;
+			lock(_tools) {
+				toCheck = _tools.ConvertAll(x => x.toolID);
+			}
 
 			// Tool infos are read inside a separate AppDomain that is always unloaded afterwards,
 			// so loaded tool assemblies do not stay in the agent's domain.
@@ -586,10 +592,13 @@ namespace Agent {
 					if(null != newInfo) {
 						checkToolIsNew(newInfo, notNewList);
 						toCheck.Remove(newInfo.toolID);
-						ToolInfo oldInfo = _tools.FirstOrDefault(x => x.toolID == newInfo.toolID);
-						if(null == oldInfo) {
-							ToolInfo actInfo = new ToolInfo(newInfo, false);
-							_tools.Add(actInfo);
+						ToolInfo oldInfo;
+						lock(_tools) {
+							oldInfo = _tools.FirstOrDefault(x => x.toolID == newInfo.toolID);
+							if(null == oldInfo) {
+								ToolInfo actInfo = new ToolInfo(newInfo, false);
+								_tools.Add(actInfo);
+							}
 						}
 						// oldInfo is null for a tool that is newly found, which the view can use
 						// to tell additions from updates.
@@ -606,9 +615,14 @@ namespace Agent {
 			if(!_cancelReadActualInfo) {
 				//remove tools that dont exist anymore
 				foreach(string toolID in toCheck) {
-					ToolInfo toRemove = _tools.FirstOrDefault(x=>x.toolID == toolID);
+					ToolInfo toRemove;
+					lock(_tools) {
+						toRemove = _tools.FirstOrDefault(x=>x.toolID == toolID);
+						if(null != toRemove) {
+							_tools.Remove(toRemove);
+						}
+					}
 					if(null != toRemove) {
-						_tools.Remove(toRemove);
 						// Image keys are the tool ID plus ".tool", matching the cached file names.
 						removeCachedImage(toolID + toolExtension);
 						Utils.execInDispatcher(()=>Agent.Views.MainView.updateToolInfo(toRemove, null));
