@@ -353,9 +353,8 @@ namespace Agent {
         internal void updateLibraryActiveIcons(ToolInfo tool) {
             ImagedButton imagedBtn;
 
-            // A null group means a top-level button. A tool with an empty-string group is also
-            // shown top-level, but it takes the group path here and is not updated.
-            if (tool.group == null) {
+            // A null or empty-string group means a top-level button.
+            if (string.IsNullOrEmpty(tool.group)) {
                 imagedBtn = wrapPanel.Children.FirstOrDefault<ImagedButton>(x => { return x.Tool == tool; });
                 if (imagedBtn != null) {
                     imagedBtn.Image = tool.image;
