@@ -57,7 +57,7 @@ namespace Agent.UI
 		}
 		internal static void cancelDrag()
 		{
-			Instance?.finalizeDrag(false);
+			Instance?.finalizeDrag(true);
 		}
 
 		void performDrag()
