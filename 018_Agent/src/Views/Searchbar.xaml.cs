@@ -14,6 +14,8 @@ namespace Agent.Views
         /// </summary>
         internal event Action<string> TextChanged;
 
+        private bool _isClosing;
+
         public string Text
         {
             get
@@ -76,7 +78,15 @@ namespace Agent.Views
                 // unfocus search bar
                 _searchBar.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
             }
-            _searchBar.Text = "";
+            _isClosing = true;
+            try
+            {
+                _searchBar.Text = "";
+            }
+            finally
+            {
+                _isClosing = false;
+            }
             // A transparent caret hides the blinking cursor while the box is closed; forceFocus
             // and onGotFocus restore it.
             _searchBar.CaretBrush = Brushes.Transparent;
@@ -110,7 +120,10 @@ namespace Agent.Views
             }
             // Refocusing after each edit keeps typing in the box when a listener moves focus while
             // handling the new text.
-            forceFocus();
+            if (!_isClosing)
+            {
+                forceFocus();
+            }
         }
 
         /// <summary>
