@@ -14,7 +14,7 @@ namespace ToolboxCommon
         /************ public static properties ************/
         public static readonly DependencyProperty TextProp = DependencyProperty.Register("Text", typeof(string), typeof(AdvancedTextBox));
         public static readonly DependencyProperty WatermarkProp = DependencyProperty.Register("WatermarkText", typeof(string), typeof(AdvancedTextBox));
-        public static readonly DependencyProperty IsErrorMarkVisibleProp = DependencyProperty.Register("IsErrorMarkVisible", typeof(bool), typeof(AdvancedTextBox));
+        public static readonly DependencyProperty IsErrorMarkVisibleProp = DependencyProperty.Register("IsErrorMarkVisible", typeof(bool), typeof(AdvancedTextBox), new PropertyMetadata(false, onIsErrorMarkVisibleChanged));
         public static readonly DependencyProperty MaxLengthProp = DependencyProperty.Register("MaxLength", typeof(int), typeof(AdvancedTextBox));
         public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(long), typeof(AdvancedTextBox), new UIPropertyMetadata(-1L));
         public static readonly DependencyProperty UseWhiteThemeProp = DependencyProperty.Register("UseWhiteTheme", typeof(bool), typeof(AdvancedTextBox), new UIPropertyMetadata(false));
@@ -113,7 +113,14 @@ namespace ToolboxCommon
             // The inner box's border is swapped against the error border, so the total stays at 2
             // either way.
             _textBox.BorderThickness = new Thickness(show ? 0 : 2);
-            SetValue(IsErrorMarkVisibleProp, show);
+            // Only a change is stored, so a call from the change callback keeps a binding on the property.
+            if (IsErrorMarkVisible != show)
+                SetValue(IsErrorMarkVisibleProp, show);
+        }
+
+        private static void onIsErrorMarkVisibleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((AdvancedTextBox)d).showErrorMark((bool)e.NewValue);
         }
 
 
