@@ -11,7 +11,9 @@ namespace ToolboxCommon {
         public Visibility VisibilityOnNull { get; set; } = Visibility.Collapsed;
 
         public object Convert( object value, Type targetType, object parameter, CultureInfo culture ) {
-            // Any value that is not a bool, such as null or a string, counts as false.
+            // Null yields VisibilityOnNull; any other value that is not a bool, such as a string, counts as false.
+            if( value == null )
+                return VisibilityOnNull;
             bool istrue = false;
             if( value is bool ) {
                 istrue = (bool)value;
