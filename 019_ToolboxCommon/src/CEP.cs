@@ -538,7 +538,7 @@ namespace ToolboxCommon
             foreach (var v in attrs)
             {
                 if (v.Value is float || v.Value is double)
-                    response += $" {v.Key}=\"{((double)v.Value).ToString(new CultureInfo("en-GB"))}\"";
+                    response += $" {v.Key}=\"{Convert.ToDouble(v.Value).ToString(new CultureInfo("en-GB"))}\"";
                 else
                     response += $" {v.Key}=\"{WebUtility.HtmlEncode(v.Value.ToString())}\"";
             }
