@@ -122,7 +122,10 @@ namespace ToolboxCommon
 
         public List<TextBlock> getTextBlocks()
         {
-            return new List<TextBlock>(findControls(Content as DependencyObject));
+            var content = Content as DependencyObject;
+            if (content == null)
+                return new List<TextBlock>();
+            return new List<TextBlock>(findControls(content));
         }
 
         public virtual void onSelected(object sender, RoutedEventArgs e)
