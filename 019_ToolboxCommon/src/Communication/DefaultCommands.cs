@@ -27,6 +27,13 @@ namespace ToolboxCommon.Communication {
                 .Serialize(DownloadFileVersion);
             base.write(outStream);
         }
+
+        public override void read(Stream inStream)
+        {
+            base.read(inStream);
+            DownloadFileVersion = new JavaScriptSerializer()
+                .Deserialize<Dictionary<string, string>>(Text);
+        }
     }
     //Packet data structure:
     /* 0 byte                        4 byte                   *BytesOfText
