@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Collections.Generic;
 using System.Windows.Media;
+using System.Runtime.CompilerServices;
 
 namespace ToolboxCommon
 {
@@ -128,10 +129,18 @@ namespace ToolboxCommon
         public DispatcherTimer scrollHideTimer { get; set; }
         public Control scrollbar { get; set; }
         public FrameworkElement ActiveControl { get; set; }
+        private static readonly ConditionalWeakTable<Control, ScrollbarControl> wrappers = new ConditionalWeakTable<Control, ScrollbarControl>();
 
         public ScrollbarControl(Control c)
         {
             scrollHideTimer = new DispatcherTimer();
+            ScrollbarControl previous;
+            if (wrappers.TryGetValue(c, out previous))
+            {
+                c.PreviewMouseWheel -= previous.C_PreviewMouseWheel;
+                wrappers.Remove(c);
+            }
+            wrappers.Add(c, this);
             c.PreviewMouseWheel += C_PreviewMouseWheel;
             scrollbar = c;
             // ActiveControl is the logical parent, which can be null for elements made by a
@@ -388,9 +397,9 @@ namespace ToolboxCommon
                 if (scroll == null || x.ActiveControl == null)
                     continue;
 
-                //If current control is mouseover and visibility is set to visible, then SetsScrollUI to visible
+                //If current control is mouseover and visibility is not hidden, then SetsScrollUI to that visibility
                 //If visibility is set to hidden, SetsScrollUI to hidden
-                if ((x.ActiveControl.IsMouseOver && visibility == ScrollBarVisibility.Visible)
+                if ((x.ActiveControl.IsMouseOver && visibility != ScrollBarVisibility.Hidden)
                     || (visibility == ScrollBarVisibility.Hidden))
                 {
                     x.setScrollBarVisibility(scroll, visibility);
