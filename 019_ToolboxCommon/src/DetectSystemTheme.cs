@@ -24,8 +24,9 @@ namespace ToolboxCommon {
 
             // The final true makes the call asynchronous, so the event is signalled on a change. A
             // notification fires only once, so it has to be requested again after each change.
-            Win32Api.RegNotifyChangeKeyValue(_registryKey.Handle, false,
-                Win32Api.RegNotifyFlags.REG_NOTIFY_CHANGE_LAST_SET, _changedEvent.SafeWaitHandle, true);
+            if (_registryKey != null)
+                Win32Api.RegNotifyChangeKeyValue(_registryKey.Handle, false,
+                    Win32Api.RegNotifyFlags.REG_NOTIFY_CHANGE_LAST_SET, _changedEvent.SafeWaitHandle, true);
         }
 
         public static event Action SystemColorThemeChanged;
