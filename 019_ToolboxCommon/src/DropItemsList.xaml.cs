@@ -24,7 +24,7 @@ namespace ToolboxCommon
         /// <summary>
         /// The inner list is 196 high unless ItemsListHeight is set.
         /// </summary>
-        public static readonly DependencyProperty ItemsListHeightProp = DependencyProperty.Register("ItemsListHeight", typeof(int), typeof(DropList), new UIPropertyMetadata(196));
+        public static readonly DependencyProperty ItemsListHeightProp = DependencyProperty.Register("ItemsListHeight", typeof(int), typeof(DropItemsList), new UIPropertyMetadata(196));
 
         /// <summary>
         /// AddOwner reuses the ItemsControl property identifiers, and the XAML bindings pass these
