@@ -170,9 +170,10 @@ namespace Agent
       string xml_only = null;
       string tar_file = null;
       string tar_file_ext = null;
-      string tmpDir = FileUtils.getTempDir();
+      string tmpDir = null;
       try
       {
+        tmpDir = FileUtils.getTempDir();
         string sevenZipPath = Path.Combine(Utils.getInstallLocation(), "7z.exe");
         string filename = "Report.tar.gz";
         xml_only = Path.Combine(tmpDir, "Report.xml");

@@ -92,7 +92,8 @@ namespace ToolboxCommon
 		{
 			String queueLogDir = Path.GetTempPath();
 			String uniqueTempDir;
-			// The loop ends only once a fresh GUID-named directory exists under the temp path.
+			// The loop ends once a fresh GUID-named directory exists under the temp path, or a failed
+			// creation other than a name collision is thrown.
 			while (true)
 			{
 				uniqueTempDir = Path.Combine(queueLogDir,
@@ -113,10 +114,15 @@ namespace ToolboxCommon
 				}
 				catch
 				{
+					// Only a name collision is retried; any other failure is passed to the caller.
+					if (!FileOrDirectoryExists(uniqueTempDir))
+					{
+						throw;
+					}
 				}
 
-				// Existence is checked instead of relying on CreateDirectory, whose exceptions are
-				// swallowed above.
+				// Existence is checked instead of relying on CreateDirectory, whose collision
+				// exceptions are swallowed above.
 				if (Directory.Exists(uniqueTempDir))
 				{
 					break;
