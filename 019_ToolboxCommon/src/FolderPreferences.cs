@@ -179,7 +179,7 @@ namespace ToolboxCommon
         }
 
         /// <summary>
-        /// Turns a stored value into a folder id. Null gives the tool default. "#0".."#6" give that
+        /// Turns a stored value into a folder id. Null or empty gives the tool default. "#0".."#6" give that
         /// known folder. Any other string, including "#9" or "#x", counts as Other, a literal path.
         /// </summary>
         KnownFolders? prepareFolderId(string path_, FolderCheckAction check = FolderCheckAction.CheckSilent)
@@ -187,7 +187,7 @@ namespace ToolboxCommon
             var fId = KnownFolders.Other;
             string path;
 
-            if (path_ == null)
+            if (string.IsNullOrEmpty(path_))
             {
                 fId = getDefaultFolderId();
             }
