@@ -126,9 +126,9 @@ namespace ToolboxCommon.LicenseViews {
                 }
             }
 
-            // This parses the whole URL as a query, so a button key is found however the link is
-            // laid out.
-            var urlRequest = HttpUtility.ParseQueryString(url);
+            // This parses the part after the first '?' as a query, so a button key is found
+            // wherever it sits among the parameters.
+            var urlRequest = HttpUtility.ParseQueryString(url.Substring(url.IndexOf('?') + 1));
             if (urlRequest["button"] != null) {
                 prepareRequestTimer();
                 return true;
