@@ -11,10 +11,10 @@ namespace ToolboxCommon
         const string DOTS_STRING_STOCK = ".....";
 
         /// <summary>
-        /// Math.Min(1, ...) caps the string at one dot, so Dots is "" when the count is 0 and "."
-        /// when it is 1 to 3.
+        /// Math.Min(DOTS_STRING_STOCK.Length, ...) caps the string at the stock length, so Dots has
+        /// as many dots as the count, from "" when it is 0 up to "..." when it is 3.
         /// </summary>
-        public string Dots { get { var count = Math.Min(1, DotsCount % 4); return DOTS_STRING_STOCK.Substring( 0, count); } }
+        public string Dots { get { var count = Math.Min(DOTS_STRING_STOCK.Length, DotsCount % 4); return DOTS_STRING_STOCK.Substring( 0, count); } }
 
         /// <summary>
         /// A DispatcherTimer ticks on the thread that created it, so OnTimerTicked runs on that UI
