@@ -154,6 +154,8 @@ namespace ToolboxCommon
                     }
                 }
 
+                try
+                {
                 string logFile = PTLogFile;
                 if (System.IO.File.Exists(logFile))
                 {
@@ -173,7 +175,11 @@ namespace ToolboxCommon
                     logsList.Add(name);
                 }
 
-                mutex.ReleaseMutex();
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
             }
 
             return logsList.ToArray();
