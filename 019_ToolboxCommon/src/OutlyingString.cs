@@ -37,7 +37,7 @@ namespace ToolboxCommon
                 if (pats.Count > 1)
                 {
                     pats.RemoveAt(0);
-                    _content = string.Format(_content, prms);
+                    _content = string.Format(_content, prms.Length > 0 ? prms : pats.ToArray());
                 }
             }
         }
