@@ -19,6 +19,8 @@ namespace ToolboxCommon
         private IntPtr _pBuf;
         private IntPtr _fileMapping;
         private string _identifier;
+        private string _mappedIdentifier;
+        private int _mappedSize;
 
         static Mutex mutex = new Mutex(false, "Elratix-Toolbox-SM-Mutex");
         #endregion
@@ -134,11 +136,22 @@ namespace ToolboxCommon
                 // Get array of bytes of the object.
                 int count = ms.ToArray().Length;
 
+                if (_fileMapping != IntPtr.Zero && (identifier != _mappedIdentifier || count + 4 > _mappedSize))
+                {
+                    if (_pBuf != IntPtr.Zero)
+                    {
+                        UnmapViewOfFile(_pBuf);
+                        _pBuf = IntPtr.Zero;
+                    }
+                    CloseHandle(_fileMapping);
+                    _fileMapping = IntPtr.Zero;
+                }
+
                 if (_fileMapping == IntPtr.Zero)
                 {
                     // Create space in the shared memory for data existence you can specified file, etc.
                     _fileMapping = CreateFileMapping(INVALID_HANDLE_VALUE, IntPtr.Zero, FileMapProtection.PageReadWrite, 0,
-                        count, identifier);
+                        count + 4, identifier);
 
                     //if certain mapping failed return false
                     if (_fileMapping == IntPtr.Zero)
@@ -147,6 +160,8 @@ namespace ToolboxCommon
                             Marshal.GetLastWin32Error());
                         return false;
                     }
+                    _mappedIdentifier = identifier;
+                    _mappedSize = count + 4;
                 }
 
                 if (_pBuf == IntPtr.Zero)
