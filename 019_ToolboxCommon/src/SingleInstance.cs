@@ -134,10 +134,20 @@ namespace ToolboxCommon {
                 // which is ignored below.
                 serverPipe.EndWaitForConnection(ar);
 
-                var cmd = (ManageCommands)serverPipe.ReadByte();
+                string[] args = null;
+                try {
+                    var cmd = (ManageCommands)serverPipe.ReadByte();
 
-                if (cmd == ManageCommands.CommandSecondInstanceTryStart) {
-                    var args = serverPipe.readStringArray();
+                    if (cmd == ManageCommands.CommandSecondInstanceTryStart)
+                        args = serverPipe.readStringArray();
+                }
+                catch (ObjectDisposedException) {
+                    throw;
+                }
+                catch (Exception e) {
+                    Logging.PTLog("Failed to read command from second instance: {0}", e);
+                }
+                {
                     try {
                         // The pipe is disconnected and the wait re-armed before the command is
                         // handled, so the next launch can connect.
@@ -149,7 +159,8 @@ namespace ToolboxCommon {
                     }
 
                     // The app callbacks run on the dispatcher thread, not on the pipe I/O thread.
-                    Utils.execInDispatcher(() => processSecondInstanceCommand(args));
+                    if (args != null)
+                        Utils.execInDispatcher(() => processSecondInstanceCommand(args));
                 }
             }
             catch (ObjectDisposedException) {
