@@ -618,7 +618,7 @@ namespace ToolboxCommon
             get { return (Brush)GetValue(ComboboxSeparatorBackgroundProp); }
             set { SetValue(ComboboxSeparatorBackgroundProp, value); }
         }
-        public static DependencyProperty ComboboxSeparatorBackgroundProp = DependencyProperty.Register("ComboboxSelectedItem", typeof(Brush), typeof(Theme),
+        public static DependencyProperty ComboboxSeparatorBackgroundProp = DependencyProperty.Register(nameof(ComboboxSeparatorBackground), typeof(Brush), typeof(Theme),
                                                 new PropertyMetadata(new BrushConverter().ConvertFrom("#0078D7") as SolidColorBrush));
 
 
