@@ -29,7 +29,7 @@ namespace ToolboxCommon {
                 dictionaryList.AddRange(dictionaryList[i].MergedDictionaries);
             }
             foreach (var item in dictionaryList) {
-                foreach (string key in item.Keys) {
+                foreach (var key in item.Keys.OfType<string>()) {
                     if (item[key] is T value) {
                         result[key] = value;
                     }
