@@ -133,13 +133,19 @@ namespace ToolboxCommon
                 // Auto-reset with executeOnlyOnce=true means the callback fires at most once per
                 // registration.
                 TaskInfo info = new TaskInfo() { _event = new EventWaitHandle(false, EventResetMode.AutoReset, exitEvent, out createdNew, security), _action = onExitAction };
-                info._waitHandle = ThreadPool.RegisterWaitForSingleObject(info._event, waitEventCallback, info, Timeout.Infinite, true);
+                lock (info)
+                {
+                    info._waitHandle = ThreadPool.RegisterWaitForSingleObject(info._event, waitEventCallback, info, Timeout.Infinite, true);
+                }
             }
 
             if (onTurnOffAction != null)
             {
                 TaskInfo info = new TaskInfo() { _event = new EventWaitHandle(false, EventResetMode.AutoReset, turnOffEvent, out createdNew, security), _action = onTurnOffAction };
-                info._waitHandle = ThreadPool.RegisterWaitForSingleObject(info._event, waitEventCallback, info, Timeout.Infinite, true);
+                lock (info)
+                {
+                    info._waitHandle = ThreadPool.RegisterWaitForSingleObject(info._event, waitEventCallback, info, Timeout.Infinite, true);
+                }
             }
         }
 
@@ -153,7 +159,10 @@ namespace ToolboxCommon
 
             // Unregistering and closing come first, so the event handle is released even when no
             // application or dispatcher exists to run the action.
-            info._waitHandle.Unregister(null);
+            lock (info)
+            {
+                info._waitHandle.Unregister(null);
+            }
             info._event.Close();
 
             if (info._action == null || Application.Current == null || Application.Current.Dispatcher == null)
