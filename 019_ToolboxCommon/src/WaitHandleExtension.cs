@@ -7,13 +7,12 @@ namespace ToolboxCommon {
             int timeout = nonBlocking ? 0 : -1;
             try {
                 // For a Mutex, catching AbandonedMutexException is enough, because the thread
-                // already owns the mutex once it is thrown. The second WaitOne then acquires it
-                // once more, so the ownership count is one higher than a single safeRelease
-                // undoes.
+                // already owns the mutex once it is thrown. No second WaitOne is made, so a
+                // single safeRelease undoes the ownership.
                 return handle.WaitOne(timeout, nonBlocking);
             }
             catch (AbandonedMutexException) {
-                return handle.WaitOne(timeout, nonBlocking);
+                return true;
             }
         }
 
