@@ -114,11 +114,12 @@ namespace FindDuplicates
     internal void combine(RemoveResults other)
     {
       // Error is replaced by the other result's list, while Removed and Changed are appended.
-      // RemovedByTool is left unchanged.
+      // RemovedByTool is appended as well.
       Error.Clear();
       Error.AddRange(other.Error);
       Removed.AddRange(other.Removed);
       Changed.AddRange(other.Changed);
+      RemovedByTool.AddRange(other.RemovedByTool);
     }
   }
 
