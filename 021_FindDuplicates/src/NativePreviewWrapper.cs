@@ -52,7 +52,8 @@ namespace FindDuplicates
 
     ~NativePreviewWrapper()
     {
-      releasePreviewer();
+      if (Id >= 0)
+        destroyPreviewer(Id);
     }
 
     protected override HandleRef BuildWindowCore(HandleRef hwndParent)
@@ -68,7 +69,10 @@ namespace FindDuplicates
     protected override void Dispose(bool disposing)
     {
       base.Dispose(disposing);
-      releasePreviewer();
+      // Called from HwndHost's finalizer (disposing false) after ~NativePreviewWrapper has destroyed
+      // the previewer; releasePreviewer sets a dependency property, which that thread may not do.
+      if (disposing)
+        releasePreviewer();
     }
 
     internal void releasePreviewer()
