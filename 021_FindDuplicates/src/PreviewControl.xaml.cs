@@ -71,7 +71,11 @@ namespace FindDuplicates
       try
         {
         // Any failure here, whatever the cause, is treated as a file that is not an image.
-        var imageSource = new BitmapImage(new Uri(filename));
+        var imageSource = new BitmapImage();
+        imageSource.BeginInit();
+        imageSource.CacheOption = BitmapCacheOption.OnLoad;
+        imageSource.UriSource = new Uri(filename);
+        imageSource.EndInit();
         _imgPreview.Source = imageSource;
         return true;
         }
