@@ -250,6 +250,7 @@ namespace FindDuplicates
         {
             _currentAction = Actions.CheckFiles;
             _thread = new Thread(() => checkFilesLoop(dups, finalizeCheck));
+            _abort = false;
             _thread.Start();
         }
 
