@@ -236,6 +236,9 @@ namespace FindDuplicates {
         foreach ( var v in kv.Value ) {
           if ( v.Item == dups ) {
             kv.Value.Remove( v );
+            _count = -1;
+            _pages.Clear();
+            _pageTouchTimes.Clear();
             return;
           }
         }
