@@ -281,11 +281,11 @@ namespace NetworkUsage
 		internal static extern uint GetIfEntry2(ref MIB_IF_ROW2 Row);
 
 		/// <summary>
-		/// The buffer pointer and size are static, so they are shared by all instances. The size
+		/// The buffer pointer and size belong to each instance. The size
 		/// grows when the native call reports that more room is needed.
 		/// </summary>
-		static IntPtr _buff = IntPtr.Zero;
-		static uint _buffSize = 16384;
+		IntPtr _buff = IntPtr.Zero;
+		uint _buffSize = 16384;
 
 		internal IPHLApi()
 		{
