@@ -101,6 +101,10 @@ namespace PresentationMode
 
         private void chkSetting_Loaded(object sender, RoutedEventArgs e)
         {
+            if (checkBoxes.Contains(sender as CheckBox))
+            {
+                return;
+            }
             checkBoxes.Add(sender as CheckBox);
             // Waits for all three boxes so the lock is computed once against their loaded checked
             // states.
