@@ -33,7 +33,7 @@ namespace RecordCommon
 
             // Closing the window by any path sends the agent a final blink of false, so its
             // indicator is never left on.
-            this.Closed += (s, a) => { stopRecord(); };
+            this.Closed += (s, a) => { _pauseBlinkTimer.Stop(); stopRecord(); };
             // The handle only exists after SourceInitialized; until then it stays IntPtr.Zero.
             this.SourceInitialized += (s, a) => Handle = new WindowInteropHelper(this).Handle;
         }
