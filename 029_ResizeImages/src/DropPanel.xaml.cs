@@ -1167,9 +1167,11 @@ namespace ResizeImages
                     int width = 0;
                     if (!String.IsNullOrEmpty(_txtWidth.Text))
                     {
-                        width = Convert.ToInt32(_txtWidth.Text);
-                        int height = ResizeEngine.CalculateAspectRatioWidthHeight(si.ItemPath, width, 0);
-                        _txtHeight.Text = height.ToString();
+                        if (Int32.TryParse(_txtWidth.Text, out width))
+                        {
+                            int height = ResizeEngine.CalculateAspectRatioWidthHeight(si.ItemPath, width, 0);
+                            _txtHeight.Text = height.ToString();
+                        }
                     }
                     else
                     {
@@ -1210,9 +1212,11 @@ namespace ResizeImages
                     int height = 0;
                     if (!String.IsNullOrEmpty(_txtHeight.Text))
                     {
-                        height = Convert.ToInt32(_txtHeight.Text);
-                        int width = ResizeEngine.CalculateAspectRatioWidthHeight(si.ItemPath, 0, height);
-                        _txtWidth.Text = width.ToString();
+                        if (Int32.TryParse(_txtHeight.Text, out height))
+                        {
+                            int width = ResizeEngine.CalculateAspectRatioWidthHeight(si.ItemPath, 0, height);
+                            _txtWidth.Text = width.ToString();
+                        }
                     }
                     else
                     {
