@@ -40,12 +40,14 @@ namespace ResizeImages
             catch (ThreadAbortException) 
             {
             }
-
-            // Runs after a normal finish and after an abort, so the caller always learns the loop
-            // has ended.
-            if (callBack != null)
+            finally
             {
-                callBack();
+                // Runs after a normal finish and after an abort, so the caller always learns the loop
+                // has ended.
+                if (callBack != null)
+                {
+                    callBack();
+                }
             }
         }
     }
