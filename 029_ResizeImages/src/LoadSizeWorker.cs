@@ -33,6 +33,7 @@ namespace ResizeImages
             }
             catch (ThreadAbortException)
             {
+                Thread.ResetAbort();
             }
 
             // The completion callback also fires after an abort, so any waiting state is released
