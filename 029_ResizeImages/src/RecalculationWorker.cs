@@ -45,11 +45,13 @@ namespace ResizeImages
             catch (ThreadAbortException)
             {
             }
-
-            // Called whether the loop finished or the thread was aborted.
-            if (callBack != null)
+            finally
             {
-                callBack();
+                // Called whether the loop finished or the thread was aborted.
+                if (callBack != null)
+                {
+                    callBack();
+                }
             }
         }
 
