@@ -641,6 +641,7 @@ namespace ResizeImages
 
         private static void SetNewSizeOfBitmapWithFileSize(InputBitmap inputBitmap, ResizeImageFormat imageFormat, int desiredSize, bool keepImageMetadata)
         {
+            desiredSize = desiredSize == 0 ? (int)inputBitmap.SizeInKB : desiredSize;
             inputBitmap.NewSizeInKB = reduceOrIncreaseSizeUntilDesiredSizeReached(inputBitmap, desiredSize, imageFormat, keepImageMetadata, false );
         }
 
@@ -747,6 +748,7 @@ namespace ResizeImages
             {
                 IncreaseImageSize(inputBitmap, imageFormat, oldLength, desiredSize, INCREASE_RATIO, bmpNewMeta, ref bitmapFrame, ref alteredSize);
             }
+            pass = 0;
             
             return bitmapFrame;
         }
