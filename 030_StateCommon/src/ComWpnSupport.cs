@@ -29,7 +29,7 @@ namespace StateCommon {
         // Missing the GetCapabilities() call
     };
 
-    [Guid("241D6316-3467-4A6D-9EFB-D5DBC0CC327C"),
+    [ComImport, Guid("241D6316-3467-4A6D-9EFB-D5DBC0CC327C"),
         InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IWpnSettingsEndpoint {
         void QueryAppSetting(
@@ -81,7 +81,7 @@ namespace StateCommon {
     /// Same layout as IWpnSettingsEndpoint; obtained by casting the result of
     /// IWpnPlatform10.CreateSettingsEndpoint.
     /// </summary>
-    [Guid("FF94EA7E-7D6C-406E-826E-0AD128677B50"),
+    [ComImport, Guid("FF94EA7E-7D6C-406E-826E-0AD128677B50"),
         InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IWpnSettingsEndpoint10 {
         void QueryAppSetting(
