@@ -84,10 +84,11 @@ namespace StateCommon
                     break;
             }
 
-            // The timer and the login schedule are cleared for every tool ID, including unknown
-            // ones.
+            // The timer is cleared for every tool ID, including unknown ones, and so is the login
+            // schedule unless the caller passes false.
             switchOffTimerSchedule();
-            deleteTaskScheduleAtLogin();
+            if (scheduleAtLogin)
+                deleteTaskScheduleAtLogin();
         }
 
         public void deleteTaskScheduleAtLogin() { 
