@@ -1012,6 +1012,8 @@ namespace SwitchResolution
 					{
 						if (res.toRegString() == resString)
 						{
+							_lastMonitor = monitor;
+							_lastRes = monitor.Resolutions.FirstOrDefault(x => x.isCurrent) ?? new ResolutionInfo { isCurrent = false };
 							changeResolution(monitor, res);
 							return;
 						}
