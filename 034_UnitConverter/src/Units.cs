@@ -451,7 +451,7 @@ namespace UnitConverter {
                 // Keys become lowercase currency IDs, so "USD" becomes "/currency/usd". k is a
                 // coefficient expression such as "1 1.08 /"; its meaning is defined by the native
                 // library.
-                string id = string.Format("{0}/{1}", UnitCategory.CURRENCY_ID, item.Key.ToLower());
+                string id = string.Format("{0}/{1}", UnitCategory.CURRENCY_ID, item.Key.ToLowerInvariant());
                 string k = string.Format("1 {0} /", item.Value);
                 setUnitCoef(id, k);
             }
