@@ -39,13 +39,13 @@ namespace BreakTime
         public static string ParseTimeInString(string text)
         {
             ParseTime(text, out var time);
-            return new DateTime(time.Ticks).ToString(ItemStringFormat);
+            return new DateTime(time.Ticks).ToString(ItemStringFormat, DateTimeFormatInfo);
         }
 
         public static string ParseTimeInString24Hrs(string text)
         {
             ParseTime(text, out var time);
-            return new DateTime(time.Ticks).ToString(CultureInfo.InvariantCulture.DateTimeFormat.ShortTimePattern);
+            return new DateTime(time.Ticks).ToString(CultureInfo.InvariantCulture.DateTimeFormat.ShortTimePattern, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
