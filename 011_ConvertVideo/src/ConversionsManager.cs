@@ -76,7 +76,7 @@ namespace ConvertVideo
                 overallState = OverallState.Converting;
 
             if (OverallProgressChanged != null)
-                OverallProgressChanged(this, (double)totalProgress / (double)(100 * activeCount), overallState);
+                OverallProgressChanged(this, activeCount > 0 ? (double)totalProgress / (double)(100 * activeCount) : 0.0, overallState);
         }
 
         /// <summary>
