@@ -241,7 +241,7 @@ namespace Toolbox.Tests
             var failed = job(State.Failed, 0);
             var analyzing = job(State.Analyzing, 0);
             manager.calcTotalProgress();
-            Assert.True(double.IsNaN(progress));
+            Assert.Equal(0, progress);
             Assert.Equal(ConversionsManager.OverallState.Analyzing, overall);
             Assert.True(manager.hasActiveConversion());
 
@@ -254,6 +254,15 @@ namespace Toolbox.Tests
             manager.RemoveGrabber(analyzing);
             Assert.False(manager.hasActiveConversion());
             manager.RemoveGrabber(failed);
+        }
+
+        [Fact]
+        public void TimeLeftIsEstimatedFromTheElapsedTime()
+        {
+            var estimate = new EstimateTime(DateTime.Now.AddSeconds(-30));
+            // No percent done yet: no estimate, and no failure.
+            estimate.setEstimate(0);
+            Assert.Equal("0:00", estimate.getTimeLeft());
         }
     }
 }
