@@ -198,6 +198,19 @@ namespace Toolbox.Tests
         }
 
         [Fact]
+        public void APasswordGivenAtThePromptFinishesTheJob()
+        {
+            var paths = new[] { file("doc.txt", "text") };
+            string container = SevenZWrapper.GenerateOutputPathForEncrypt(paths);
+            run(wrapper(container), w => w.Encrypt(paths, "pw"));
+
+            var decryptor = wrapper(SevenZWrapper.GenerateOutputPathForDecrypt(container));
+            decryptor.OnPasswordQuestion += (w, e) => w.PassPassword("pw");
+            Assert.Equal(Status.Ok, run(decryptor, w => w.Decrypt(container, null)).Status);
+            Assert.Equal("text", File.ReadAllText(decryptor.TargetPath));
+        }
+
+        [Fact]
         public void CancelOfAMultiFileDecryptDeletesTheFileBeingWritten()
         {
             var paths = new[] { file("a.txt", "first"), file("b.txt", "second"), file("big.bin", "") };
