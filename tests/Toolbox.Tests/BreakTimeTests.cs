@@ -27,7 +27,21 @@ namespace Toolbox.Tests
             Assert.Equal(new TimeSpan(17, 30, 0), time);
             Assert.False(TimeDayHelper.ParseTime("no time", out time));
             Assert.Equal(TimeSpan.Zero, time);
-            Assert.Equal(new DateTime(1, 1, 1, 17, 30, 0).ToString(CultureInfo.InvariantCulture.DateTimeFormat.ShortTimePattern), TimeDayHelper.ParseTimeInString24Hrs("17:30"));
+            Assert.Equal("17:30", TimeDayHelper.ParseTimeInString24Hrs("17:30"));
+
+            // A culture whose time separator is not ':' still writes times that parse back.
+            var culture = CultureInfo.CurrentCulture;
+            var dotted = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            dotted.DateTimeFormat.TimeSeparator = ".";
+            CultureInfo.CurrentCulture = dotted;
+            try
+            {
+                Assert.Equal("17:30", TimeDayHelper.ParseTimeInString24Hrs("17:30"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
