@@ -50,7 +50,7 @@ namespace DownloadVideo
 
         /// <summary>
         /// Blocks the calling thread until a run exits with code 0 or the attempt limits run out;
-        /// failing runs are logged, not thrown.
+        /// failing runs are logged and retried.
         /// </summary>
         private void startDownload(string url, string fmt, string filePath, bool isVerbose, bool downloadSubtitles)
         {
@@ -80,6 +80,7 @@ namespace DownloadVideo
             }
 
             DateTime startTime = DateTime.Now;
+            bool succeeded = false;
             // The time check happens only before each attempt, so one long run can go well past 30
             // seconds.
             for (int attemptIdx = 0; attemptIdx < MAX_ATTEMPTS_COUNT && DateTime.Now - startTime < MAX_ATTEMPTS_TIME && !isCanceled; ++attemptIdx)
@@ -127,6 +128,7 @@ namespace DownloadVideo
                             {
                                 Logging.PTLog("Failed to move folder : {0}", ex);
                             }
+                            succeeded = true;
                             break;
                         }
                     }
@@ -134,7 +136,7 @@ namespace DownloadVideo
                     Logging.PTLogExt(_processOutput);
 
                     // Incomplete download is raised only on the final attempt and only for this
-                    // page-fetch error text; other failures end silently.
+                    // page-fetch error text; other failures fail the task after the last attempt.
                     if ((attemptIdx == MAX_ATTEMPTS_COUNT - 1 || DateTime.Now - startTime >= MAX_ATTEMPTS_TIME) && _processOutput.Contains("Unable to download webpage"))
                     {
                         raiseIncompleteDownload(_info);
@@ -155,6 +157,11 @@ namespace DownloadVideo
                 _dlProcess?.Close();
                 _dlProcess?.Dispose();
             }
+
+            // A download whose runs all failed fails the task, unless it was cancelled or reported
+            // incomplete (Pending); a failed subtitle run leaves the video to go on.
+            if (!succeeded && !isCanceled && !downloadSubtitles && _info.grabber.State != DownloadState.Pending)
+                throw new DownloaderException(DownloaderCommon.Properties.Strings.errDlDownloaderError);
         }
 
         /// <summary>
