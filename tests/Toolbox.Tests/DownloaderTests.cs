@@ -178,6 +178,27 @@ namespace Toolbox.Tests
         }
 
         [Fact]
+        public async Task DownloaderProgramReportsTheFileSizeAndFailsWhenEveryRunFails()
+        {
+            using (var server = new LocalMediaServer())
+            {
+                var media = server.add("clip.m4a", SINE);
+                var info = new MediaInfo { url = server.url("clip.m4a") };
+                new MediaGrabber(info, false, false);
+                var path = Path.Combine(_dir, "clip.m4a");
+                long total = 0;
+                var downloader = new DLAudioDownloader(info);
+                downloader.DownloadProgressChanged += (received, size) => total = size;
+                await downloader.DownloadFileTaskAsync(0, info.url, "best", path, false);
+                Assert.Equal(media, File.ReadAllBytes(path));
+                Assert.InRange(total, media.Length - 10, media.Length + 10);
+
+                await Assert.ThrowsAsync<DownloaderException>(() => new DLAudioDownloader(info).DownloadFileTaskAsync(0, info.url, "nosuchformat", path, false));
+                Assert.False(File.Exists(path));
+            }
+        }
+
+        [Fact]
         public void AudioIsAnalysedThroughTheDownloaderProgramDownloadedAndRemuxed()
         {
             using (var server = new LocalMediaServer())
