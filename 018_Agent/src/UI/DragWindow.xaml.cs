@@ -63,7 +63,7 @@ namespace Agent.UI
 
 		internal static void cancelDrag()
 		{
-			Instance?.finalizeDrag(false);
+			Instance?.finalizeDrag(true);
 		}
 
 		private void performDrag()
