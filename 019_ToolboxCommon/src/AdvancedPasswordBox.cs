@@ -10,7 +10,7 @@ namespace ToolboxCommon
     /// </summary>
     public class AdvancedPasswordBox : UserControl
     {
-        public static readonly DependencyProperty IsErrorMarkVisibleProp = DependencyProperty.Register("IsErrorMarkVisible", typeof(bool), typeof(AdvancedPasswordBox));
+        public static readonly DependencyProperty IsErrorMarkVisibleProp = DependencyProperty.Register("IsErrorMarkVisible", typeof(bool), typeof(AdvancedPasswordBox), new PropertyMetadata(false, onIsErrorMarkVisibleChanged));
 
         public event Action PasswordChanged;
         public readonly PasswordBox txtPasswordbox = new PasswordBox();
@@ -48,7 +48,13 @@ namespace ToolboxCommon
         private void showErrorMark(bool show)
         {
             _errorBorder.BorderThickness = new Thickness(show ? 2 : 0);
-            SetValue(IsErrorMarkVisibleProp, show);
+            if (IsErrorMarkVisible != show)
+                SetValue(IsErrorMarkVisibleProp, show);
+        }
+
+        private static void onIsErrorMarkVisibleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((AdvancedPasswordBox)d).showErrorMark((bool)e.NewValue);
         }
     }
 }
