@@ -99,7 +99,10 @@ namespace FindDuplicates
 
 		protected List<TextBlock> getTextBlocks()
 		{
-			return new List<TextBlock>(findControls(this.Content as DependencyObject));
+			var content = this.Content as DependencyObject;
+			if (content == null)
+				return new List<TextBlock>();
+			return new List<TextBlock>(findControls(content));
 		}
 	}
 }
