@@ -266,8 +266,8 @@ namespace ToolboxCommon
         }
 
         /// <summary>
-        /// Loops until a new GUID-named folder under the system temp path exists. It never returns
-        /// if creation keeps failing.
+        /// Loops until a new GUID-named folder under the system temp path exists. A failed creation
+        /// other than a name collision is passed to the caller.
         /// </summary>
         string getTempDir()
         {
@@ -288,6 +288,8 @@ namespace ToolboxCommon
                 }
                 catch
                 {
+                    if (!Directory.Exists(dirPath) && !File.Exists(dirPath))
+                        throw;
                 }
 
                 if (Directory.Exists(dirPath))
