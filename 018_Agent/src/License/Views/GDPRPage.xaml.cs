@@ -118,7 +118,7 @@ namespace Agent.License.Views
                 }
             }
 
-            NameValueCollection queryStrings = HttpUtility.ParseQueryString(lower);
+            NameValueCollection queryStrings = HttpUtility.ParseQueryString(lower.Substring(lower.IndexOf('?') + 1));
             if (queryStrings["button"] != null)
             {
                 prepareRequestTimer();
