@@ -165,6 +165,14 @@ namespace Toolbox.Tests
             Assert.Null(choose(new Version(1, 5, 0, 0)));
         }
 
+        // Without the theme key, as on Windows before 10, the system theme counts as dark.
+        [Fact]
+        public void SystemThemeWithoutItsRegistryKeyIsDark()
+        {
+            Assert.Null(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize"));
+            Assert.False(DetectSystemTheme.IsLightTheme);
+        }
+
         // ToolPreferences is a WPF object: its savers and converters are the rules save and load run through.
         [Fact]
         public void BytePreferencesAreSavedAndReadBack()
