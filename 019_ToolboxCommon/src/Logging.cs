@@ -82,12 +82,12 @@ namespace ToolboxCommon
                 {
                     try
                     {
-                        // An abandoned mutex still grants ownership, so the loop exits on the next
-                        // wait.
+                        // An abandoned mutex still grants ownership, so the loop exits without
+                        // a second wait.
                         mutex.WaitOne();
                         break;
                     }
-                    catch (System.Threading.AbandonedMutexException) { continue; }
+                    catch (System.Threading.AbandonedMutexException) { break; }
                 }
                 
                 // Archiving is checked inside the mutex so no other process appends while the file
@@ -150,7 +150,7 @@ namespace ToolboxCommon
                     }
                     catch ( System.Threading.AbandonedMutexException )
                     {
-                        continue;
+                        break;
                     }
                 }
 
