@@ -173,6 +173,61 @@ namespace Toolbox.Tests
             Assert.False(DetectSystemTheme.IsLightTheme);
         }
 
+        // A thread that dies holding a mutex abandons it: one safeLock and one safeRelease must free it again.
+        [Fact]
+        public void AbandonedMutexIsFreedByOneRelease()
+        {
+            using (var mutex = new Mutex())
+            {
+                var owner = new Thread(() => mutex.WaitOne());
+                owner.Start();
+                owner.Join();
+                Assert.True(mutex.safeLock());
+                Assert.True(mutex.safeRelease());
+                bool free = false;
+                var other = new Thread(() => { free = mutex.WaitOne(0); if (free) mutex.ReleaseMutex(); });
+                other.Start();
+                other.Join();
+                Assert.True(free);
+            }
+        }
+
+        // The log mutex is shared by all tools: logging after an abandon and a failed log copy must leave it free.
+        [Fact]
+        public void LogMutexIsFreeAfterAbandonAndFailedCopy()
+        {
+            Action<ThreadStart> onThread = f => { var t = new Thread(f); t.Start(); t.Join(); };
+            Func<bool> leftOwned = () =>
+            {
+                using (var m = new Mutex(false, "Elratix-Toolbox-Log-Mutex"))
+                {
+                    bool abandoned = false;
+                    try { Assert.True(m.WaitOne(10000)); }
+                    catch (AbandonedMutexException) { abandoned = true; }
+                    m.ReleaseMutex();
+                    return abandoned;
+                }
+            };
+            onThread(() => new Mutex(false, "Elratix-Toolbox-Log-Mutex").WaitOne());
+            onThread(() => Logging.PTLog("after an abandoned log mutex"));
+            Assert.False(leftOwned());
+
+            var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                Assert.NotEmpty(Logging.PTLogFilesCopy(dir));
+                Exception copyError = null;
+                onThread(() => { try { Logging.PTLogFilesCopy(dir); } catch (IOException e) { copyError = e; } });
+                Assert.NotNull(copyError);
+                Assert.False(leftOwned());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         // ToolPreferences is a WPF object: its savers and converters are the rules save and load run through.
         [Fact]
         public void BytePreferencesAreSavedAndReadBack()
