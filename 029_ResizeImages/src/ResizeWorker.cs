@@ -115,6 +115,7 @@ namespace ResizeImages
                 // completion callback.
                 if (OnConversionCancelled != null)
                     OnConversionCancelled();
+                Thread.ResetAbort();
             }
 
             if (callBack != null)
