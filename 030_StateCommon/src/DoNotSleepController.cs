@@ -49,7 +49,8 @@ namespace StateCommon {
             // again.
             SetThreadExecutionState(DoNotSleepController.ES_CONTINUOUS);
             SwitchOffTimerSchedule();
-            deleteTaskScheduleAtLogin();
+            if(scheduleAtLogin)
+                deleteTaskScheduleAtLogin();
         }
 
         public void deleteTaskScheduleAtLogin() {
