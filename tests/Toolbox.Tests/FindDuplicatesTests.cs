@@ -159,9 +159,12 @@ namespace Toolbox.Tests
             first.Error.AddRange(set.Files);
             var retry = new RemoveResults(set);
             retry.Removed.Add(set.Files[1]);
+            retry.RemovedByTool.Add(set.Files[1]);
             first.combine(retry);
             Assert.Empty(first.Error);
             Assert.Equal(new[] { set.Files[1] }, first.Removed);
+            // A file moved to the Recycle Bin on the retry can be restored too.
+            Assert.Equal(new[] { set.Files[1] }, first.RemovedByTool);
         }
 
         [Fact]

@@ -90,6 +90,19 @@ namespace Toolbox.Tests
             Assert.Equal(12.5, convert(10, "/currency/eur", "/currency/usd"), 9);
             Assert.Equal(3.125, convert(10, "/currency/xts", "/currency/usd"), 9);
             Assert.True(Units.getUnit("/currency/xts").IsCurrency);
+
+            // Under a Turkish culture "I" lowercases to a dotless i; the ID is still "/currency/idr".
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                Units.processCurrency(new Dictionary<string, string> { { "IDR", "2" } });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal(20, convert(10, "/currency/eur", "/currency/idr"), 9);
         }
     
         [Fact]
