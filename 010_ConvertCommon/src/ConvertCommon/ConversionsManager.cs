@@ -94,8 +94,8 @@ namespace ConvertCommon
             foreach(var grabber in _grabbers)
             {
                 var state = grabber._state;
-                // Only states whose numeric value lies from 1 to 3 count as active.
-                if((int)state > 0 && (int)state < 4)
+                // Only Analyzing, Parsed and Converting count as active.
+                if(state > ConvertEngine.ConversionState.NotStarted && state < ConvertEngine.ConversionState.Corrupted)
                 {
                     return true;
                 }

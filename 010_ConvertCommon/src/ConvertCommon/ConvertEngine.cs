@@ -747,12 +747,12 @@ namespace ConvertCommon
 
                     case StreamType.StreamTypeAudio:
                         {
-                            // These container numbers take only one audio stream. Extra audio
+                            // These containers take only one audio stream. Extra audio
                             // streams are skipped by `continue`, which also skips their -map, so
                             // they are left out of the output. More than two channels are
                             // downmixed to stereo.
-                            if (container == 3 || container == 1001 || container == 1002
-                                || container == 1003 || container == 1006 || container == 1008)
+                            if (container == (int)VideoOutputContainer.FLV || container == (int)AudioOutputContainer.AC3 || container == (int)AudioOutputContainer.AIFF
+                                || container == (int)AudioOutputContainer.FLAC || container == (int)AudioOutputContainer.MP3 || container == (int)AudioOutputContainer.WAV)
                             {
                                 if (anum >= 1)
                                 {
@@ -765,10 +765,10 @@ namespace ConvertCommon
                                 }
                             }
 
-                            // Container 3 only gets the sample rates 11025, 22050 or 44100. The
+                            // FLV only gets the sample rates 11025, 22050 or 44100. The
                             // source rate is rounded up to the next of these, and anything above
                             // 22050 becomes 44100.
-                            if (container == 3)
+                            if (container == (int)VideoOutputContainer.FLV)
                             {
                                 if (s.sample_rate <= 11025)
                                 {
@@ -783,7 +783,7 @@ namespace ConvertCommon
                                     args.Add("-ar 44100");
                                 }
                             }
-                            if (container == 3 || container == 4 || container == 1009)
+                            if (container == (int)VideoOutputContainer.FLV || container == (int)VideoOutputContainer.WMV || container == (int)AudioOutputContainer.WMA)
                             {
                                 if (s.achannels > 2)
                                 {
@@ -791,10 +791,10 @@ namespace ConvertCommon
                                 }
                             }
 
-                            // Container 1005 cuts the output to 29.99 s of mono audio. The stored
+                            // M4R cuts the output to 29.99 s of mono audio. The stored
                             // duration is overwritten as well, so time-based progress is measured
                             // against the clipped length and not the source.
-                            if (container == 1005)
+                            if (container == (int)AudioOutputContainer.M4R)
                             {
                                 _inputParams.duration = 29.99;
                                 args.Add("-f mp4 -t 29.99 -ac 1");
@@ -810,11 +810,11 @@ namespace ConvertCommon
                             {
                                 args.Add(string.Format("-c:a:{0}", anum));
                                 args.Add(codec);
-                                // Container 1006 uses a VBR quality level picked from the overall
+                                // MP3 uses a VBR quality level picked from the overall
                                 // source bitrate. Every other re-encode uses a fixed 192k. Sample
                                 // rates that are not 44100 or 48000 get resampled: anything below
                                 // 44100 goes to 44100, anything above it goes to 48000.
-                                if (container == 1006)
+                                if (container == (int)AudioOutputContainer.MP3)
                                 {
                                     if (_inputParams.bit_rate <= 129000)
                                     {

@@ -13,6 +13,6 @@ namespace ConvertCommon
         /// Video containers use codes 0-5 and audio formats 1000 and up, so a code's range tells
         /// the two apart.
         /// </summary>
-        public static IReadOnlyDictionary<string, int> ext = new Dictionary<string, int>() { { ".mp4", 0 }, { ".avi", 1 }, { ".mov", 2 }, { ".flv", 3 }, { ".wmv", 4 }, { ".mkv", 5 }, { ".aac", 1000 }, { ".ac3", 1001 }, { ".aiff", 1002 }, { ".flac", 1003 }, { ".m4a", 1004}, { ".mp3", 1006 }, { ".ogg", 1007 }, { ".wma", 1009 }, { ".wav", 1008 }, {".m4r", 1005} };
+        public static IReadOnlyDictionary<string, int> ext = new Dictionary<string, int>() { { ".mp4", (int)VideoOutputContainer.MP4 }, { ".avi", (int)VideoOutputContainer.AVI }, { ".mov", (int)VideoOutputContainer.MOV }, { ".flv", (int)VideoOutputContainer.FLV }, { ".wmv", (int)VideoOutputContainer.WMV }, { ".mkv", (int)VideoOutputContainer.MKV }, { ".aac", (int)AudioOutputContainer.AAC }, { ".ac3", (int)AudioOutputContainer.AC3 }, { ".aiff", (int)AudioOutputContainer.AIFF }, { ".flac", (int)AudioOutputContainer.FLAC }, { ".m4a", (int)AudioOutputContainer.M4A}, { ".mp3", (int)AudioOutputContainer.MP3 }, { ".ogg", (int)AudioOutputContainer.OGG }, { ".wma", (int)AudioOutputContainer.WMA }, { ".wav", (int)AudioOutputContainer.WAV }, {".m4r", (int)AudioOutputContainer.M4R} };
     }
 }
