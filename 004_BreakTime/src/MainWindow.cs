@@ -52,7 +52,7 @@ namespace BreakTime
 
             // The main panel's maximum width is the larger of 300 and the preferences width, so it
             // is never narrower than the preferences panel.
-            panels.setPanelMaxWidth(_mainPanel, Math.Max(300, PREFS_PANEL_MAXWIDTH));
+            panels.setPanelMaxWidth(_mainPanel, Math.Max(MainPanel.DEFINED_MAXWIDTH, PREFS_PANEL_MAXWIDTH));
             _prefPanel.OnWorkScheduleSettingChanged += onWorkScheduleSettingChanged;
             panels.add(BREAK_PANEL, _mainPanel, CommonResources["MainBreakImg"], CommonResources["MainBreakImgPressed"], BreakTime.Properties.Strings.tabBreakTime);
             panels.add(PanelTypes.About, new AboutPanel(), null);
