@@ -42,7 +42,7 @@ namespace BreakTime.UserControls
             this.monitorHeight = monitorHeight;
             // A nonzero test break duration overrides the configured break length for the first
             // countdown shown.
-            UpdateCountdown(App.Prefs.TestBreakDuration == 0 ? (int)App.Prefs.BreakDuration : (int)App.Prefs.TestBreakDuration);
+            UpdateCountdown(App.Prefs.TestBreakDuration == 0 ? (int)App.Prefs.BreakDuration : App.Prefs.TestBreakDuration);
             Loaded += BreakFullScreenWindow_Loaded;
         }
 

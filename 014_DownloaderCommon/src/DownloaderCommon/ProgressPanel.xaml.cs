@@ -285,7 +285,7 @@ namespace DownloaderCommon
             // Inserted at index 0 so the newest finished download is shown first.
             spPastDownloads.Children.Insert(0, sdi);
             pastDownloadsHeader.Visibility = Visibility.Visible;
-            sdi.MenuRemoveFromlist.Header = (string)ToolboxCommon.Properties.Strings.removeFromList;
+            sdi.MenuRemoveFromlist.Header = ToolboxCommon.Properties.Strings.removeFromList;
         }
 
         public void removeFromCurrentDownloads(SingleDownloadItem sdi)
