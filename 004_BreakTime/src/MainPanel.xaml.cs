@@ -63,7 +63,7 @@ namespace BreakTime {
             _stoppedView.updateLastBreakInfo();
             // The next break is set only when no work time has passed yet, so a refresh does not
             // reset a countdown already running.
-            if (Scheduler.ElapsedTime <= 0) {
+            if (Scheduler.SecondsUntilEndWork <= 0) {
                 updateNextBreakTimeInPanel ();            
             }
         }
@@ -109,8 +109,8 @@ namespace BreakTime {
         public void startTracking() {
             App.Prefs.IsTracking = true;
             CEP.log(CEP.ACTION_START, new CEPDictionary() {
-                { "WorkDuration", BreakTimePrefs.ExtractNumberFromWorkDurationString() },
-                { "BreakDuration", BreakTimePrefs.ExtractNumberFromBreakDurationString() },
+                { "WorkDuration", BreakTimePrefs.EffectiveWorkDuration() },
+                { "BreakDuration", BreakTimePrefs.EffectiveBreakDuration() },
             });
 
             if (StartStopClicked != null)

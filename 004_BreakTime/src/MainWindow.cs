@@ -37,7 +37,7 @@ namespace BreakTime
         /// A negative elapsed time from the scheduler also counts as an active countdown, so the
         /// work timer is not restarted in the middle of one.
         /// </summary>
-        private bool IsCurrentlyCountingDown => Scheduler.ElapsedTime < 0 || _mainPanel.IsCountingDown;
+        private bool IsCurrentlyCountingDown => Scheduler.SecondsUntilEndWork < 0 || _mainPanel.IsCountingDown;
         internal MainPanel MainPanel => _mainPanel;
         #endregion
         #region Overrides

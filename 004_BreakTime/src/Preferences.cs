@@ -171,17 +171,16 @@ namespace BreakTime
         }
 
         /// <summary>
-        /// Despite the name, no string is parsed: the test value wins when nonzero, else the enum's
-        /// numeric value.
+        /// The test value wins when nonzero, else the enum's numeric value.
         /// </summary>
-        public static int ExtractNumberFromBreakDurationString()
+        public static int EffectiveBreakDuration()
         {
             if (App.Prefs.TestBreakDuration != 0)
                 return App.Prefs.TestBreakDuration;
             return (int)App.Prefs.BreakDuration;
         }
 
-        public static int ExtractNumberFromWorkDurationString()
+        public static int EffectiveWorkDuration()
         {
             if (App.Prefs.TestWorkDuration != 0)
                 return App.Prefs.TestWorkDuration;

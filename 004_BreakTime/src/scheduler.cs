@@ -34,10 +34,9 @@ namespace BreakTime
         public static bool IsOutsideSchedule   => IsOutsideOfSchedule(DateTime.Now);
         public static DateTime NextTrackingDate => GetNextTrackingDate().GetValueOrDefault();
         /// <summary>
-        /// Despite the name, this is seconds remaining until EndWorkTime; it goes negative once the
-        /// period is over.
+        /// Seconds remaining until EndWorkTime; it goes negative once the period is over.
         /// </summary>
-        public static int ElapsedTime =>(int)(EndWorkTime- DateTime.UtcNow).TotalSeconds;
+        public static int SecondsUntilEndWork =>(int)(EndWorkTime- DateTime.UtcNow).TotalSeconds;
 
         static Scheduler()
         {
@@ -130,7 +129,7 @@ namespace BreakTime
         {
             int testDuration = App.Prefs.TestBreakDuration==0 ? (int)App.Prefs.BreakDuration : App.Prefs.TestBreakDuration;
 
-            OnTimerTicked?.Invoke(ElapsedTime);
+            OnTimerTicked?.Invoke(SecondsUntilEndWork);
 
             // Idle handling runs before the end-of-period check so a break taken by idling ends
             // tracking silently instead of raising a due break.
