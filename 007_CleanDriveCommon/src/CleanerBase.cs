@@ -328,10 +328,10 @@ namespace CleanDriveCommon
             {
                 // A null root empties the bins of all drives. SHERB_ALL suppresses confirmation,
                 // progress UI and sound, since this runs on a background thread.
-                int anInt = SHEmptyRecycleBin(IntPtr.Zero, null, SHERB.SHERB_ALL);
+                int hresult = SHEmptyRecycleBin(IntPtr.Zero, null, SHERB.SHERB_ALL);
 
-                if (anInt != 0)
-                    Logging.PTLog("Empty RecycleBin failure: {0}", Marshal.GetExceptionForHR(anInt));
+                if (hresult != 0)
+                    Logging.PTLog("Empty RecycleBin failure: {0}", Marshal.GetExceptionForHR(hresult));
                 // The bin is queried again after emptying: freed = old size - new size.
                 var oldSize = Size;
                 Size = 0;
