@@ -1081,10 +1081,10 @@ namespace ConvertCommon
                 if (index != -1)
                 {
 
-                    int index2 = e.Data.IndexOf("fps");
-                    if (index2 != -1)
+                    int fpsIndex = e.Data.IndexOf("fps");
+                    if (fpsIndex != -1)
                     {
-                        string substr = e.Data.Substring(index, index2 - index);
+                        string substr = e.Data.Substring(index, fpsIndex - index);
                         string[] bits = substr.Split('=');
                         substr = bits[1].Trim();
 
@@ -1117,16 +1117,16 @@ namespace ConvertCommon
                     // time=HH:MM:SS.xx instead. The part before the first dot after it is read as
                     // hours, minutes and seconds. For 00:01:30 of a 180 s input, progress is 50 %
                     // and Size is half of TotalSize.
-                    var index3 = e.Data.IndexOf("time=");
-                    if (index3 != -1)
+                    var timeIndex = e.Data.IndexOf("time=");
+                    if (timeIndex != -1)
                     {
                         try
                         {
                             var culture = CultureInfo.InvariantCulture;
-                            var idx2 = e.Data.IndexOf(".", index3);
-                            index3 += "time=".Length;
+                            var dotIndex = e.Data.IndexOf(".", timeIndex);
+                            timeIndex += "time=".Length;
 
-                            var substr = e.Data.Substring(index3, idx2 - index3);
+                            var substr = e.Data.Substring(timeIndex, dotIndex - timeIndex);
 
                             if (!string.IsNullOrEmpty(substr))
                             {
@@ -1136,9 +1136,9 @@ namespace ConvertCommon
                                 {
                                     for (int h = 0; h < 3; h++)
                                     {
-                                        Int32 n3 = 0;
-                                        Int32.TryParse(bits[h], out n3);
-                                        outDuration = outDuration * 60 + n3;
+                                        Int32 timePart = 0;
+                                        Int32.TryParse(bits[h], out timePart);
+                                        outDuration = outDuration * 60 + timePart;
                                     }
                                 }
 
