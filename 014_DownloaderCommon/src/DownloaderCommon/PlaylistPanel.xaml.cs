@@ -29,7 +29,7 @@ namespace DownloaderCommon
             if (_inCheckChange) return;
 
             int res = 0, cnt = 0;
-            bool unchecked1 = false;
+            bool anyUnchecked = false;
             if (null != _videosPanel && _videosPanel.Children.Count > 0)
             {
                 var isVideo = (_videosPanel.Children[0] as PlaylistItem).grabber.IsVideo;
@@ -39,13 +39,13 @@ namespace DownloaderCommon
                     if (item.IsInvalid) continue;
                     cnt++;
                     if (item.IsChecked) res++;
-                    unchecked1 |= !item.IsChecked;
+                    anyUnchecked |= !item.IsChecked;
                 }
                 // The header box is three-state: null when some valid items are ticked and some
                 // are not, true when all are, false when none are. Invalid items are left out of
                 // both counts.
                 if(res > 0) { 
-                    if(unchecked1) _wholeList.IsChecked = null;
+                    if(anyUnchecked) _wholeList.IsChecked = null;
                     else _wholeList.IsChecked = true;
                     // The button is only enabled here, never disabled; turning it off when nothing
                     // is ticked is left to wholeListCheckedChanged, which runs when the header
