@@ -609,13 +609,13 @@ namespace ConvertAudio
         {
             if (menuItem.CommandParameter is SingleConvertProgressItem)
             {
-                var cus = (SingleConvertProgressItem)menuItem.CommandParameter;
-                RemoveConversion(cus);
+                var singleItem = (SingleConvertProgressItem)menuItem.CommandParameter;
+                RemoveConversion(singleItem);
             }
             else
             {
-                var cumf = (MultiConvertProgressItem)menuItem.CommandParameter;
-                RemoveConversion(cumf);
+                var multiItem = (MultiConvertProgressItem)menuItem.CommandParameter;
+                RemoveConversion(multiItem);
             }
         }
         
@@ -623,13 +623,13 @@ namespace ConvertAudio
         {
             if (closeDlBtn.CommandParameter is SingleConvertProgressItem)
             {
-                var cus = (SingleConvertProgressItem)closeDlBtn.CommandParameter;
-                RemoveConversion(cus);
+                var singleItem = (SingleConvertProgressItem)closeDlBtn.CommandParameter;
+                RemoveConversion(singleItem);
             }
             else
             {
-                var cumf = (MultiConvertProgressItem)closeDlBtn.CommandParameter;
-                RemoveConversion(cumf);
+                var multiItem = (MultiConvertProgressItem)closeDlBtn.CommandParameter;
+                RemoveConversion(multiItem);
             }
         }
 
