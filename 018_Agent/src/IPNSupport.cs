@@ -108,12 +108,12 @@ namespace Agent
 
           if (packet.NeedRecheck != default(DateTime))
           {
-            DateTime menDate = packet.NeedRecheck.ToLocalTime();
+            DateTime recheckDate = packet.NeedRecheck.ToLocalTime();
             // A server-requested recheck date applies only if it comes before the randomized date
             // and is still in the future.
-            if (menDate < Prefs.NextIpnCheckDate && menDate > DateTime.Now)
+            if (recheckDate < Prefs.NextIpnCheckDate && recheckDate > DateTime.Now)
             {
-              setNextCheckInterval(menDate);
+              setNextCheckInterval(recheckDate);
             }
           }
         }

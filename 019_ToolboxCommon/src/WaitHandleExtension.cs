@@ -23,7 +23,7 @@ namespace ToolboxCommon {
         public static bool safeRelease(this WaitHandle handle) {
             try {
                 (handle as Mutex).ifNotNull(mutexSelf => mutexSelf.ReleaseMutex());
-                (handle as Semaphore).ifNotNull(semDelf => semDelf.Release());
+                (handle as Semaphore).ifNotNull(semSelf => semSelf.Release());
                 return true;
             }
             catch (Exception e) {

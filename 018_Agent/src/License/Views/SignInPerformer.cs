@@ -473,9 +473,9 @@ namespace Agent.License.Views
 						//-------------------
 
 						string localUrl = string.Format(APPLE_REDIRECT_URL, LicenseManager.License.GetWebDomain());
-						string csharecHttpResponse = string.Format("HTTP/1.1 302 Found\nLocation: {0}\n", localUrl);
+						string redirectResponse = string.Format("HTTP/1.1 302 Found\nLocation: {0}\n", localUrl);
 
-						bytes = Encoding.UTF8.GetBytes(csharecHttpResponse);
+						bytes = Encoding.UTF8.GetBytes(redirectResponse);
 						stream.Write(bytes, 0, bytes.Length);
 						stream.Flush();
 
@@ -789,8 +789,8 @@ namespace Agent.License.Views
 						string request = System.Text.Encoding.UTF8.GetString(buffer, 0, len);
 
 						string localUrl = string.Format(GOOGLE_REDIRECT_URL, LicenseManager.License.GetWebDomain());
-						string chareareHttpRequest = string.Format("HTTP/1.1 302 Found\nLocation: {0}\n", localUrl);
-						buffer = Encoding.UTF8.GetBytes(chareareHttpRequest);
+						string redirectResponse = string.Format("HTTP/1.1 302 Found\nLocation: {0}\n", localUrl);
+						buffer = Encoding.UTF8.GetBytes(redirectResponse);
 						stream.Write(buffer, 0, buffer.Length);
 						stream.Flush();
 
