@@ -187,9 +187,9 @@ namespace UnitConverter.Controls
     internal double getControlsWidth()
     {
       double in_value_w = _inputValue.Margin.Left + _inputValue.Margin.Right + _inputValue.ActualWidth;
-      double ves_value_w = _resultValue.Margin.Left + _resultValue.Margin.Right + _resultValue.ActualWidth;
+      double res_value_w = _resultValue.Margin.Left + _resultValue.Margin.Right + _resultValue.ActualWidth;
 
-      return in_value_w + _eqBlock.ActualWidth + ves_value_w;
+      return in_value_w + _eqBlock.ActualWidth + res_value_w;
     }
 
     #region edits panel stuff
