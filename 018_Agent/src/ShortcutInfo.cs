@@ -44,15 +44,15 @@ namespace Agent
                         // removes them from the prefs.
                         if (shortcut.tool != null)
                         {
-                            object obj2 = d["K"];
+                            object keyValue = d["K"];
                             // An entry without an integer key is skipped. A missing or non-integer
                             // modifier leaves the modifier at its default.
-                            if (obj2 is int)
+                            if (keyValue is int)
                             {
-                                shortcut.key = (Key)Convert.ToInt32(obj2);
-                                object obj3 = d["M"];
-                                if (obj3 is int)
-                                    shortcut.modifier = (ModifierKeys)Convert.ToInt32(obj3);
+                                shortcut.key = (Key)Convert.ToInt32(keyValue);
+                                object modifierValue = d["M"];
+                                if (modifierValue is int)
+                                    shortcut.modifier = (ModifierKeys)Convert.ToInt32(modifierValue);
 
                                 _shortcuts.Add(shortcut);
                             }
