@@ -16,8 +16,7 @@ namespace ToolboxCommon {
             uint alpha = (uint)( color.A == 0 ? 255 : color.A );
             uint r = (uint)color.R * alpha / 255;
             uint g = (uint)color.G * alpha / 255;
-            uint gr = ( ( color.B * alpha / 255 ) << 16 ) | ( g << 8 ) | r;
-            return gr;
+            return ( ( color.B * alpha / 255 ) << 16 ) | ( g << 8 ) | r;
         }
 
         /// <summary>

@@ -157,8 +157,7 @@ namespace ToolboxCommon
 			{
 				if (value is DateTime)
 				{
-					DateTime dateTime = (DateTime)value;
-					return dateTime;
+					return (DateTime)value;
 				}
 
 				string dateTimeStr = value as string;

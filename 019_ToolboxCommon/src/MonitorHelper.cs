@@ -21,8 +21,7 @@ namespace ToolboxCommon
     {
         public static List<MonitorInfo> InitializeMonitorList()
         {
-            var list = RetrieveAndFillMonitorSerialIds();
-            return list;
+            return RetrieveAndFillMonitorSerialIds();
         }
 
         /// <summary>

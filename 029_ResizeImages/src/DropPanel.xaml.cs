@@ -1001,8 +1001,7 @@ namespace ResizeImages
             try
             {
                 var directory = new DirectoryInfo(ResizeEngine.GetConvertedImagesFolder());
-                var filepath = directory.EnumerateFiles().FirstOrDefault()?.FullName;
-                return filepath;
+                return directory.EnumerateFiles().FirstOrDefault()?.FullName;
             }
             catch(Exception x)
             {

@@ -128,8 +128,7 @@ namespace UnitConverter.Controls
             continue;   // single or multiple whitespace inside value
           }
         }
-        string vp = txt.Substring(0, i);
-        return vp;
+        return txt.Substring(0, i);
       }
       return txt;
     }

@@ -240,8 +240,7 @@ namespace Agent.License.Views
 		{
 					string result = streamReader.ReadToEnd();
 			var javaSerializer = new JavaScriptSerializer();
-			var obj = javaSerializer.Deserialize<IDictionary<string, object>>(result);
-			return obj;
+			return javaSerializer.Deserialize<IDictionary<string, object>>(result);
 		}
 	}
 			catch(WebException wex)
