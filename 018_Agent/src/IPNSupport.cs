@@ -169,7 +169,7 @@ namespace Agent
       }
 
       string notmanpath = NotificationDefines.getNotificationManagerPath();
-      string param = forced ? "--check-ipn-forced" : "--check-ipn";
+      string param = forced ? NotificationDefines.CmdLineArgs.CheckIPNForced : NotificationDefines.CmdLineArgs.CheckIPN;
       var p = Utils.executeProcess(notmanpath, param);
       Logging.LOGEXT($"Notification manager started: {p != null}, forced: {forced}");
     }

@@ -831,7 +831,7 @@ namespace SwitchResolution
 				string jsonString = serializer.Serialize(serializeObj);
 				var data64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonString));
 				notify.ButtonAction = new ExecuteAction(Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location), 
-					string.Format("{0} {1}", "--notification-revert", data64));
+					string.Format("{0} {1}", App.NotificationRevertArg, data64));
 			}
 			notify.show();
 			App.closeIfFinished();
