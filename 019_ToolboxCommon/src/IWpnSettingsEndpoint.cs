@@ -10,12 +10,12 @@ namespace ToolboxCommon
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IWpnSettingsEndpoint
     {
-        void QueryAppSetting([In, MarshalAs(UnmanagedType.LPWStr)] string p1, [In] int p2, out int p3);
+        void QueryAppSetting([In, MarshalAs(UnmanagedType.LPWStr)] string appId, [In] int setting, out int value);
 
-        void QueryGlobalSetting([In] int p1, out int p2, out int p3);
+        void QueryGlobalSetting([In] int setting, out int value, out int changedReason);
 
-        void ChangeAppSetting([In, MarshalAs(UnmanagedType.LPWStr)] string p1, [In] int p2, [In] int p3);
+        void ChangeAppSetting([In, MarshalAs(UnmanagedType.LPWStr)] string appId, [In] int setting, [In] int value);
 
-        void ChangeGlobalSetting([In] int p1, [In] int p2);
+        void ChangeGlobalSetting([In] int setting, [In] int value);
     }
 }

@@ -33,27 +33,27 @@ namespace StateCommon {
         InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IWpnSettingsEndpoint {
         void QueryAppSetting(
-            [In, MarshalAs(UnmanagedType.LPWStr)] String p1, // appId
-            [In] int p2,
-            out int p3);
+            [In, MarshalAs(UnmanagedType.LPWStr)] String appId,
+            [In] int setting,
+            out int value);
 
         /// <summary>
-        /// p1 is the setting index and p2 receives its value, which callers read as enabled when
-        /// nonzero. Callers ignore p3.
+        /// value receives the setting's value, which callers read as enabled when nonzero.
+        /// Callers ignore changedReason.
         /// </summary>
         void QueryGlobalSetting(
-            [In] int p1,
-            out int p2, out int p3);
+            [In] int setting,
+            out int value, out int changedReason);
 
         void ChangeAppSetting(
-            [In, MarshalAs(UnmanagedType.LPWStr)] String p1, // appId
-            [In] int p2, [In] int p3);
+            [In, MarshalAs(UnmanagedType.LPWStr)] String appId,
+            [In] int setting, [In] int value);
 
         /// <summary>
-        /// p2 is the new value; callers pass 1 to enable and 0 to disable.
+        /// Callers pass 1 as value to enable and 0 to disable.
         /// </summary>
         void ChangeGlobalSetting(
-            [In] int p1, [In] int p2);
+            [In] int setting, [In] int value);
     };
 
     // For Win10
@@ -85,20 +85,20 @@ namespace StateCommon {
         InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IWpnSettingsEndpoint10 {
         void QueryAppSetting(
-            [In, MarshalAs(UnmanagedType.LPWStr)] String p1, // appId
-            [In] int p2,
-            out int p3);
+            [In, MarshalAs(UnmanagedType.LPWStr)] String appId,
+            [In] int setting,
+            out int value);
 
         void QueryGlobalSetting(
-            [In] int p1,
-            out int p2, out int p3);
+            [In] int setting,
+            out int value, out int changedReason);
 
         void ChangeAppSetting(
-            [In, MarshalAs(UnmanagedType.LPWStr)] String p1, // appId
-            [In] int p2, [In] int p3);
+            [In, MarshalAs(UnmanagedType.LPWStr)] String appId,
+            [In] int setting, [In] int value);
 
         void ChangeGlobalSetting(
-            [In] int p1, [In] int p2);
+            [In] int setting, [In] int value);
     };
 
 }
