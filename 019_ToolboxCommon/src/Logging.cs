@@ -156,25 +156,24 @@ namespace ToolboxCommon
 
                 try
                 {
-                string logFile = PTLogFile;
-                if (System.IO.File.Exists(logFile))
-                {
-                    string name = Path.GetFileName(logFile);
-                    // File.Copy does not overwrite, so an existing file of the same name in pathTo
-                    // throws.
-                    System.IO.File.Copy(logFile, Path.Combine(pathTo, name));
-                    logsList.Add(name);
-                }
+                    string logFile = PTLogFile;
+                    if (System.IO.File.Exists(logFile))
+                    {
+                        string name = Path.GetFileName(logFile);
+                        // File.Copy does not overwrite, so an existing file of the same name in pathTo
+                        // throws.
+                        System.IO.File.Copy(logFile, Path.Combine(pathTo, name));
+                        logsList.Add(name);
+                    }
 
-                // The archive is copied under the same mutex so it cannot be replaced mid-copy.
-                logFile += ".gz";
-                if (System.IO.File.Exists(logFile))
-                {
-                    string name = Path.GetFileName(logFile);
-                    System.IO.File.Copy(logFile, Path.Combine(pathTo, name));
-                    logsList.Add(name);
-                }
-
+                    // The archive is copied under the same mutex so it cannot be replaced mid-copy.
+                    logFile += ".gz";
+                    if (System.IO.File.Exists(logFile))
+                    {
+                        string name = Path.GetFileName(logFile);
+                        System.IO.File.Copy(logFile, Path.Combine(pathTo, name));
+                        logsList.Add(name);
+                    }
                 }
                 finally
                 {

@@ -147,21 +147,20 @@ namespace ToolboxCommon {
                 catch (Exception e) {
                     Logging.PTLog("Failed to read command from second instance: {0}", e);
                 }
-                {
-                    try {
-                        // The pipe is disconnected and the wait re-armed before the command is
-                        // handled, so the next launch can connect.
-                        serverPipe.Disconnect();
-                        serverPipe.BeginWaitForConnection(waitConnectionLoop, serverPipe);
-                    }
-                    catch (Exception e) {
-                        Logging.PTLog("Failed to start wait for connection with second instance: {0}", e);
-                    }
 
-                    // The app callbacks run on the dispatcher thread, not on the pipe I/O thread.
-                    if (args != null)
-                        Utils.execInDispatcher(() => processSecondInstanceCommand(args));
+                try {
+                    // The pipe is disconnected and the wait re-armed before the command is
+                    // handled, so the next launch can connect.
+                    serverPipe.Disconnect();
+                    serverPipe.BeginWaitForConnection(waitConnectionLoop, serverPipe);
                 }
+                catch (Exception e) {
+                    Logging.PTLog("Failed to start wait for connection with second instance: {0}", e);
+                }
+
+                // The app callbacks run on the dispatcher thread, not on the pipe I/O thread.
+                if (args != null)
+                    Utils.execInDispatcher(() => processSecondInstanceCommand(args));
             }
             catch (ObjectDisposedException) {
                 // tool is closing, ignore
