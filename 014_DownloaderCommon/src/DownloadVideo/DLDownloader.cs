@@ -200,12 +200,8 @@ namespace DownloadVideo
             if (!double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out persantage))
                 return;
 
-            s = "";
             // The size sits at index 3, right after the percentage and the word "of".
-            if (splitted.Length == 4 && splitted[1] == "100%")
-                s = splitted[3];
-            else
-                s = splitted[3];
+            s = splitted[3];
             string numPart = "";
             // Takes the leading digits and dots, leaving the unit suffix in s; a "~" estimate
             // prefix leaves numPart empty and the line is skipped.
