@@ -178,6 +178,26 @@ namespace Toolbox.Tests
         }
 
         [Fact]
+        public async Task HttpDownloaderEndsWhenCancelledMidChunkAndFailsWhenItsFileCannotBeOpened()
+        {
+            using (var server = new LocalMediaServer())
+            {
+                var media = server.add("clip.m4a", SINE);
+                var url = server.url("clip.m4a");
+                var info = new MediaInfo { url = url, fullSize = media.Length };
+                new MediaGrabber(info, false, false);
+
+                var cancelled = new HttpDownloader(info, url, false, 8192);
+                cancelled.DownloadProgressChanged += (received, total) => cancelled.CompleteCancellation();
+                var task = cancelled.DownloadFileTaskAsync(0, url, null, Path.Combine(_dir, "clip.m4a"), false);
+                Assert.Same(task, await Task.WhenAny(task, Task.Delay(10000)));
+
+                await Assert.ThrowsAnyAsync<IOException>(() =>
+                    new HttpDownloader(info, url, false, 8192).DownloadFileTaskAsync(0, url, null, Path.Combine(_dir, "missing", "clip.m4a"), false));
+            }
+        }
+
+        [Fact]
         public async Task DownloaderProgramReportsTheFileSizeAndFailsWhenEveryRunFails()
         {
             using (var server = new LocalMediaServer())

@@ -99,7 +99,7 @@ namespace DownloadVideo
                     ct.ThrowIfCancellationRequested();
                     startDownload(currentPos, cancelToken);
                 }
-                catch (Exception ex)
+                catch (OperationCanceledException ex)
                 {
                     Logging.PTLogExt("Task has been cancelled - {0}", ex);
                 }
@@ -117,7 +117,8 @@ namespace DownloadVideo
         }
 
         /// <summary>
-        /// Blocks until _finished is signalled by the last chunk or an error, then closes the file.
+        /// Blocks until _finished is signalled by the last chunk or an error, or the download is
+        /// cancelled, then closes the file.
         /// </summary>
         public void startDownload(long currentPos, CancellationTokenSource cancelToken)
         {
@@ -139,7 +140,7 @@ namespace DownloadVideo
                 for (int s = 0; s < MAX_THREADS; ++s)
                 {
                     if (cancelToken.IsCancellationRequested)
-                        return;
+                        break;
 
                     var reader = createReader();
                     reader.start(_url, _maxPosition, chunkSize, cancelToken);
@@ -147,9 +148,13 @@ namespace DownloadVideo
                     _readers?.Add(reader);
                 }
             }
-            _finished.WaitOne();
-            MediaStream.Flush();
-            MediaStream.Close();
+            // A cancelled chunk raises no event, so the cancellation also ends the wait.
+            WaitHandle.WaitAny(new WaitHandle[] { _finished, cancelToken.Token.WaitHandle });
+            lock (_guard)
+            {
+                MediaStream.Flush();
+                MediaStream.Close();
+            }
             Logging.PTLogExt("Downloaded: {0}", _fullSize);
         }
 
@@ -265,12 +270,15 @@ namespace DownloadVideo
         /// </summary>
         internal override void CancelAsync()
         {
-            if (_readers == null)
-                return;
+            lock (_guard)
+            {
+                if (_readers == null)
+                    return;
 
-            var oldReaders = this._readers;
-            System.Threading.ThreadPool.QueueUserWorkItem((o) => { cancelReaders(oldReaders); });
-            this._readers = null;
+                var oldReaders = this._readers;
+                System.Threading.ThreadPool.QueueUserWorkItem((o) => { cancelReaders(oldReaders); });
+                this._readers = null;
+            }
         }
 
         public void cancelReaders(List<ChunkReader> readers)
