@@ -30,6 +30,11 @@ namespace DownloadVideo
             if (load == true)
             {
                 pastDownloadsHeader.Visibility = Visibility.Visible;
+                // Saved downloads are oldest first; each goes on top, as AddCompletedDownload does.
+                foreach (DownloadFile dlFile in App.Prefs.PastDownloads)
+                {
+                    spPastDownloads.Children.Insert(0, new SingleDownloadItem(dlFile) { Height = 60 });
+                }
             }
 
             // The handler is attached after InitializeComponent so the taskbar update can be
