@@ -106,6 +106,7 @@ namespace FindDuplicates
             {
                 recycler = getShell();
                 var recycleItems = new List<dynamic>();
+                var matchedPaths = new HashSet<string>();
                 dynamic items = recycler.Items();
 
                 // Loop through entire collection of files in the Recycle Bin
@@ -120,7 +121,9 @@ namespace FindDuplicates
                     {
                         // Retrieve full path of file (original path + name, including extension)
                         string fullFilePath = RetrievePathOfRecycleItem(recycler, recycleItem);
-                        if (files.Exists(x=> x.Equals(fullFilePath, StringComparison.CurrentCultureIgnoreCase)))
+                        // Only the first deleted copy of a path is taken, so each requested path
+                        // counts once toward the stop.
+                        if (files.Exists(x=> x.Equals(fullFilePath, StringComparison.CurrentCultureIgnoreCase)) && matchedPaths.Add(fullFilePath))
                         {
                             try
                             {
