@@ -63,11 +63,12 @@ namespace NetworkUsage
             // Seeds the interval base so the first Tick measures from start, not from
             // DateTime.MinValue.
             _prevMeasurement = DateTime.Now;
-            ThreadPool.QueueUserWorkItem((o) => { updateLoop(); });
+            // The timer is set before the worker starts, which ends its loop once IsRunning is false.
             _workingTimer = new Timer(o => sendCommand(Commands.Tick)
                                      , null
                                      , 0
                                      , MEASURE_INTERVAL_MS);
+            ThreadPool.QueueUserWorkItem((o) => { updateLoop(); });
         }
         private static void updateLoop()
         {
