@@ -27,6 +27,11 @@ namespace RecognizeText
         public string LanguagePath =>  UseHighQuality ? HighQLanguagePath : LowQLanguagePath;
 
         private const string LANG_FILES_EXT = ".traineddata";
+        /// <summary>
+        /// A pack is written under this suffix and takes its own name only when complete, so a
+        /// download cut short is never taken for a pack.
+        /// </summary>
+        private const string PART_FILES_EXT = ".part";
         private const string ENG_LANG = "eng";
 
         private static readonly Dictionary<RecognizeLanguage, string> codeToLngNames = new Dictionary<RecognizeLanguage, string>()
@@ -91,7 +96,7 @@ namespace RecognizeText
                     string filename = GetLanguageText(LanguageChosen) + LANG_FILES_EXT;
                     wc.DownloadProgressChanged += wc_DownloadProgressChanged;
                     wc.DownloadFileCompleted += Wc_DownloadFileCompleted;
-                    wc.DownloadFileAsync(new Uri(TesseractURL + filename), Path.Combine(LanguagePath, filename));
+                    wc.DownloadFileAsync(new Uri(TesseractURL + filename), Path.Combine(LanguagePath, filename + PART_FILES_EXT));
                 }
             });
         }
@@ -102,10 +107,11 @@ namespace RecognizeText
             // boxes and touch windows.
             Utils.execInDispatcher(() =>
             {
+                string pack = Path.Combine(LanguagePath, GetLanguageText(LanguageChosen) + LANG_FILES_EXT);
                 // A cancelled download leaves a part of the file, which goes.
                 if (e.Cancelled)
                 {
-                    File.Delete(Path.Combine(LanguagePath, GetLanguageText(LanguageChosen) + LANG_FILES_EXT));
+                    File.Delete(pack + PART_FILES_EXT);
                     return;
                 }
                 if (e.Error is object)
@@ -113,6 +119,9 @@ namespace RecognizeText
                     OnLanguageTrainDataFailed?.Invoke(Recognizer.LocalizedLanguage, e.Error);
                     return;
                 }
+                // An empty file left at the pack's name counts as missing and is replaced.
+                File.Delete(pack);
+                File.Move(pack + PART_FILES_EXT, pack);
                 OnLanguageTrainDataDownloaded?.Invoke();
             });
         }

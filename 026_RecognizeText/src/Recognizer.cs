@@ -91,24 +91,24 @@ namespace RecognizeText
 
             // The engine loads the language file from LanguagePath, so that file must exist before
             // this point.
-            using (TesseractEngine tesseractEngine = new TesseractEngine(LanguageDownloader.LanguagePath, LanguageDownloader.GetLanguageText(LanguageDownloader.LanguageChosen), EngineMode.Default))
+            try
             {
-                try
+                using (TesseractEngine tesseractEngine = new TesseractEngine(LanguageDownloader.LanguagePath, LanguageDownloader.GetLanguageText(LanguageDownloader.LanguageChosen), EngineMode.Default))
                 {
                     using (Pix img = PixConverter.ToPix(imgsource))
                     {
                         using (Tesseract.Page page = tesseractEngine.Process(img, pageSegMode))
                         {
-                            // recognized stays null if Tesseract throws; listeners get null and
-                            // treat it as "not converted".
+                            // recognized stays null if Tesseract throws, also when the language
+                            // file does not load; listeners get null and treat it as "not converted".
                             recognized += page.GetText();
                         }
                     }
                 }
-                catch(Exception e)
-                {
-                    Logging.PTLogExt("Tesseract failed to convert image to text - {0}", e.Message);
-                }
+            }
+            catch(Exception e)
+            {
+                Logging.PTLogExt("Tesseract failed to convert image to text - {0}", e.Message);
             }
             OnTextExtracted?.Invoke(recognized);
         }

@@ -59,14 +59,38 @@ namespace Toolbox.Tests
         [Fact]
         public void CancelledDownload_DeletesThePackItWrote()
         {
-            File.WriteAllBytes(_pack, new byte[] { 1 });
+            File.WriteAllBytes(_pack + ".part", new byte[] { 1 });
             var dl = new LanguageDownloader(RecognizeLanguage.KoreanVert, false);
             var done = false;
             dl.OnLanguageTrainDataDownloaded += () => done = true;
             typeof(LanguageDownloader).GetMethod("Wc_DownloadFileCompleted", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(dl, new object[] { null, new AsyncCompletedEventArgs(null, true, null) });
-            Assert.False(File.Exists(_pack));
+            Assert.False(File.Exists(_pack + ".part"));
+            Assert.False(dl.DoesLanguagedTrainedDataExist(RecognizeLanguage.KoreanVert));
             Assert.False(done);
+        }
+
+        [Fact]
+        public void FinishedDownload_TakesThePackName_AndAPackThatDoesNotLoadGivesNoText()
+        {
+            File.WriteAllBytes(_pack, new byte[0]);
+            File.WriteAllBytes(_pack + ".part", new byte[] { 1 });
+            var dl = new LanguageDownloader(RecognizeLanguage.KoreanVert, false);
+            var done = false;
+            dl.OnLanguageTrainDataDownloaded += () => done = true;
+            typeof(LanguageDownloader).GetMethod("Wc_DownloadFileCompleted", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(dl, new object[] { null, new AsyncCompletedEventArgs(null, false, null) });
+            Assert.True(done);
+            Assert.True(dl.DoesLanguagedTrainedDataExist(RecognizeLanguage.KoreanVert));
+            Assert.False(File.Exists(_pack + ".part"));
+
+            // The engine can't start: a one-byte pack is no language data (and Tesseract's native
+            // library is for Windows only).
+            var rec = new Recognizer(dl);
+            var extracted = "none";
+            rec.OnTextExtracted += text => extracted = text;
+            typeof(Recognizer).GetMethod("RecognizeText", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(rec, new object[] { null });
+            Assert.Null(extracted);
         }
 
         [Fact]
