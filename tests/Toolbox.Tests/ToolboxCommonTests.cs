@@ -37,6 +37,28 @@ namespace Toolbox.Tests
         }
 
         [Fact]
+        public void ServerAnswersAgainAfterItsOnlyInstanceWasBusy()
+        {
+            var server = new Server(1);
+            var release = new ManualResetEventSlim();
+            server.DataReceived += p => { release.Wait(5000); return new ActivatePacket(true); };
+            server.run();
+            try
+            {
+                var first = System.Threading.Tasks.Task.Run(() => new Client(new ToolIdentity("VerifyChecksum")).sendCommand(new ChangeStatePacket(ToolStates.Permanent)));
+                // Meanwhile the server's loop tries to open its next instance, which the one in use blocks.
+                Thread.Sleep(500);
+                release.Set();
+                Assert.IsType<ActivatePacket>(first.Result);
+                Assert.IsType<ActivatePacket>(new Client(new ToolIdentity("VerifyChecksum")).sendCommand(new ChangeStatePacket(ToolStates.Permanent)));
+            }
+            finally
+            {
+                SyreVexTests.StopAndWait(server);
+            }
+        }
+
+        [Fact]
         public void ReadPacketEndsOnEmptyStreamAndUnknownCommand()
         {
             Assert.Null(PacketBase.readPacket(new MemoryStream()));

@@ -94,8 +94,17 @@ namespace ToolboxCommon.Communication {
                 NamedPipeServerStream nps;
                 do {
                     // A new instance is created per connection because waitCallback closes each
-                    // instance after one request and answer.
-                    nps = new NamedPipeServerStream(_channelName, PipeDirection.InOut, _maxConcurentConnections, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                    // instance after one request and answer. While every allowed instance is still
+                    // serving a request, creation is tried again until one closes or the server stops.
+                    while (true) {
+                        try {
+                            nps = new NamedPipeServerStream(_channelName, PipeDirection.InOut, _maxConcurentConnections, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                            break;
+                        } catch (System.IO.IOException) {
+                            if (_stopEvent.WaitOne(100))
+                                return;
+                        }
+                    }
                     var ar = nps.BeginWaitForConnection(waitCallback, nps);
                     
                     // The agent-alive signal is raised only after the first pipe instance exists,
