@@ -221,7 +221,7 @@ namespace ConvertVideo
                     {
                         // the source video is under directory Windows (or other can not be writtern directory)
                         string fileName = Path.GetFileName(DestVideoPath);
-                        DestVideoPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), fileName);
+                        DestVideoPath = FileUtils.createNonDuplicatedFilename(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), fileName);
                         File.Copy(TempVideoPath, DestVideoPath, true);
                         File.Delete(TempVideoPath);
                     }

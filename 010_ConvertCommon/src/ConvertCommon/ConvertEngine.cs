@@ -214,8 +214,7 @@ namespace ConvertCommon
                     {
                         // Picks a destination name that does not exist yet, then copies and
                         // removes the temp file. If access to the chosen folder is denied, the
-                        // file goes to the Desktop under the same name, overwriting any file
-                        // there.
+                        // file goes to the Desktop under a name that does not exist there yet.
                         DestVideoPath = FileUtils.createNonDuplicatedFilename(Path.GetDirectoryName(DestVideoPath), Path.GetFileName(DestVideoPath));
                         File.Copy(TempVideoPath, DestVideoPath, true);
                         File.Delete(TempVideoPath);
@@ -223,7 +222,7 @@ namespace ConvertCommon
                     catch (UnauthorizedAccessException)
                     {
                         string filename = Path.GetFileName(DestVideoPath);
-                        DestVideoPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), filename);
+                        DestVideoPath = FileUtils.createNonDuplicatedFilename(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), filename);
                         File.Copy(TempVideoPath, DestVideoPath, true);
                         File.Delete(TempVideoPath);
                     }
