@@ -90,7 +90,7 @@ namespace ConvertAudio
 		/// Each past item is removed from the saved prefs by its path and its engines are released
 		/// before the panel is cleared and listeners are told.
 		/// </summary>
-		private void ClearAllAction(object sender, RoutedEventArgs e)
+		internal void ClearAllAction(object sender, RoutedEventArgs e)
 		{
 			ConversionsManager cm = new ConversionsManager();
 			foreach (UIElement item in spPastConversions.Children)

@@ -189,7 +189,7 @@ namespace ConvertAudio
 
         private void clearAllBtnClick(object sender, RoutedEventArgs e)
         {
-            clearAll();
+            progressPanel.ClearAllAction(sender, e);
         }
 
         private void onProgressPanelClickAllClicked()
@@ -533,7 +533,7 @@ namespace ConvertAudio
 
         /// <summary>
         /// Choosing the remove-all entry on an active item cancels every running conversion. On a
-        /// past item it only returns to the drop panel, and only when nothing is converting.
+        /// past item it clears the history as the panel's Clear All does.
         /// </summary>
         private void MenuRemoveAll_Click(object sender, RoutedEventArgs e)
         {
@@ -551,7 +551,7 @@ namespace ConvertAudio
             }
             else
             {
-                clearAll();
+                progressPanel.ClearAllAction(sender, e);
             }
             if (m != null)
             {
